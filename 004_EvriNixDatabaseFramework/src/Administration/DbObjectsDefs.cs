@@ -1,0 +1,4 @@
+using static EvriNix.DatabaseFramework.Administration.TableDefFileUtilities;
+namespace EvriNix.DatabaseFramework.Administration
+{
+}

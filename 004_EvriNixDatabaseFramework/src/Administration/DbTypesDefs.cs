@@ -1,0 +1,4 @@
+using CultureInfo = System.Globalization.CultureInfo;
+namespace EvriNix.DatabaseFramework.Administration
+{
+}

@@ -1,0 +1,4 @@
+using static EvriNix.DatabaseFramework.AdoDotNetGenericDataTypes;
+namespace EvriNix.DatabaseFramework.AdoDotNet
+{
+}

@@ -1,0 +1,4 @@
+using static EvriNix.Graphs.Properties.Resources;
+namespace EvriNix.DatabaseFramework
+{
+}

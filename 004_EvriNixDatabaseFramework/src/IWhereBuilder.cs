@@ -1,0 +1,4 @@
+using System.Linq.Expressions;
+namespace EvriNix.DatabaseFramework
+{
+}

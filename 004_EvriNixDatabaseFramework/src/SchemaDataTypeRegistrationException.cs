@@ -1,0 +1,12 @@
+namespace EvriNix.DatabaseFramework
+{
+    /// <summary>
+    /// Thrown on a duplicate, unknown, unsupported or parentless data type registration.
+    /// </summary>
+    public class SchemaDataTypeRegistrationException : DatabaseLayerException
+    {
+        public SchemaDataTypeRegistrationException(string message)
+            : base(message)
+        { }
+    }
+}

@@ -1,0 +1,7 @@
+namespace EvriNix.Graphs
+{
+    /// <summary>
+    /// Guard evaluated against the whole machine; returning true allows the transition.
+    /// </summary>
+    public delegate bool StateMachineTransitionFunction(StateMachine machine);
+}

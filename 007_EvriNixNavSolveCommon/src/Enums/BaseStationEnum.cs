@@ -1,0 +1,20 @@
+using EnumUtils;
+
+namespace EvriNix.NavSolve.Common.Enums;
+
+/// <summary>
+/// Only Rinex, Diff and Kp carry display names; None has none.
+/// </summary>
+public enum BaseStationEnum
+{
+    [DisplayName("RINEX")]
+    Rinex,
+
+    [DisplayName("DIFF")]
+    Diff,
+
+    [DisplayName("KP")]
+    Kp,
+
+    None
+}

@@ -1,0 +1,15 @@
+using EnumUtils;
+
+namespace EvriNix.NavSolve.Common.Enums;
+
+/// <summary>
+/// Display names label the hemisphere.
+/// </summary>
+public enum LatDirection
+{
+    [DisplayName("North")]
+    North,
+
+    [DisplayName("South")]
+    South
+}
