@@ -619,8 +619,7 @@ namespace EvriNix.Graphs
             List<Sequence<V>> sequencesToReturn = new List<Sequence<V>>();
             foreach (var seq in sequences)
             {
-                // Contains on Sequence uses reference equality, so equal but distinct paths are
-                // all kept.
+                // Contains uses Sequence's Equals, so a path equal to one already kept is dropped.
                 if (sequencesToReturn.Contains(seq) == false)
                 {
                     sequencesToReturn.Add(seq);

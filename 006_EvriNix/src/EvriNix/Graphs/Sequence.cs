@@ -9,7 +9,7 @@ namespace EvriNix.Graphs
     /// <summary>
     /// An ordered sequence of items of type V.  This class is "thread safe" to read from on multiple threads so long as you are NOT appending or inserting elements at the same time.
     /// </summary>
-    public class Sequence<V> : ISequence<V>, IEnumerable<V>
+    public partial class Sequence<V> : ISequence<V>, IEnumerable<V>
     {
         #region Fields
 
@@ -49,6 +49,14 @@ namespace EvriNix.Graphs
         /// This is the "tail node".  Where the sequence ends.
         /// </summary>
         public V End { get; private set; }
+
+        /// <summary>
+        /// Positions start at 1. On an empty sequence ElementAt(1) throws, so Begin does too.
+        /// </summary>
+        public V Begin
+        {
+            get { return ElementAt(1); }
+        }
 
         #endregion
 
@@ -165,25 +173,59 @@ namespace EvriNix.Graphs
                 throw new IndexOutOfRangeException();
             }
 
-            // Inserting at Length goes through Append and puts the item at Length+1, after the
-            // current last item.
-            if (position == Length)
-            {
-                Append(item);
-            }
-            else
-            {
-                // Shifts items at or after position up by one to open the slot. Example: inserting
-                // at 2 into A,B,C moves B to 3 and C to 4.
-                IncrementPositionsGreaterThan(position - 1); // All items that come after need to be incremented
-                AddItemToDictionary(item, position);
+            // Shifts items at or after position up by one to open the slot. Example: inserting
+            // at 2 into A,B,C moves B to 3 and C to 4.
+            IncrementPositionsGreaterThan(position - 1); // All items that come after need to be incremented
+            AddItemToDictionary(item, position);
 
-                // End is never updated here because position is always below Length.
-                if (position == 1)
+            // End is never updated here because the last item is moved up and stays last.
+            if (position == 1)
+            {
+                Start = item;
+            }
+        }
+
+        /// <summary>
+        /// Removes every occurrence of item, and throws if it has none.
+        /// </summary>
+        public void Remove(V item)
+        {
+            if (!this._Dictionary.ContainsKey(item))
+            {
+                throw new ArgumentException("Item does not exist in sequence");
+            }
+
+            List<int> deletedIndexes = this._Dictionary[item];
+
+            // Each other position drops by the number of removed positions below it: with a b a c,
+            // removing a moves b 2→1 and c 4→2.
+            for (int i = 0; i < this._Dictionary.Keys.Count(); i++)
+            {
+                V otherItem = this._Dictionary.Keys.ElementAt(i);
+                if (!otherItem.Equals(item))
                 {
-                    Start = item;
+                    List<int> newPositions = new List<int>();
+
+                    int positionIndex = 0;
+                    while (positionIndex < this._Dictionary[otherItem].Count())
+                    {
+                        int originalPos = _Dictionary[otherItem][positionIndex];
+                        int newPos = originalPos - deletedIndexes.Count(oldPos => _Dictionary[otherItem][positionIndex] > oldPos);
+
+                        newPositions.Add(newPos);
+
+                        positionIndex++;
+                    }
+
+                    _Dictionary[otherItem] = newPositions;
                 }
             }
+
+            this._Dictionary.Remove(item);
+
+            // Start and End are stored, so they are taken again from what remains.
+            Start = Length > 0 ? ElementAt(1) : default;
+            End = Length > 0 ? ElementAt(Length) : default;
         }
 
         public IEnumerable<V> Backwards
@@ -345,6 +387,90 @@ namespace EvriNix.Graphs
             // Changes seq in place and closes the loop by repeating the head: A,B becomes A,B,A.
             seq.Append(seq.Start);
             return seq;
+        }
+
+        public static bool operator ==(Sequence<V> seq1, Sequence<V> seq2)
+        {
+            bool isNull1 = (object)seq1 == null;
+            bool isNull2 = (object)seq2 == null;
+            if (isNull1 && isNull2)
+            {
+                return true;
+            }
+            else if (isNull1 != isNull2)
+            {
+                return false;
+            }
+            else
+            {
+                // The same key count plus a full intersection means both hold the same set of keys.
+                if (seq1.Length == seq2.Length &&
+                    seq1._Dictionary.Keys.Count() == seq2._Dictionary.Keys.Count() &&
+                    seq1._Dictionary.Keys.Intersect(seq2._Dictionary.Keys).Count() == seq1._Dictionary.Keys.Count())
+                {
+                    foreach (V key in seq1._Dictionary.Keys)
+                    {
+                        List<int> pos1 = seq1._Dictionary[key];
+                        List<int> pos2 = seq2._Dictionary[key];
+                        if (pos1.Count() == pos2.Count())
+                        {
+                            //will also accept them being arranged in a different order but still having only matching posisitions
+                            if (pos1.Intersect(pos2).Count() == pos1.Count())
+                            {
+                                continue;
+                            }
+                            else
+                            {
+                                return false;
+                            }
+                        }
+                        else
+                        {
+                            return false;
+                        }
+                    }
+                    return true;
+                }
+                else
+                {
+                    return false;
+                }
+            }
+        }
+
+        public static bool operator !=(Sequence<V> seq1, Sequence<V> seq2)
+        {
+            return !(seq1 == seq2);
+        }
+
+        /// <summary>
+        /// Defers to ==, so sequences with the same positions per item are equal whatever order the
+        /// dictionary holds them in.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            return (obj is Sequence<V> && obj as Sequence<V> == this);
+        }
+
+        /// <summary>
+        /// XOR doesn't depend on the order keys and positions are visited in, which matches ==. The
+        /// hash changes whenever the sequence is edited.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            int hash = 149201928;
+
+            foreach (V key in _Dictionary.Keys)
+            {
+                hash = hash ^ key.GetHashCode();
+                foreach (int pos in _Dictionary[key])
+                {
+                    //a bit of defence against bad performance on sequences with many repeats
+                    hash = hash ^ (pos.GetHashCode() >> pos);
+                }
+            }
+
+            return hash;
         }
 
         public override string ToString()

@@ -8,6 +8,8 @@ namespace System.Runtime.CompilerServices
         AttributeTargets.Interface, AllowMultiple = false, Inherited = false)]
     internal sealed partial class NullableContextAttribute : Attribute
     {
+        public readonly byte Flag;
+
         /// <summary>
         /// Stores the nullability context value the compiler emits for the annotated member.
         /// </summary>
@@ -27,6 +29,8 @@ namespace System.Runtime.CompilerServices
         AttributeTargets.GenericParameter, AllowMultiple = false, Inherited = false)]
     internal sealed partial class NullableAttribute : Attribute
     {
+        public readonly byte[] NullableFlags;
+
         public NullableAttribute(byte p)
         {
             // A single flag is wrapped in a one-element array so both constructors share one
