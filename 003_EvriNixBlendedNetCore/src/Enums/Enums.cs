@@ -19,6 +19,15 @@ namespace EvriNix.Blended.NetCore.Enums
         None = 3
     }
 
+    /// <summary>
+    /// Passive runs only cook the .cd and .xcom files; offline runs process the RD into NCOM.
+    /// </summary>
+    public enum BlendedMode
+    {
+        BLENDED_MODE_OFFLINE = 0,
+        Passive = 1
+    }
+
     public enum CfgFileOption
     {
         RawData = 0,

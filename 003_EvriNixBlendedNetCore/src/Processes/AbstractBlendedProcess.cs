@@ -1,3 +1,4 @@
+#nullable enable annotations
 using EvriNix.Blended.NetCore.Enums;
 using EvriNix.Blended.NetCore.Interface;
 using EvriNix.Blended.NetCore.Utils;

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Reflection;
 using System.Xml.Serialization;
 
-namespace EvriNix.NavSolve.Common.Enums
+namespace EvriNix.Blended.NetCore.Utils
 {
     public class EnumUtils
     {
