@@ -1393,7 +1393,7 @@ namespace EvriNix.DatabaseFramework
         /// <param name="loadChildObjects">A value indicating whether to load specific child objects.</param>
         /// <param name="parentPropertyType">Type of the parent property.</param>
         /// <returns>The objects.</returns>
-        public override IEnumerable<T> GetAll(List<IDatabaseObject> parentList = null, WhereClause whereClause = null, bool loadChildObjects = true, Type parentPropertyType = null)
+        public override IEnumerable<T> GetAll(List<IDatabaseObject> parentList, WhereClause whereClause = null, bool loadChildObjects = true, Type parentPropertyType = null)
         {
             List<DatabaseParameter> paramList = new List<DatabaseParameter>();
 

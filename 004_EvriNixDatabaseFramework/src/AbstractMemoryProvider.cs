@@ -236,7 +236,7 @@ namespace EvriNix.DatabaseFramework
         /// Filters are ignored: every cached object is returned. The list is built under the cache
         /// lock so it matches one consistent cache state.
         /// </summary>
-        public override IEnumerable<T> GetAll(List<IDatabaseObject> parentList = null, WhereClause whereClause = null, bool loadChildObjects = true, Type parentPropertyType = null)
+        public override IEnumerable<T> GetAll(List<IDatabaseObject> parentList, WhereClause whereClause = null, bool loadChildObjects = true, Type parentPropertyType = null)
         {
             lock (this._CacheLock)
             {

@@ -92,8 +92,8 @@ namespace EvriNix.DatabaseFramework
             MethodInfo addMethod = list.GetType().GetMethod("Add");
             if(addMethod != null)
             {
-                Type itemType = list.GetType().GetCollectionGenericValueType();
-                if (itemType.TypeImplements(typeof(IDatabaseObject)))
+                Type itemType = ReflectionHelper.GetCollectionGenericValueType(list.GetType());
+                if (ReflectionHelper.TypeImplements(itemType, typeof(IDatabaseObject)))
                 {
                     addMethod.Invoke(list, new object[1] { rowObjectData });
                 }
@@ -138,7 +138,7 @@ namespace EvriNix.DatabaseFramework
             // Element type: an array's element type, the type itself when it is not generic,
             // otherwise its first generic argument. Example: List<Person> gives Person; Person[]
             // gives Person.
-            Type argType = targetType.IsArray ? targetType.GetArrayedType() : targetType.GenericTypeArguments.Count() == 0 ? targetType : targetType.GenericTypeArguments[0];
+            Type argType = targetType.IsArray ? ReflectionHelper.GetArrayedType(targetType) : targetType.GenericTypeArguments.Count() == 0 ? targetType : targetType.GenericTypeArguments[0];
             if (listObjects is null)
                 return Activator.CreateInstance(collectionType.MakeGenericType(argType));
             else
@@ -222,7 +222,7 @@ namespace EvriNix.DatabaseFramework
         /// a property which properly can be set. The field keyProperty should be the correct key property of the list.</remarks>
         public object CreateListFromDictionary(IPropertyInfo keyProperty, object dictionary)
         {
-            if (dictionary == null || !dictionary.GetDictionaryGenericArgs(out Type keyType, out Type valueType))
+            if (dictionary == null || !ReflectionHelper.GetDictionaryGenericArgs(dictionary, out Type keyType, out Type valueType))
                 throw new ArgumentException("Both keyProperty and listObjects must be provided or both must be ommitted.");
             // The property type must match the dictionary key type exactly, since the key is
             // written back into each value.

@@ -18,9 +18,9 @@ namespace EvriNix.DatabaseFramework
                     {
                         if (o is IDatabaseObject)
                         {
-                            // With no sub-filters or an Undefined operator, every database object
+                            // With no sub-filters or a None operator, every database object
                             // passes; anything that is not a database object never passes.
-                            if (SubFilters != null && SubFilters.Count() > 0 && Operator != WhereLogicalOperator.Undefined)
+                            if (SubFilters != null && SubFilters.Count() > 0 && Operator != WhereLogicalOperator.None)
                             {
                                 // The seed is the operator's identity: true for And, false for Or.
                                 // All sub-filters run; there is no short-circuit.

@@ -671,7 +671,7 @@ namespace EvriNix.DatabaseFramework
             SetupErrors result = (SetupErrors)tableCreator.Perform(true);
 
             // NoCommands means there was nothing to change, which counts as success.
-            if (result == SetupErrors.NoCommands || result == SetupErrors.None)
+            if (result == SetupErrors.NoCommands || result == SetupErrors.Success)
             {
                 return true;
             }

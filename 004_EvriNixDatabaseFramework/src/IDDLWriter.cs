@@ -20,7 +20,7 @@ namespace EvriNix.DatabaseFramework {
         /// <summary>
         /// dropFirst puts a DROP before the CREATE; each list entry is one statement.
         /// </summary>
-        IList<string> Create(TableDef table, bool dropFirst, CreateTableOptions options = CreateTableOptions.None);
+        IList<string> Create(TableDef table, bool dropFirst = false, CreateTableOptions options = CreateTableOptions.None);
         /// <summary>
         /// Produces the statements that turn currentTable into newTable.
         /// </summary>

@@ -10,7 +10,7 @@ namespace EvriNix.DatabaseFramework {
         /// <summary>
         /// preferredListType sets the concrete collection to build.
         /// </summary>
-        IEnumerable<T> Create<T>(System.Type preferredListType);
+        IEnumerable<T> Create<T>(System.Type preferredListType = null);
 
         IEnumerable<T> CreateFrom<T>(IEnumerable<T> listFrom, System.Type preferredListType);
         void AddToList<T>(IEnumerable<T> list, T item);

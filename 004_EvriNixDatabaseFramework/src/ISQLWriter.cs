@@ -8,6 +8,8 @@ namespace EvriNix.DatabaseFramework
     /// </summary>
     public interface ISQLWriter
     { 
+        string Alias(string expression, string alias);
+
         /// <summary>
         /// Composes an SQL SELECT statement that is supposed to retrieve a dataset
         /// of all the physical columns in a given table, with or without a predicate.
@@ -112,7 +114,7 @@ namespace EvriNix.DatabaseFramework
         /// <param name="seqTable">The sequence table name (see QLAutoIncrementColumn)</param>
         /// <param name="coalesceValue">The value to coalesce to in case a NULL value is returned (more detailed description in QLAutoIncrementColumn)</param>
         /// <returns>An SQL statement</returns>
-        string GetAggregateSql<T>(SQLFunction aggFunction, string seqName, string seqTable, T coalesceValue);
+        string GetAggregateSql<T>(SQLFunction aggFunction, string seqName, string seqTable, T coalesceValue = default);
 
         /// <summary>
         /// Writes an SQL expression out of a give ISQLExpression.
@@ -136,5 +138,7 @@ namespace EvriNix.DatabaseFramework
         /// <param name="function">The SQLFunction object representing the function instance.</param>
         /// <returns>An SQL script.</returns>
         string GetSQLFunction(SQLFunction function);
+
+        string WhereSql(WhereClause whereClause);
     }
 }

@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using static EvriNix.Graphs.Properties.Resources;
-using Graph = EvriNix.Graphs.DirectedGraph;
-using Node = EvriNix.Graphs.DirectedNode<string>;
 namespace EvriNix.DatabaseFramework
 {
 	public interface ISchemaManager

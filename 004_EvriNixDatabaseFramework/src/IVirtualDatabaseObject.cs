@@ -1,6 +1,4 @@
 using System;
-using Graph = EvriNix.Graphs.DirectedGraph;
-using Node = EvriNix.Graphs.DirectedNode<string>;
 namespace EvriNix.DatabaseFramework
 {
 	public interface IVirtualDatabaseObject : IDatabaseObject

@@ -1,5 +1,3 @@
-using Graph = EvriNix.Graphs.DirectedGraph;
-using Node = EvriNix.Graphs.DirectedNode<string>;
 namespace EvriNix.DatabaseFramework
 {
 	/// <summary>

@@ -22,7 +22,7 @@ namespace EvriNix.DatabaseFramework
         /// Adds the function to the list for databaseType. Repeated calls add duplicates and do not
         /// replace an existing entry.
         /// </summary>
-        public static SQLFunction Register(string databaseType, string functionName, int? argumentCount)
+        public static SQLFunction Register(string databaseType, string functionName, int? argumentCount = null)
         {
             lock (RegisteredFunctionsLock)
             {

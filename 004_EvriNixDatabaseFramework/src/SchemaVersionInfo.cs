@@ -48,7 +48,7 @@ namespace EvriNix.DatabaseFramework
             Revision = 0;
         }
         
-        public SchemaVersionInfo(int major, int minor, int revision)
+        public SchemaVersionInfo(int major, int minor, int revision = 0)
         {
             Id = 0;
             Major = major;

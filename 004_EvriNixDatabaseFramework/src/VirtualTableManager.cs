@@ -6,7 +6,7 @@ namespace EvriNix.DatabaseFramework
     /// <summary>
     /// A mock table manager which allows virtual tables to be products from the underlying database
     /// </summary>
-    public class VirtualTableManager : BaseTableManager
+    public class VirtualTableManager : BaseTableManager, ITableManager
     {
         /// <summary>
         /// Get CollectionsFactory for creating List of objects base on the virtual class type.

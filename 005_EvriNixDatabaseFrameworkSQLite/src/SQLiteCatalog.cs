@@ -143,6 +143,18 @@ from sqlite_master
             }
         }
 
+        /// <summary>
+        /// Gets the keys of a table as parsed from its stored CREATE statement, or null when the
+        /// table is not found.
+        /// </summary>
+        /// <param name="owner">The owner of the table.</param>
+        /// <param name="tableName">The name of the table.</param>
+        /// <returns>The table's keys.</returns>
+        public List<UniqueKey> GetKeys(string owner, string tableName)
+        {
+            return GetTable(owner, tableName)?.Keys;
+        }
+
         #endregion IDatabaseCatalog members
 
         #region - Explicit IDatabaseCatalog members

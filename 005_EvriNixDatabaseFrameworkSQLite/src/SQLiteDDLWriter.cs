@@ -62,7 +62,7 @@ namespace EvriNix.DatabaseFramework.SQLite
         /// Every key is emitted as an inline table constraint, because SQLite cannot add them with
         /// ALTER TABLE later.
         /// </summary>
-        public override IList<string> Create(TableDef table, bool dropFirst, CreateTableOptions options)
+        public override IList<string> Create(TableDef table, bool dropFirst, CreateTableOptions options = CreateTableOptions.None)
         {
             List<string> constraints = new List<string>();
 

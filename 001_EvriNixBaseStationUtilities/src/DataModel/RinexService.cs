@@ -85,7 +85,7 @@ namespace EvriNix.BaseStationUtilities.DataModel
         public RinexServiceType ServiceType {
             get
             {
-                if (_ServiceType == RinexServiceType.Unknown)
+                if (_ServiceType == RinexServiceType.None || _ServiceType == RinexServiceType.Unknown)
                 {
                     string protocol = new RemoteFileSystem().GetProtocol(ServerAddress);
                     if (string.IsNullOrEmpty(protocol) || protocol.ToUpper() == "FTP")

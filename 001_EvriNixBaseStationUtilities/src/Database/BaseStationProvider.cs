@@ -68,16 +68,16 @@ namespace EvriNix.BaseStationUtilities.Database
                 SQLIdentifierExpression lat_expression = new SQLIdentifierExpression(Table.GetColumnByPropertyName("Latitude").Name);
                 SQLIdentifierExpression long_expression = new SQLIdentifierExpression(Table.GetColumnByPropertyName("Longitude").Name);
                 // Bounds are strict, so a station exactly on an edge is left out.
-                IWhereCondition latitude_lower = new SimpleWhereCondition(lat_expression, WhereComparisonOperator.GreaterThan, miny, WhereValueType.Int);
-                IWhereCondition latitude_upper = new SimpleWhereCondition(lat_expression, WhereComparisonOperator.LessThan, maxy, WhereValueType.Int);
-                IWhereCondition longitude_lower = new SimpleWhereCondition(long_expression, WhereComparisonOperator.GreaterThan, minx, WhereValueType.Int);
-                IWhereCondition longitude_upper = new SimpleWhereCondition(long_expression, WhereComparisonOperator.LessThan, maxx, WhereValueType.Int);
+                IWhereCondition latitude_lower = new SimpleWhereCondition(lat_expression, WhereComparisonOperator.GreaterThan, miny, WhereValueType.Literal);
+                IWhereCondition latitude_upper = new SimpleWhereCondition(lat_expression, WhereComparisonOperator.LessThan, maxy, WhereValueType.Literal);
+                IWhereCondition longitude_lower = new SimpleWhereCondition(long_expression, WhereComparisonOperator.GreaterThan, minx, WhereValueType.Literal);
+                IWhereCondition longitude_upper = new SimpleWhereCondition(long_expression, WhereComparisonOperator.LessThan, maxx, WhereValueType.Literal);
                 wc = new WhereClause(new List<IWhereCondition>() {
                     latitude_lower,
                     latitude_upper,
                     longitude_lower,
                     longitude_upper
-                }, WhereLogicalOperator.AND);
+                }, WhereLogicalOperator.And);
             }
 
             return GetAll(wc);
@@ -128,7 +128,7 @@ namespace EvriNix.BaseStationUtilities.Database
                 SimpleWhereCondition where_sw = new SimpleWhereCondition(new SQLIdentifierExpression(servc), WhereComparisonOperator.Equals, name_in_duplicate.Item1);
                 SimpleWhereCondition where_name = new SimpleWhereCondition(new SQLIdentifierExpression(name), WhereComparisonOperator.Equals, name_in_duplicate.Item2);
                 List<IWhereCondition> conds = new List<IWhereCondition>() { where_sw, where_name };
-                List<DataModel.BaseStation> dupl = GetAll(new WhereClause(conds, WhereLogicalOperator.AND), false).ToList();
+                List<DataModel.BaseStation> dupl = GetAll(new WhereClause(conds, WhereLogicalOperator.And), false).ToList();
                 // Groups whose rows cannot be read back again are left out of the result.
                 if (dupl != null && dupl.Count() > 0)
                 {

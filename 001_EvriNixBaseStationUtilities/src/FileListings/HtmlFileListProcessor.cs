@@ -48,7 +48,7 @@ namespace EvriNix.BaseStationUtilities.FileListings
                     // Template tokens become character classes in the order name, year, shortyear,
                     // yday, hour letter, country, time24. Other template characters, such as '.',
                     // are not escaped and still act as regex syntax.
-                    regexs.Add($"<a href=\"({PathFormatter.ReplaceStrings(Service.FilenameTemplateShort, "[a-zA-Z0-9]{4}", "[0-9]{4}", "[0-9]{2}", "[0-9]{3}", "\\w", "\\w{3}", "0000")})\">");
+                    regexs.Add($"<a href=\"({PathFormatter.ReplaceStrings(Service.FilenameTemplateShort.Replace("<type>", "[a-zA-Z]"), "[a-zA-Z0-9]{4}", "[0-9]{4}", "[0-9]{2}", "[0-9]{3}", "[a-zA-Z]", "[a-zA-Z]{3}", "0000")})\">");
                 }
                 // Some don't put the index step above the day_of_year folders
                 // Nevertheless, we need to cater for it in case we have mistakenly
@@ -57,9 +57,9 @@ namespace EvriNix.BaseStationUtilities.FileListings
 
                 if (!string.IsNullOrEmpty(Service.FilenameTemplateLong))
                 {
-                    // The long template differs from the short one only in using letters for
-                    // country and four digits for time24.
-                    regexs.Add($"<a href=\"({PathFormatter.ReplaceStrings(Service.FilenameTemplateLong, "[a-zA-Z0-9]{4}", "[0-9]{4}", "[0-9]{2}", "[0-9]{3}", "\\w", "[a-zA-Z]{3}", "[0-9]{4}")})\">");
+                    // The long template differs from the short one only in using four digits for
+                    // time24.
+                    regexs.Add($"<a href=\"({PathFormatter.ReplaceStrings(Service.FilenameTemplateLong.Replace("<type>", "[a-zA-Z]"), "[a-zA-Z0-9]{4}", "[0-9]{4}", "[0-9]{2}", "[0-9]{3}", "[a-zA-Z]", "[a-zA-Z]{3}", "[0-9]{4}")})\">");
                 }
 
                 foreach (string regex in regexs)

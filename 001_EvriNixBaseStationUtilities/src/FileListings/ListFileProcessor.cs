@@ -89,12 +89,12 @@ namespace EvriNix.BaseStationUtilities.FileListings
                                     {
                                         // Matches unanchored, so a template match anywhere inside
                                         // the path counts.
-                                        Regex rexp = new Regex(PathFormatter.ReplaceStrings(Service.FilenameTemplateShort, "[A-Za-z0-9]{4}", "[0-9]{4}", "[0-9]{2}", "[0-9]{3}", "\\w", "[a-z]{3}", "[0-9]{4}"));
+                                        Regex rexp = new Regex(PathFormatter.ReplaceStrings(Service.FilenameTemplateShort.Replace("<type>", "[a-zA-Z]"), "[A-Za-z0-9]{4}", "[0-9]{4}", "[0-9]{2}", "[0-9]{3}", "[a-zA-Z]", "[a-z]{3}", "[0-9]{4}"));
                                         valid = rexp.Matches(path).Count > 0;
                                     }
                                     if (!valid && !string.IsNullOrEmpty(Service.FilenameTemplateLong))
                                     {
-                                        Regex rexp = new Regex(PathFormatter.ReplaceStrings(Service.FilenameTemplateLong, "[A-Za-z0-9]{4}", "[0-9]{4}", "[0-9]{2}", "[0-9]{3}", "\\w", "[a-z]{3}", "[0-9]{4}"));
+                                        Regex rexp = new Regex(PathFormatter.ReplaceStrings(Service.FilenameTemplateLong.Replace("<type>", "[a-zA-Z]"), "[A-Za-z0-9]{4}", "[0-9]{4}", "[0-9]{2}", "[0-9]{3}", "[a-zA-Z]", "[a-z]{3}", "[0-9]{4}"));
                                         valid = rexp.Matches(path).Count > 0;
                                     }
                                 }

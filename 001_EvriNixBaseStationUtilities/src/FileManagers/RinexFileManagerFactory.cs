@@ -1,7 +1,6 @@
 namespace EvriNix.BaseStationUtilities.FileManagers;
 
 using EvriNix.BaseStationUtilities.DataModel;
-using EvriNix.BaseStationUtilities.Days;
 using System;
 using System.Collections.Generic;
 

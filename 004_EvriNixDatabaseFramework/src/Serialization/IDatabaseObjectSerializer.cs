@@ -1,5 +1,4 @@
 using System;
-using static EvriNix.Graphs.Properties.Resources;
 namespace EvriNix.DatabaseFramework.Serialization
 {
 	/// <summary>

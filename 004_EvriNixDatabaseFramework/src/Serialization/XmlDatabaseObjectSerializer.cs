@@ -2,7 +2,6 @@ using System.Xml;
 using System.Xml.Linq;
 using System.Collections.Generic;
 using System.Collections;
-using EvriNix.Collections;
 
 namespace EvriNix.DatabaseFramework.Serialization
 {
@@ -69,8 +68,8 @@ namespace EvriNix.DatabaseFramework.Serialization
                         XElement subElement = new XElement(subObjectKey);
                         
                         // sub objects list of objects implementing IDatabaseObject
-                        if (subObject.GetType().IsGenericInterface(typeof(IEnumerable<IDatabaseObject>)) ||
-                            (subObject.GetType().TypeImplements(typeof(IEnumerable)) && subObject.GetType() != typeof(string)))
+                        if (ReflectionHelper.IsGenericInterface(subObject.GetType(), typeof(IEnumerable<IDatabaseObject>)) ||
+                            (ReflectionHelper.TypeImplements(subObject.GetType(), typeof(IEnumerable)) && subObject.GetType() != typeof(string)))
                         {
                             // array of elements
                             foreach (IDatabaseObject sub in (subObject as IEnumerable<IDatabaseObject>))
@@ -83,7 +82,7 @@ namespace EvriNix.DatabaseFramework.Serialization
                                 }
                             }
                         }
-                        else if(subObject.GetType().TypeImplements(typeof(IDatabaseObject)))
+                        else if(ReflectionHelper.TypeImplements(subObject.GetType(), typeof(IDatabaseObject)))
                         {
                             // single element for single object
                             var sub = subObject as IDatabaseObject;
@@ -107,6 +106,14 @@ namespace EvriNix.DatabaseFramework.Serialization
                 return element;
             }
             return null;
+        }
+
+        /// <summary>
+        /// Not written yet: turning Serialize's output back into an object.
+        /// </summary>
+        public T Deserialize(string serialized)
+        {
+            throw new System.NotImplementedException();
         }
 
         /// <summary>

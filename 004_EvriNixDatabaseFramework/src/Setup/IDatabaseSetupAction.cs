@@ -1,7 +1,5 @@
 using System;
 using static System.Environment;
-using static EvriNix.DatabaseFramework.DatabaseConstants;
-using static EvriNix.Graphs.Properties.Resources;
 namespace EvriNix.DatabaseFramework.Setup
 {
 	public enum SetupErrors

@@ -115,7 +115,7 @@ namespace EvriNix.BaseStationUtilities.DataModel.Json
         /// Written as the enum name rather than its number.
         /// </summary>
         [JsonInclude]
-        [JsonConverter(typeof(StringEnumConverter<RinexFilePeriod>))]
+        [JsonConverter(typeof(JsonStringEnumConverter<RinexFilePeriod>))]
         public RinexFilePeriod RinexFilePeriod { get; set; }
 
         //The file pathway [which may be different based on CORS specifications] eg /pub/rinex/daily/YYYY/DDD/YY/o/

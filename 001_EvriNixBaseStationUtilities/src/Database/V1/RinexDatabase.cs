@@ -37,7 +37,7 @@ namespace EvriNix.BaseStationUtilities.Database.V1
                 if (_TargetVersions == null)
                 {
                     _TargetVersions = base.TargetVersions;
-                    _TargetVersions.Add("rinexsql", new SchemaVersionInfo(1,0));
+                    _TargetVersions.Add("rinexsql", new SchemaVersionInfo(1,0,0));
                 }
                 return _TargetVersions;
             }

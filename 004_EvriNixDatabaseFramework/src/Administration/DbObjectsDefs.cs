@@ -1,4 +1,0 @@
-using static EvriNix.DatabaseFramework.Administration.TableDefFileUtilities;
-namespace EvriNix.DatabaseFramework.Administration
-{
-}

@@ -1,4 +1,0 @@
-using CultureInfo = System.Globalization.CultureInfo;
-namespace EvriNix.DatabaseFramework.Administration
-{
-}

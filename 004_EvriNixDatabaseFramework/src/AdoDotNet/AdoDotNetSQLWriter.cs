@@ -1,4 +1,0 @@
-using static EvriNix.DatabaseFramework.AdoDotNetGenericDataTypes;
-namespace EvriNix.DatabaseFramework.AdoDotNet
-{
-}

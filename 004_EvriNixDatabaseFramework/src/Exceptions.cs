@@ -1,4 +1,0 @@
-using static EvriNix.Graphs.Properties.Resources;
-namespace EvriNix.DatabaseFramework
-{
-}

@@ -1,4 +1,0 @@
-using System.Linq.Expressions;
-namespace EvriNix.DatabaseFramework
-{
-}
