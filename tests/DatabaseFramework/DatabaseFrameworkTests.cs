@@ -1,0 +1,235 @@
+using EvriNix.DatabaseFramework;
+using EvriNix.DatabaseFramework.SQLite;
+using Xunit;
+
+namespace NavSolve.Tests.DatabaseFramework
+{
+    [SchemaTable("TEST_OWNER")]
+    public class Owner : BaseDatabaseObject
+    {
+        [SchemaColumn]
+        [SchemaOrderByHint(1, false)]
+        public string Name { get; set; }
+
+        [SchemaColumn]
+        public int Rank { get; set; }
+
+        [SchemaColumn]
+        public double Score { get; set; }
+
+        [SchemaLinkHint]
+        public List<Pet> Pets { get; set; }
+    }
+
+    [SchemaTable]
+    public class Pet : BaseDatabaseObject
+    {
+        [SchemaColumn]
+        public string Name { get; set; }
+
+        [SchemaColumn]
+        [SchemaContainingParent]
+        public Owner Owner { get; set; }
+    }
+
+    /// <summary>Database layer of the tests: two providers and the "testsql" schema version.</summary>
+    public class TestDatabase : DatabaseCore
+    {
+        public static int TargetMinor = 0;
+        private Dictionary<string, SchemaVersionInfo> _TargetVersions;
+
+        public IDatabaseObjectProvider<Owner> Owners { get; }
+        public IDatabaseObjectProvider<Pet> Pets { get; }
+        public IDatabaseConnection Conn => Connection;
+
+        public override Dictionary<string, SchemaVersionInfo> TargetVersions
+        {
+            get
+            {
+                if (_TargetVersions == null)
+                {
+                    _TargetVersions = base.TargetVersions;
+                    _TargetVersions.Add("testsql", new SchemaVersionInfo(1, TargetMinor));
+                }
+                return _TargetVersions;
+            }
+        }
+
+        public TestDatabase(IDatabaseConnection connection) : base(connection)
+        {
+            Owners = AddBaseObjectProvider(new BaseDataObjectProvider<Owner>(this, connection));
+            Pets = AddBaseObjectProvider(new BaseDataObjectProvider<Pet>(this, connection));
+        }
+    }
+
+    /// <summary>DatabaseFrameworkConfigurator is process-wide, so its users share one collection.</summary>
+    [Collection("DatabaseFrameworkConfigurator")]
+    public class DatabaseFrameworkTests : IDisposable
+    {
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "dbfw-" + Guid.NewGuid().ToString("N"));
+        private readonly List<IDatabaseConnection> _connections = new List<IDatabaseConnection>();
+
+        public DatabaseFrameworkTests()
+        {
+            Directory.CreateDirectory(_dir);
+        }
+
+        public void Dispose()
+        {
+            foreach (var c in _connections) c.Close();
+            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+            Directory.Delete(_dir, true);
+        }
+
+        /// <summary>Opens the file as the program does: configurator, then the factory loads the driver.</summary>
+        private TestDatabase Open(string file = "test.db", int targetMinor = 0, bool expectCheck = true)
+        {
+            DatabaseFrameworkConfigurator.ConnectionParameters = SQLiteConnectionParameters.Create(Path.Combine(_dir, file), null);
+            DatabaseFrameworkConfigurator.Logger = new DummyDatabaseLogger();
+            IDatabaseConnection conn = DatabaseConnectionFactory.CreateFromConfig(null);
+            _connections.Add(conn);
+            TestDatabase.TargetMinor = targetMinor;
+            var db = new TestDatabase(conn);
+            Assert.True(expectCheck == db.VersionCheck(out List<string> errors), string.Join("\n", errors));
+            return db;
+        }
+
+        [Fact]
+        public void D1_VersionCheck_CreatesSchemaThenUpgradesWithBackup()
+        {
+            TestDatabase db = Open();
+            Assert.True(db.TableExists(typeof(Owner)));
+            Assert.True(db.TableExists(typeof(Pet)));
+            Assert.Equal("1.0.0", db.CurrentVersions["testsql"].ToString());
+            TableDef owners = db.GetTableDef(new DbTypeInfo(typeof(Owner)));
+            string score = owners.GetColumnByPropertyName("Score").Name;
+            // an older file: one column missing
+            Assert.True(db.Conn.ExecuteNonQuery($"ALTER TABLE {db.Conn.DelimitName(owners.Name)} DROP COLUMN {db.Conn.DelimitName(score)}"));
+            db.Conn.Close();
+
+            TestDatabase upgraded = Open(targetMinor: 1);
+            Assert.Equal("1.1.0", upgraded.CurrentVersions["testsql"].ToString());
+            Assert.Contains(upgraded.Conn.Catalog.GetTable("", owners.Name).Columns, c => c.Name == score);
+            string backup = Assert.Single(Directory.GetFiles(_dir, "*.bak"));
+            upgraded.Conn.Close();
+            File.Copy(backup, Path.Combine(_dir, "old.db"));
+            Assert.Equal("1.0.0", Open("old.db", 0).CurrentVersions["testsql"].ToString());
+        }
+
+        [Fact]
+        public void D2_Providers_InsertReadUpdateDeleteCount()
+        {
+            TestDatabase db = Open();
+            int updates = 0;
+            db.Owners.SubscribeToDataUpdate((sender, args) => updates++);
+            var ann = new Owner { Name = "Ann", Rank = 2, Score = 1.5, Pets = new List<Pet> { new Pet { Name = "Rex" }, new Pet { Name = "Tom" } } };
+            Assert.True(db.Owners.Insert(ann));
+            Assert.True(db.Owners.Insert(new Owner { Name = "Bob", Rank = 1 }));
+            Assert.True(ann.Id > 0);
+            Assert.Equal(2, db.Owners.GetCountAll());
+            Assert.Equal(2, db.Pets.GetCountAll());
+
+            Owner read = db.Owners.Get(ann.Id);
+            Assert.Equal(("Ann", 2, 1.5), (read.Name, read.Rank, read.Score));
+            Assert.Equal(new[] { "Rex", "Tom" }, read.Pets.Select(p => p.Name).OrderBy(n => n));
+            Pet rex = db.Pets.GetAll().Single(p => p.Name == "Rex");
+            Assert.Equal(ann.Id, rex.Owner.Id);
+            Assert.Equal("Ann", rex.Owner.Name);
+
+            read.Score = 7.25;
+            read.Pets.RemoveAll(p => p.Name == "Tom");
+            Assert.True(db.Owners.Update(read));
+            Owner again = db.Owners.Get(ann.Id);
+            Assert.Equal(7.25, again.Score);
+            Assert.Equal("Rex", Assert.Single(again.Pets).Name);
+            Assert.Equal(1, db.Pets.GetCountAll());
+
+            Assert.True(db.Owners.Delete(again));
+            Assert.Null(db.Owners.Get(ann.Id));
+            Assert.Equal(0, db.Pets.GetCountAll());
+            Assert.True(db.Owners.DeleteAll());
+            Assert.Equal(0, db.Owners.GetCountAll());
+            Assert.Equal(4, updates);
+        }
+
+        [Fact]
+        public void D3_Queries_WhereOrderByFiltersAndRawSql()
+        {
+            TestDatabase db = Open();
+            foreach (var (name, rank, score) in new[] { ("Ann", 2, 1.5), ("Cid", 3, 9.0), ("Bob", 1, 4.0), ("ann-marie", 4, 2.5) })
+                Assert.True(db.Owners.Insert(new Owner { Name = name, Rank = rank, Score = score }));
+            TableDef t = db.Owners.Table;
+            ColumnDef rankCol = t.GetColumnByPropertyName("Rank"), scoreCol = t.GetColumnByPropertyName("Score");
+
+            // [SchemaOrderByHint(1, false)] on Name: default order is by name, descending
+            Assert.Equal(new[] { "ann-marie", "Cid", "Bob", "Ann" }, db.Owners.GetAll().Select(o => o.Name));
+
+            var literal = new WhereClause(new List<IWhereCondition> {
+                new SimpleWhereCondition(rankCol, WhereComparisonOperator.GreaterThan, 1),
+                new SimpleWhereCondition(scoreCol, WhereComparisonOperator.LessThan, 5.0) }, WhereLogicalOperator.And);
+            Assert.Equal(new[] { "ann-marie", "Ann" }, db.Owners.GetAll(literal, false).Select(o => o.Name));
+            var either = new WhereClause(new List<IWhereCondition> {
+                new SimpleWhereCondition(t, "Name", WhereComparisonOperator.Equals, "bob", false),
+                new SimpleWhereCondition(t, "Rank", WhereComparisonOperator.Equals, 3) }, WhereLogicalOperator.Or);
+            Assert.Equal(new[] { "Cid", "Bob" }, db.Owners.GetAll(either).Select(o => o.Name));
+
+            // parameter values: SQL from the writer, values bound through the connection
+            var byParam = new WhereClause(scoreCol, WhereComparisonOperator.GreaterThanOrEqual, "minscore", WhereValueType.Parameter);
+            string sql = db.SQLWriter.SelectAllSql(t, byParam) + "\n" + db.SQLWriter.GetOrderByClause(
+                new OrderByClause(false, new[] { new OrderByColumn(true, scoreCol.Name, 1) }));
+            IDatabaseResult res = db.Conn.ExecuteQuery(sql, new List<DatabaseParameter> { new DatabaseParameter("minscore", 2.5) });
+            int nameIndex = t.PhysicalColumns.ToList().IndexOf(t.GetColumnByPropertyName("Name"));
+            var names = new List<string>();
+            while (res.Next()) names.Add(res.RowData[nameIndex].ToString());
+            Assert.Equal(new[] { "ann-marie", "Bob", "Cid" }, names);
+            Assert.Equal(3L, Convert.ToInt64(db.Conn.ExecuteSingletonQuery(
+                $"SELECT COUNT(*) FROM {db.Conn.DelimitName(t.Name)} WHERE {db.Conn.DelimitName(rankCol.Name)} < @r",
+                new List<DatabaseParameter> { new DatabaseParameter("r", 4) })));
+
+            // in-memory filters, and the same filter as SQL
+            IDataObjectFilter search = db.Owners.CreateFilter("ANN");
+            List<Owner> all = db.Owners.GetAll().ToList();
+            Assert.Equal(new[] { "ann-marie", "Ann" }, all.Where(o => search.Filter(o)).Select(o => o.Name));
+            Assert.Equal(new[] { "ann-marie", "Ann" }, db.Owners.GetAll(search).Select(o => o.Name));
+            Assert.DoesNotContain(all, o => db.Owners.CreateFilter("ANN", true).Filter(o));
+        }
+
+        [Fact]
+        public void VersionCheck_RefusesFileNewerThanSoftware()
+        {
+            Open(targetMinor: 0).Conn.Close();
+            TestDatabase db = Open(targetMinor: 2);
+            Assert.Equal("1.2.0", db.CurrentVersions["testsql"].ToString());
+            db.Conn.Close();
+            Assert.Equal("1.2.0", Open(targetMinor: 1, expectCheck: false).CurrentVersions["testsql"].ToString());
+            Assert.Single(Directory.GetFiles(_dir, "*.bak"));
+        }
+
+        [Theory]
+        [InlineData("nologger")]
+        [InlineData("SQLSERVER")]
+        [InlineData("ORACLE")]
+        public void ConnectionFactory_RejectsMissingConfigAndUnknownDrivers(string dbType)
+        {
+            DatabaseFrameworkConfigurator.ConnectionParameters = SQLiteConnectionParameters.Create(Path.Combine(_dir, "x.db"), null);
+            DatabaseFrameworkConfigurator.Logger = dbType == "nologger" ? null : new DummyDatabaseLogger();
+            if (dbType != "nologger") DatabaseFrameworkConfigurator.ConnectionParameters.DatabaseType = dbType;
+            var ex = Assert.ThrowsAny<DatabaseLayerException>(() => DatabaseConnectionFactory.CreateFromConfig(null));
+            Assert.IsType(dbType == "ORACLE" ? typeof(InvalidDatabaseTypeException) : typeof(DatabaseInitializationException), ex);
+        }
+
+        [Fact]
+        public void BadSql_ThrowsQueryException_OrGoesToErrorHandler()
+        {
+            TestDatabase db = Open();
+            var ex = Assert.Throws<QueryException>(() => db.Conn.ExecuteQuery("SELECT * FROM NO_SUCH_TABLE"));
+            Assert.Equal("SELECT * FROM NO_SUCH_TABLE", ex.Query);
+
+            string reported = null;
+            IDatabaseConnection conn = DatabaseConnectionFactory.CreateFromConfig((sender, query, error) => reported = query);
+            _connections.Add(conn);
+            Assert.Null(conn.ExecuteQuery("SELECT * FROM NO_SUCH_TABLE"));
+            Assert.Equal("SELECT * FROM NO_SUCH_TABLE", reported);
+        }
+    }
+}
