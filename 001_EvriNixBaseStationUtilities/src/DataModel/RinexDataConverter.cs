@@ -50,6 +50,7 @@ namespace EvriNix.BaseStationUtilities.DataModel
                     station.Receiver = file.Receiver;
                     station.Status = file.Status;
                     station.Type = file.Type;
+                    station.Service = service;
                     // Location data is copied only when the file has a location. CoordinateSystem
                     // is not copied.
                     if (file.Location != null)
