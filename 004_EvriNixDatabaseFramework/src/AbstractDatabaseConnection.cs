@@ -415,9 +415,9 @@ namespace EvriNix.DatabaseFramework
             }
             else if (dataType.IsInheritedFrom(SchemaDataType.DateTime))
             {
-                // The value must really be a DateTime or the cast throws. The "yyyyMMdd HH:mm:ss"
+                // The value must really be a DateTime or the cast throws. The "yyyy-MM-dd HH:mm:ss"
                 // pattern drops fractional seconds.
-                retval = string.Format("CAST(N'{0}' AS DateTime)", ((DateTime)value).ToString("yyyyMMdd HH:mm:ss"));
+                retval = string.Format("'{0}'", ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss"));
             }
             else if (dataType.IsInheritedFrom(SchemaDataType.String))
             {

@@ -98,8 +98,9 @@ namespace EvriNix.DatabaseFramework
             this.IsInBulkMode = false;
 
             // Assigning through the property setter runs its logic, but since the backing field
-            // starts false no cache clearing can happen at this point.
-            this.AutoCacheUniqueIndexes = this.Connection.Parameters.Options.AutoIndexCaching;
+            // starts false no cache clearing can happen at this point. Memory providers have no
+            // connection; like ad hoc virtual connections they default to on.
+            this.AutoCacheUniqueIndexes = this.Connection?.Parameters.Options.AutoIndexCaching ?? true;
         }
 
         /// <summary>
@@ -939,7 +940,7 @@ namespace EvriNix.DatabaseFramework
 
                         var childObjectProvider = columnsToProviders[column];
                         var childObjectProviderChildProviders =
-                            childObjectProvider.GetChildObjects(childObject, column);
+                            this.GetChildObjects(childObject, column);
 
                         if (childObjectProviderChildProviders != null
                             && childObjectProviderChildProviders.Count() > 0)
@@ -1191,14 +1192,20 @@ namespace EvriNix.DatabaseFramework
                     // in order to be able to relate to a row at the moment the instantiating un-synced data object
                     var dataType = new DbTypeInfo(this.ExtendedTypeInfo, this.Table, column, property.PropertyType);
                     // A collection of non-database items is wrapped in virtual objects through a
-                    // provider built for this column, so its items can be handled as rows.
+                    // provider built for this column, so its items can be handled as rows, typed
+                    // as that provider's rows. A null collection gives null, like a null list of
+                    // database objects.
                     var provider = this.Database.GetObjectProvider(dataType);
-                    if (provider != null)
+                    if (provider != null && property.GetValue(obj) != null)
                     {
                         childObjects = this.TableManager.CollectionFactory.CreateVirtualList(
                             provider.Table,
                             property.GetValue(obj),
                             obj);
+                        foreach (var row in childObjects)
+                        {
+                            row.ExtendedTypeInfo = provider.ExtendedTypeInfo;
+                        }
                     }
                 }
             }

@@ -395,6 +395,8 @@ namespace EvriNix.DatabaseFramework
             IEnumerable<IDatabaseObject> objs = prov.GetAll(copyChildTables);
             IDatabaseObjectProvider<IDatabaseObject> targetProv = target.GetObjectProvider(prov.ExtendedTypeInfo);
             int cnt = 0;
+            // The override is on only around the copy, so hard-coded reference tables take rows.
+            targetProv.OverrideHardcodeLimit = true;
             foreach (IDatabaseObject obj in objs)
             {
                 // Only inserts the target reports as successful are counted; a failed row does not
@@ -404,6 +406,7 @@ namespace EvriNix.DatabaseFramework
                     cnt++;
                 }
             }
+            targetProv.OverrideHardcodeLimit = false;
 
             return cnt;
         }
@@ -476,8 +479,9 @@ namespace EvriNix.DatabaseFramework
         public virtual IDatabaseObjectSerializer<IDatabaseObject> GetSerializer(SerializerType type, DbTypeInfo objectType)
         {
             // Serializers are cached per type and kind. Only Xml is built; other kinds return null
-            // and are not cached.
-            if (ReflectionHelper.TypeImplements(objectType.DataType, typeof(IDatabaseObject)))
+            // and are not cached. A virtual table (a list of plain values under a parent column)
+            // holds VirtualDatabaseObject rows.
+            if (objectType.ParentTable != null || ReflectionHelper.TypeImplements(objectType.DataType, typeof(IDatabaseObject)))
             {
                 DatabaseObjectSerializerIndex index = new DatabaseObjectSerializerIndex(objectType, type);
                 if (Serializers.ContainsKey(index))
@@ -1917,9 +1921,11 @@ namespace EvriNix.DatabaseFramework
                                     foreach (IDatabaseObject refObj in GetObjectGraph(obj, ObjectGraphSearchType.SearchForReferencedObjects).GetVertices())
                                     {
                                         // translatedObjects stops an object reached from several
-                                        // graphs from being shifted twice. Types with no offset,
-                                        // meaning no rows were imported for them, keep their ids.
-                                        if (!translatedObjects.Contains(refObj) && translations.ContainsKey(refObj.ExtendedTypeInfo))
+                                        // graphs from being shifted twice; it is matched by
+                                        // reference, as Equals compares ids that are being shifted.
+                                        // Types with no offset, meaning no rows were imported for
+                                        // them, keep their ids.
+                                        if (!translatedObjects.Exists(t => ReferenceEquals(t, refObj)) && translations.ContainsKey(refObj.ExtendedTypeInfo))
                                         {
                                             refObj.Id += translations[refObj.ExtendedTypeInfo];
                                             translatedObjects.Add(refObj);

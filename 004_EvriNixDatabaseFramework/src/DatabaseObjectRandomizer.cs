@@ -109,7 +109,9 @@ namespace EvriNix.DatabaseFramework
             {
                 _UniqueValues.Clear();
             }
-            IEnumerable<T> retVal = Database.ListFactory.Create<T>(parentPropertyType);
+            // A list of plain values (a virtual table) cannot hold the row objects, so those rows
+            // are gathered in a plain list.
+            IEnumerable<T> retVal = Database.ListFactory.Create<T>(parentPropertyType) ?? Database.ListFactory.Create<T>();
             for (int i = 0; i < numberOfCases; i++)
             {
                 // currentDepth is passed by ref and shared by every case in the loop.

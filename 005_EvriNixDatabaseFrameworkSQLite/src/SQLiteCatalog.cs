@@ -24,24 +24,14 @@ namespace EvriNix.DatabaseFramework.SQLite
         /// <returns>The ordered list of column names.</returns>
         public List<string> GetViewColumnNames(string schema_name, string view_name)
         {
-            var query = @"select name from sys.columns
-where object_id = (
-     select object_id from sys.views
-     where name = @view_name
-     and schema_id in (
-         select schema_id
-         from sys.schemas
-         where name = @schema_name
-     )
-)
-order by column_id";
+            // As in GetTable, the schema name is not part of the lookup.
+            var query = @"select name from pragma_table_info(@view_name)
+order by cid";
 
             var viewNameParam = new DatabaseParameter("view_name", view_name);
-            var schemaNameParam = new DatabaseParameter("schema_name", schema_name);
 
-            var parameters = new List<DatabaseParameter>() { viewNameParam, schemaNameParam };
+            var parameters = new List<DatabaseParameter>() { viewNameParam };
 
-            // Both parameters are bound by name, so their order in the list does not matter.
             var result = Connection.ExecuteQuery(query, parameters);
 
             List<string> columns = new List<string>();

@@ -44,7 +44,7 @@ namespace EvriNix.DatabaseFramework.Serialization
         {
             Dictionary<string, string> result = new Dictionary<string, string>();
             
-            foreach (ColumnDef column in Table.Columns)
+            foreach (ColumnDef column in Table.PhysicalColumns)
             {
                 IPropertyInfo prop = Provider.TableManager.GetProperty(obj, column);
                 // Values are read through the table manager's property info, so virtual columns
@@ -134,7 +134,9 @@ namespace EvriNix.DatabaseFramework.Serialization
             {
                 foreach (ColumnDef col in children.Keys)
                 {
-                    object val = Provider.TableManager.GetProperty(obj, col).GetValue(obj, false);
+                    // Children are read as the provider reads them for saving, so a list of plain
+                    // values comes back as virtual rows.
+                    object val = Provider.GetChildObjects(obj, col);
                     // Child collections that are null are skipped, so their keys may be missing.
                     if (val != null)
                     {

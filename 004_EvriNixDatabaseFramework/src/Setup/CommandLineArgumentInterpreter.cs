@@ -215,12 +215,12 @@ namespace EvriNix.DatabaseFramework.Setup
                 // source database.
                 if (copy)
                 {
-                    if (string.IsNullOrEmpty(srcHost))
+                    if (string.IsNullOrEmpty(srcHost) && srcType != SupportedDatabaseTypes.SQLite)
                     {
                         throw new ArgumentException("Source Hostname must be specified!");
                     }
 
-                    if (string.IsNullOrEmpty(srcInstance))
+                    if (string.IsNullOrEmpty(srcInstance) && srcType != SupportedDatabaseTypes.SQLite)
                     {
                         throw new ArgumentException("Source Instance must be specified!");
                     }

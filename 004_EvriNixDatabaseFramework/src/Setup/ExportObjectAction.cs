@@ -66,9 +66,7 @@ namespace EvriNix.DatabaseFramework.Setup
                         System.Xml.Linq.XElement root = exporter.Serialize(obj, false, true) as System.Xml.Linq.XElement;
                         if (root != null)
                         {
-                            // OpenOrCreate does not cut the file short, so a shorter export over a
-                            // longer old file leaves its tail.
-                            using (FileStream fs = File.Open(OutputFilename, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read))
+                            using (FileStream fs = File.Open(OutputFilename, FileMode.Create, FileAccess.Write, FileShare.Read))
                             {
                                 // No XML declaration is written, and the output is indented.
                                 XmlWriterSettings xws = new XmlWriterSettings() { OmitXmlDeclaration = true, Indent = true };
