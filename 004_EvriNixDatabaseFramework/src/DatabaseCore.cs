@@ -2524,6 +2524,8 @@ namespace EvriNix.DatabaseFramework
                                 }
                             }
                         }
+                        // The rows read above are cached but rewritten by these statements.
+                        referenceProvider.ClearCache();
                     }
                 }
             }

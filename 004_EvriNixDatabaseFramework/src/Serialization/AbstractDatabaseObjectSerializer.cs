@@ -134,9 +134,10 @@ namespace EvriNix.DatabaseFramework.Serialization
             {
                 foreach (ColumnDef col in children.Keys)
                 {
-                    // Children are read as the provider reads them for saving, so a list of plain
-                    // values comes back as virtual rows.
-                    object val = Provider.GetChildObjects(obj, col);
+                    // Collections are read as the provider reads them for saving, so a list of
+                    // plain values comes back as virtual rows.
+                    IPropertyInfo prop = Provider.TableManager.GetProperty(obj, col);
+                    object val = ReflectionHelper.IsCollectionType(prop.PropertyType) ? Provider.GetChildObjects(obj, col) : prop.GetValue(obj, false);
                     // Child collections that are null are skipped, so their keys may be missing.
                     if (val != null)
                     {

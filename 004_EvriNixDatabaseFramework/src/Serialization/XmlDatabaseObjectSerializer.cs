@@ -9,7 +9,7 @@ namespace EvriNix.DatabaseFramework.Serialization
     /// <summary>
     /// Turns a database object into an XElement named after its runtime type, with its values as
     /// attributes and its sub-objects as child elements, using the serializer registered for each
-    /// child's type.
+    /// child's type. Deserialize reads that form back.
     /// </summary>
     public class XmlDatabaseObjectSerializer<T> : AbstractDatabaseObjectSerializer<T>,
                                                   IDatabaseObjectSerializer<T> where T : IDatabaseObject
