@@ -139,12 +139,12 @@ namespace NavSolve.Tests.BaseStations
         }
     }
 
-    [CollectionDefinition("RinexDatabase")]
+    [CollectionDefinition("DatabaseFrameworkConfigurator")]
     public class RinexDatabaseCollection : ICollectionFixture<BaseStationServersFixture>
     {
     }
 
-    [Collection("RinexDatabase")]
+    [Collection("DatabaseFrameworkConfigurator")]
     public class DownloadTests
     {
         private readonly BaseStationServersFixture _f;
