@@ -1,5 +1,6 @@
 using EvriNix.NavSolve.Common.Interface;
 using System;
+using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace NAVsolveNetCore
@@ -17,6 +18,7 @@ namespace NAVsolveNetCore
         private int _ReturnCode;
         private Thread _MainThread;
         private readonly object _ReturnCodeLock = new object();
+        private readonly PosixSignalRegistration _TerminateRegistration;
         #endregion Private Fields
         #region Protected Properties
 
@@ -65,6 +67,13 @@ namespace NAVsolveNetCore
             AppDomain.CurrentDomain.ProcessExit += ProcessKillRequest;
             AppDomain.CurrentDomain.UnhandledException += HandleException;
             Console.CancelKeyPress += CancelKeyPressed;
+            // The runtime no longer raises ProcessExit for SIGTERM, so the kill request is hooked up
+            // here; cancelling the default action lets Run return the worker's result.
+            _TerminateRegistration = PosixSignalRegistration.Create(PosixSignal.SIGTERM, context =>
+            {
+                ProcessKillRequest(this, EventArgs.Empty);
+                context.Cancel = true;
+            });
         }
         #endregion Public Constructors
         #region Protected Methods
@@ -82,6 +91,8 @@ namespace NAVsolveNetCore
             // Blocks the handler until the worker finishes, so cancellation must be honoured by
             // RunInternal or the process hangs here.
             _MainThread.Join();
+            // Let Run return the worker's result instead of the runtime ending the process.
+            args.Cancel = true;
         }
 
         /// <summary>

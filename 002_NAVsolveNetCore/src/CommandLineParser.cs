@@ -1,4 +1,4 @@
-using EvriNix.Blended.NetCore.Enum;
+using EvriNix.Blended.NetCore.Enums;
 using EvriNix.Blended.NetCore.DataModel;
 using EvriNix.NavSolve.Common.DataModel;
 using EvriNix.NavSolve.Common.Enums;

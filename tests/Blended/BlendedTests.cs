@@ -87,11 +87,11 @@ namespace NavSolve.Tests.Blended
             File.WriteAllText(Path.Combine(work, "BaseStations", "base1.25o"), "rinex");
             var settings = new BlendedSettingsModel(type, true, option, userCfg) { EnableGxIx = gxix };
             using var bp = Create(BlendedMode.BLENDED_MODE_OFFLINE, settings);
-            bp.InputRDFileNameUnique = "run_1";
+            bp.InputRDFileNameUnique = "run.rd_1";
 
             Assert.True(bp.Run(CancellationToken.None), bp.Error);
             Assert.True(bp.CheckOutputFiles(out string error), error);
-            Assert.Equal(kinds.Split(',').Select(k => Path.Combine(work, "run_1", k + ".ncom")), bp.OutputFiles);
+            Assert.Equal(kinds.Split(',').Select(k => Path.Combine(work, "run_rd_1", k + ".ncom")), bp.OutputFiles);
             Assert.All(bp.OutputFiles, f => Assert.Equal(Records, File.ReadAllLines(f)));
             Assert.Contains(log, m => m == "blended : base station file: " + Path.Combine(work, "BaseStations", "base1.25o"));
 
@@ -138,7 +138,7 @@ namespace NavSolve.Tests.Blended
 
         [Theory]
         [InlineData(BlendedProcessEnum.Simulated, "", "fwd")]
-        [InlineData(BlendedProcessEnum.Combined, "run_2", "comb")]
+        [InlineData(BlendedProcessEnum.Combined, "run.rd_2", "comb")]
         [InlineData(BlendedProcessEnum.SimulatednCombined, "", "fwd,comb")]
         [InlineData(BlendedProcessEnum.None, "", "")]
         public void ExpectedOutputsFollowProcessTypeAndUniqueName(BlendedProcessEnum type, string unique, string kinds)
@@ -146,7 +146,7 @@ namespace NavSolve.Tests.Blended
             var settings = new BlendedSettingsModel(type, false, CfgFileOption.RawData, null);
             using var bp = BlendedProcessFactory.Create(BlendedMode.BLENDED_MODE_OFFLINE, Engine, rdFile, settings);
             bp.InputRDFileNameUnique = unique;
-            string prefix = unique == "" ? "run" : unique;
+            string prefix = unique == "" ? "run_rd" : unique.Replace('.', '_');
             var expected = kinds.Split(',', StringSplitOptions.RemoveEmptyEntries);
 
             Assert.Equal(expected.Select(k => Path.Combine("out", prefix + "_" + k + ".csv")), bp.GetExpectedOutputFiles("out", ".csv", "_"));

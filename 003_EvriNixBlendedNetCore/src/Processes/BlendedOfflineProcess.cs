@@ -6,7 +6,8 @@ namespace EvriNix.Blended.NetCore.Processes
     /// <summary>
     /// The main processing run. The tool writes its NCOM files ("fwd.ncom" for the forwards run,
     /// "comb.ncom" for the combined run) into the subfolder of the working folder named after the
-    /// input: InputRDFileNameUnique when set, else FileSpec.
+    /// input (InputRDFileNameUnique when set, else the RD's file name) with its dots made
+    /// underscores, so that the subfolder never takes the name of the RD copy beside it.
     /// </summary>
     internal class BlendedOfflineProcess : AbstractBlendedProcess
     {
@@ -18,7 +19,7 @@ namespace EvriNix.Blended.NetCore.Processes
         /// </summary>
         private string ConfigFile { get; set; } = string.Empty;
 
-        private string Prefix => string.IsNullOrEmpty(InputRDFileNameUnique) ? FileSpec : InputRDFileNameUnique;
+        private string Prefix => (string.IsNullOrEmpty(InputRDFileNameUnique) ? Path.GetFileName(InputRDFile) : InputRDFileNameUnique).Replace('.', '_');
 
         private bool Forwards => Settings.ProcessType == BlendedProcessEnum.Simulated || Settings.ProcessType == BlendedProcessEnum.SimulatednCombined;
 

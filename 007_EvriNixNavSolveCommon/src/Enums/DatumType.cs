@@ -1,4 +1,4 @@
-using EnumUtils;
+using static EvriNix.Blended.NetCore.Utils.EnumUtils;
 
 namespace EvriNix.NavSolve.Common.Enums;
 

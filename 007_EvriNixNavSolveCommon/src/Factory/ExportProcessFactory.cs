@@ -9,7 +9,7 @@ namespace EvriNix.NavSolve.Common.Factory
     {
         public static IExportProcess Create(ILog logger, ExportSettingsModel model)
         {
-            if (model.OutputFormat == ExportFileFormat.NCom)
+            if (model.OutputFormat == ExportFileFormat.NCOM)
             {
                 // NCOM output with no output folder would only go to a temporary location that
                 // gets deleted, so nothing is exported.

@@ -311,7 +311,7 @@ namespace EvriNix.NavSolve.Common.Processes
                 case EvriNix.Blended.NetCore.Enums.LogLevel.Info:
                     Logger.Info(message);
                     break;
-                case EvriNix.Blended.NetCore.Enums.LogLevel.Warning:
+                case EvriNix.Blended.NetCore.Enums.LogLevel.Warn:
                     Logger.Warn(message);
                     break;
                 case EvriNix.Blended.NetCore.Enums.LogLevel.Error:

@@ -44,7 +44,7 @@ namespace EvriNix.NavSolve.Common.Utils
                     Logger.Info("{0}", message);
                     break;
 
-                case LogLevel.Warning:
+                case LogLevel.Warn:
                     Logger.Warn("{0}", message);
                     break;
 

@@ -57,7 +57,7 @@ namespace EvriNix.NavSolve.Common.Utils
         #region File Stream Handling
 
         private FileStream _FileStream;
-        private StreamWriter _Writer;
+        private TextWriter _Writer;
         private bool disposedValue;
 
         /// <summary>
@@ -89,6 +89,16 @@ namespace EvriNix.NavSolve.Common.Utils
             _Writer.WriteLine(heading);
         }
 
+        /// <summary>
+        /// Initializes a new instance of the <see cref="FileLog" /> class that writes to an open
+        /// writer, such as the console, with no session heading.
+        /// </summary>
+        /// <param name="writer">The writer to write log messages to.</param>
+        protected FileLog(TextWriter writer)
+        {
+            _Writer = writer;
+        }
+
         #endregion File Stream Handling
 
         /// <summary>
@@ -101,8 +111,8 @@ namespace EvriNix.NavSolve.Common.Utils
         {
             // Levels are 1-based (1 Debug to 5 Fatal), so the text is found at index level-1.
             // Messages below LogLevel or above 5 are dropped: a LogLevel of 1 or less passes
-            // everything, and 6 passes nothing. After Dispose the null streams also block writing.
-            if (level >= LogLevel && level <= LogLevelStrings.Length && _FileStream != null && _Writer != null)
+            // everything, and 6 passes nothing. After Dispose the null writer also blocks writing.
+            if (level >= LogLevel && level <= LogLevelStrings.Length && _Writer != null)
             {
                 // The line is always run through string.Format, even with no parameters. Literal
                 // braces in it must be escaped or a FormatException is thrown.
