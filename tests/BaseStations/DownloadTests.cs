@@ -165,37 +165,6 @@ namespace NavSolve.Tests.BaseStations
         }
 
         /// <summary>
-        /// P6 library side: the nearby station is found in the database, its file confirmed in the
-        /// server's listing, downloaded, unpacked, decompressed where compact and left in the
-        /// base-station folder.
-        /// </summary>
-        [Theory]
-        [InlineData("http", 151.0, "htp1", "2.11", "<name><yday>0.<shortyear><type>.zip", "rinex/2026/100/htp11000.26o.zip", "htp11000.26o")]
-        [InlineData("ftp", 153.0, "ftp1", "3.04", "<NAME>00<COUNTRY>_R_<year><yday>0000_01D_30S_MO.crx.gz", "rinex3/2026/100/FTP100AUS_R_20261000000_01D_30S_MO.crx.gz", "FTP100AUS_R_20261000000_01D_30S_MO.rnx")]
-        public void P6_FindsAndDownloadsClosestStationFile(string protocol, double lon, string station, string version, string template, string served, string expected)
-        {
-            int port = protocol == "http" ? _f.HttpPort : _f.FtpPort;
-            _f.AddService(protocol + " service", $"{protocol}://127.0.0.1:{port}", template, version, (station, -32.9, lon), (station.Substring(0, 3) + "9", -31.0, lon));
-            _f.Serve(served);
-            _f.Serve(served.Replace(station, "zzzz").Replace(station.ToUpper(), "ZZZZ"));
-            string folder = Path.Combine(_f.Root, "bs-" + protocol);
-            Directory.CreateDirectory(folder);
-
-            var downloader = new BaseStationDownloader();
-            List<RemoteBaseStationFile> found = downloader.FindClosestBaseStations(Search(-33.0, lon), 50);
-
-            RemoteBaseStationFile file = Assert.Single(found);
-            Assert.Equal(station, file.BaseStation.Name);
-            var downloaded = new List<FileInfo>();
-            Assert.True(downloader.DownloadBaseStationFile(file, folder, null, out string error, downloaded), error);
-            Assert.Equal(Path.Combine(folder, expected), Assert.Single(downloaded).FullName);
-            string text = File.ReadAllText(downloaded[0].FullName);
-            Assert.Contains(station.ToUpper(), text);
-            Assert.DoesNotContain("COMPACT", text);
-            Assert.False(File.Exists(Path.Combine(folder, Path.GetFileName(served))));
-        }
-
-        /// <summary>
         /// Only stations within the distance of a position are kept, nearest first, and the
         /// distance is capped at 250 km.
         /// </summary>

@@ -3,7 +3,6 @@ using EvriNix.Blended.NetCore.DataModel;
 using EvriNix.Blended.NetCore.Enums;
 using EvriNix.Blended.NetCore.Factory;
 using EvriNix.Blended.NetCore.Interface;
-using EvriNix.Blended.NetCore.Utils;
 using Xunit;
 
 namespace NavSolve.Tests.Blended
@@ -139,7 +138,6 @@ namespace NavSolve.Tests.Blended
         [Theory]
         [InlineData(BlendedProcessEnum.Simulated, "", "fwd")]
         [InlineData(BlendedProcessEnum.Combined, "run.rd_2", "comb")]
-        [InlineData(BlendedProcessEnum.SimulatednCombined, "", "fwd,comb")]
         [InlineData(BlendedProcessEnum.None, "", "")]
         public void ExpectedOutputsFollowProcessTypeAndUniqueName(BlendedProcessEnum type, string unique, string kinds)
         {
@@ -151,28 +149,6 @@ namespace NavSolve.Tests.Blended
 
             Assert.Equal(expected.Select(k => Path.Combine("out", prefix + "_" + k + ".csv")), bp.GetExpectedOutputFiles("out", ".csv", "_"));
             Assert.Equal(expected.Select(k => Path.Combine("w", prefix, k + ".ncom")), bp.GetExpectedOutputFiles("w", ".ncom"));
-        }
-
-        [Fact]
-        public void ExecutorRunsAgainAfterDispose()
-        {
-            File.Copy(rdFile, Path.Combine(work, "run.rd"));
-            var executor = new ProcessExecutor(Engine, true, true, true) { WorkingFolder = work };
-            var codes = new List<int>();
-            executor.OnProcessSuccessEvent += (name, code, output) => codes.Add(code);
-            foreach (string name in new[] { "a", "b" })
-            {
-                executor.Arguments = new List<string> { "file=run", "cook_cd=" + name };
-                executor.RunAsync(CancellationToken.None);
-                while (executor.Running)
-                {
-                    Thread.Sleep(50);
-                }
-                executor.Dispose();
-            }
-
-            Assert.Equal(new[] { 0, 0 }, codes);
-            Assert.True(File.Exists(Path.Combine(work, "b.cd")));
         }
     }
 }

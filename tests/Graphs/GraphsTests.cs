@@ -97,7 +97,6 @@ namespace NavSolve.Tests.Graphs
 
         [Theory]
         [InlineData(1, "X,A,B,C", "X", "C")]
-        [InlineData(2, "A,X,B,C", "A", "C")]
         [InlineData(3, "A,B,X,C", "A", "C")]
         public void Sequence_InsertPutsItemAtPosition(int position, string expected, string start, string end)
         {

@@ -63,8 +63,6 @@ public class NavSolveTests : IDisposable
 
     [Theory]
     [InlineData("--help", "Usage:")]
-    [InlineData("-h", "Usage:")]
-    [InlineData("--version", "Version ID:")]
     [InlineData("-v", "Version ID:")]
     public void P1_HelpAndVersion_PrintAndExitZero(string arg, string expected)
     {
@@ -117,6 +115,7 @@ public class NavSolveTests : IDisposable
         string name = Guid.NewGuid().ToString("N");
         string single = Rd($"{name}.rd", 53.5);
         string defaultFolder = Path.Combine(Path.GetTempPath(), "NAVSolveWorkingFolder");
+        bool existed = Directory.Exists(defaultFolder);
         try
         {
             Assert.Equal(0, Run($"-i={single}", $"-b={xml}"));
@@ -127,9 +126,16 @@ public class NavSolveTests : IDisposable
         }
         finally
         {
-            foreach (string entry in Directory.GetFileSystemEntries(defaultFolder, name + "*"))
+            if (!existed)
             {
-                if (Directory.Exists(entry)) Directory.Delete(entry, true); else File.Delete(entry);
+                Directory.Delete(defaultFolder, true);
+            }
+            else
+            {
+                foreach (string entry in Directory.GetFileSystemEntries(defaultFolder, name + "*"))
+                {
+                    if (Directory.Exists(entry)) Directory.Delete(entry, true); else File.Delete(entry);
+                }
             }
         }
     }

@@ -17,12 +17,12 @@ namespace EvriNix.Blended.NetCore.Utils
         public event ProcessExitEvent OnProcessCrashEvent;
         public event LogEvent OnLogEvent;
 
-        public string ProcessPath { get; }
         public string ProcessName { get; }
         public string WorkingFolder { get; set; }
         public IEnumerable<string> Arguments { get; set; }
         public bool Running => running;
 
+        private readonly string processPath;
         private readonly bool redirectStandardOutput;
         private readonly bool redirectStandardError;
         private readonly bool createNoWindow;
@@ -31,7 +31,7 @@ namespace EvriNix.Blended.NetCore.Utils
 
         public ProcessExecutor(string path, bool redirectStandardOutput, bool redirectStandardError, bool createNoWindow)
         {
-            ProcessPath = path;
+            processPath = path;
             ProcessName = Path.GetFileNameWithoutExtension(path);
             this.redirectStandardOutput = redirectStandardOutput;
             this.redirectStandardError = redirectStandardError;
@@ -55,15 +55,15 @@ namespace EvriNix.Blended.NetCore.Utils
             StringBuilder output = new StringBuilder();
             try
             {
-                ProcessStartInfo info = new ProcessStartInfo(ProcessPath)
+                ProcessStartInfo info = new ProcessStartInfo(processPath)
                 {
-                    WorkingDirectory = WorkingFolder ?? string.Empty,
+                    WorkingDirectory = WorkingFolder,
                     UseShellExecute = false,
                     RedirectStandardOutput = redirectStandardOutput,
                     RedirectStandardError = redirectStandardError,
                     CreateNoWindow = createNoWindow
                 };
-                foreach (string argument in Arguments ?? Enumerable.Empty<string>())
+                foreach (string argument in Arguments)
                 {
                     info.ArgumentList.Add(argument);
                 }
@@ -71,7 +71,7 @@ namespace EvriNix.Blended.NetCore.Utils
                 process = new Process { StartInfo = info };
                 process.OutputDataReceived += (s, e) => OnLine(e.Data, output, OnProcessStdOutEvent);
                 process.ErrorDataReceived += (s, e) => OnLine(e.Data, output, OnProcessStdErrEvent);
-                OnLogEvent?.Invoke(ProcessName, LogLevel.Debug, string.Format("Starting {0} {1}", ProcessPath, string.Join(" ", info.ArgumentList)));
+                OnLogEvent?.Invoke(ProcessName, LogLevel.Debug, string.Format("Starting {0} {1}", processPath, string.Join(" ", info.ArgumentList)));
                 process.Start();
                 if (redirectStandardOutput)
                 {
@@ -99,7 +99,7 @@ namespace EvriNix.Blended.NetCore.Utils
             }
             catch (Exception e)
             {
-                OnLogEvent?.Invoke(ProcessName, LogLevel.Error, string.Format("Error running {0}: {1}", ProcessPath, e.Message));
+                OnLogEvent?.Invoke(ProcessName, LogLevel.Error, string.Format("Error running {0}: {1}", processPath, e.Message));
                 OnProcessCrashEvent?.Invoke(ProcessName, -1, e.Message);
             }
             finally
@@ -130,7 +130,7 @@ namespace EvriNix.Blended.NetCore.Utils
             }
             catch (Exception e)
             {
-                OnLogEvent?.Invoke(ProcessName, LogLevel.Warn, string.Format("Could not stop {0}: {1}", ProcessPath, e.Message));
+                OnLogEvent?.Invoke(ProcessName, LogLevel.Warn, string.Format("Could not stop {0}: {1}", processPath, e.Message));
             }
         }
 

@@ -2,7 +2,6 @@ using System.Xml;
 using System.Xml.Linq;
 using System.Collections.Generic;
 using System.Collections;
-using System.Linq;
 
 namespace EvriNix.DatabaseFramework.Serialization
 {
