@@ -269,8 +269,8 @@ namespace EvriNix.DatabaseFramework
 
 
         /// <summary>
-        /// Returns the greater of the highest cached key and minId, without adding one. With keys
-        /// {3, 7} and minId 1000 this gives 1000; with keys {1200} it gives 1200.
+        /// Returns the next free key: the greater of the highest cached key + 1 and minId. With keys
+        /// {3, 7} and minId 1000 this gives 1000; with keys {1200} it gives 1201.
         /// </summary>
         protected override int GetNextId(int minId)
         {
@@ -286,7 +286,7 @@ namespace EvriNix.DatabaseFramework
                     }
                 }
 
-                return Math.Max(max, minId);
+                return Math.Max(max + 1, minId);
             }
             else
             {

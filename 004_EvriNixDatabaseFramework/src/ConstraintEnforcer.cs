@@ -22,7 +22,7 @@ namespace EvriNix.DatabaseFramework
                     var provider = database.GetObjectProvider(obj.ExtendedTypeInfo);
                     if (provider != null)
                     {
-                        foreach (ColumnDef column in provider.Table.Columns)
+                        foreach (ColumnDef column in provider.Table.PhysicalColumns)
                         {
                             // Values are read only for non-nullable columns, or when type checks
                             // apply to numeric or string columns.

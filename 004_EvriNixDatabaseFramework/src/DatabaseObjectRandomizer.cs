@@ -327,9 +327,7 @@ namespace EvriNix.DatabaseFramework
 
         private decimal GetRandomDecimal(decimal min, decimal max, int fractionals = 0)
         {
-            // Scales by (max−min)/max rather than by the width of the range; a max of 0 causes a
-            // division by zero.
-            var ratio = (max - min) / max;
+            var ratio = max - min;
             return Math.Round((min + new decimal(Database.Randomizer.NextDouble()) * ratio), fractionals);
         }
 

@@ -56,7 +56,7 @@ namespace EvriNix.DatabaseFramework
         [XmlIgnore] private object _PrimaryKeyColumnIndexesLock = new object();
 
         // The following can be used with de/serializing using an xml format
-        public List<ColumnDef> ColumnList             { get => Columns.ToList(); set => Columns = value; }
+        public List<ColumnDef> ColumnList             { get => (List<ColumnDef>)Columns; set => Columns = value; }
         public List<ForeignKeyColumn> ForeignKeyColumns { get; set; }
         public List<UniqueKey> Keys               { get; set; }
 

@@ -45,6 +45,9 @@ namespace NavSolve.Tests.DatabaseFramework
         public double Amount { get; set; }
 
         [SchemaColumn]
+        public int Quantity { get; set; }
+
+        [SchemaColumn]
         [SchemaContainingParent]
         public SpxCustomer Customer { get; set; }
     }
@@ -156,6 +159,7 @@ namespace NavSolve.Tests.DatabaseFramework
             (memo.Id, memo.Text) = (7, "in memory");
             Assert.True(db.Memos.Insert(memo));
             Assert.Same(memo, db.Memos.Get(7));
+            Assert.Equal(8, db.Memos.GetNextId());
             Assert.Equal(1, db.Memos.GetCountAll());
             Assert.True(db.Memos.Delete(memo));
             Assert.Equal(0, db.Memos.GetCountAll());
@@ -178,6 +182,9 @@ namespace NavSolve.Tests.DatabaseFramework
             Assert.False(ConstraintEnforcer.ValidateForeignKeyConstraints(db, new[] { ann }, CrudOperation.Delete, true));
             Assert.True(ConstraintEnforcer.ValidateForeignKeyConstraints(db, new[] { order }, CrudOperation.Delete, true));
             Assert.True(ConstraintEnforcer.ValidateRecursion(db, new[] { ann }));
+            Assert.True(ConstraintEnforcer.ValidateColumnConstraints(db, new[] { ann }, true));
+            ann.Name = new string('x', 31);
+            Assert.False(ConstraintEnforcer.ValidateColumnConstraints(db, new[] { ann }, true));
         }
 
         [Fact]
@@ -196,6 +203,9 @@ namespace NavSolve.Tests.DatabaseFramework
             Assert.Equal(customers.Sum(c => c.Orders?.Count ?? 0), db.Orders.GetCountAll());
             SpxCustomer picked = db.Customers.GetRandom();
             Assert.Contains(picked.Id, customers.Select(o => o.Id));
+            // random ints spread over the column's range
+            var quantities = db.GetObjectRandomizer(new DbTypeInfo(typeof(SpxOrder))).CreatePerformanceTestCases(20).Cast<SpxOrder>().Select(o => o.Quantity).ToList();
+            Assert.InRange(quantities.Max() - (long)quantities.Min(), 1_000_000, long.MaxValue);
         }
 
         [Fact]
@@ -213,11 +223,15 @@ namespace NavSolve.Tests.DatabaseFramework
             Assert.Equal(new[] { 1.5, 20.25 }, back.Orders.Select(o => o.Amount).OrderBy(a => a));
             Assert.All(back.Orders, o => Assert.Same(back, o.Customer));
             Assert.Equal(new[] { "gold", "north" }, back.Tags.OrderBy(t => t));
+            // as ExportObjectAction writes it: ids cleared, the orders still name the old customer id
+            var exported = (SpxCustomer)serializer.Deserialize(serializer.Serialize(ann, false, true).ToString());
+            Assert.All(exported.Orders, o => Assert.Same(exported, o.Customer));
 
             string file = Path.Combine(_dir, "schema.xml");
             new XmlSchemaSerializer().Serialize(db.SchemaInfo(), file);
             Schema schema = new XmlSchemaSerializer().Deserialize(file);
-            Assert.Equal(db.SchemaInfo().Tables.Select(t => t.Name), schema.Tables.Select(t => t.Name));
+            Assert.Equal(db.SchemaInfo().Tables.Select(t => t.Name + ":" + string.Join(",", t.Columns.Select(c => c.Name))),
+                schema.Tables.Select(t => t.Name + ":" + string.Join(",", t.Columns.Select(c => c.Name))));
         }
 
         [Fact]

@@ -195,9 +195,9 @@ namespace EvriNix.DatabaseFramework.Serialization
             if (idAttribute != null)
             {
                 int parentId = int.Parse(idAttribute.Value);
-                // A containing parent is the enclosing object, even when ids were cleared.
+                // A containing parent is the enclosing object, whatever id the attribute holds.
                 IDatabaseObject parent = (column.IsContainingParent || parentId != 0)
-                    ? Provider.GetSuitableParent(parentList, parentType, parentId) : null;
+                    ? Provider.GetSuitableParent(parentList, parentType, column.IsContainingParent ? 0 : parentId) : null;
                 if (parent == null && parentId != 0)
                 {
                     parent = Database.GetObjectProvider(parentType).Get(parentId);
