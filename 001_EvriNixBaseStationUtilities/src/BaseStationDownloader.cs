@@ -692,9 +692,9 @@ namespace EvriNix.BaseStationUtilities
                             }
                             else
                             {
-                                // A failed Hatanaka conversion does not clear success, so the
-                                // method can still return true with that file left out of the
-                                // list.
+                                // A failed Hatanaka conversion leaves the file out of the list and
+                                // makes the whole download report failure.
+                                success = false;
                                 if (!string.IsNullOrEmpty(conversion_error))
                                 {
                                     error_message = $"Error converting base station file: {conversion_error}";
@@ -728,8 +728,7 @@ namespace EvriNix.BaseStationUtilities
                 success = false;
             }
 
-            // Errors are logged at level 4 even when the method still returns true, since an error
-            // message does not always clear success.
+            // Errors are logged at level 4.
             if (!(string.IsNullOrEmpty(error_message)))
             {
                 log_event?.Invoke(this, new LogEventArgs(4, "Error downloading base station " + file_to_download.BaseStation.Name + ": " + error_message));

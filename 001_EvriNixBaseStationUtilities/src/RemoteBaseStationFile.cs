@@ -55,10 +55,9 @@ namespace EvriNix.BaseStationUtilities
         {
             if (string.IsNullOrEmpty(overrideDirectory))
             {
-                // Here a missing version always selects the RINEX 2 path, unlike PathToFile, which
-                // checks the template.
+                // As in PathToFile, without a stated version the template decides.
                 return PathFormatter.ReplaceStrings(
-                    (string.IsNullOrEmpty(BaseStation.RinexVersion) || BaseStation.RinexVersion == "2.11") ?
+                    (string.IsNullOrEmpty(BaseStation.RinexVersion) ? BaseStation.Filename == BaseStation.Service.FilenameTemplateShort : BaseStation.RinexVersion == "2.11") ?
                         BaseStation.ReplacementPath :
                         BaseStation.ReplacementPathRinex3,
                     BaseStation.Name, Year, DayOfYear, HourOfDay, BaseStation.Country);

@@ -210,5 +210,32 @@ namespace NavSolve.Tests.BaseStations
 
             Assert.Equal(new[] { "data/" + names[0], "data/" + names[1] }, items.Select(i => i.FullFilename));
         }
+
+        /// <summary>A stem that matches inside the root, which then goes on, is joined on like any other.</summary>
+        [Fact]
+        public void MergePaths_StemMatchedInsideRootIsJoined()
+        {
+            Assert.Equal("data/2026/100/2026", BaseStreamFileListProcessor.MergePaths("data/2026/100/", "2026"));
+        }
+
+        /// <summary>A compact file that fails decompression fails the download with its reason, and is not listed.</summary>
+        [Fact]
+        public void DownloadBaseStationFile_FailsWhenDecompressionFails()
+        {
+            RinexService service = _f.AddService("broken", $"http://127.0.0.1:{_f.HttpPort}", "<name><yday>0.<shortyear>d.gz", "2.11", ("brkn", -30.0, 100.0));
+            string file = Path.Combine(_f.ServerRoot, "rinex", "2026", "100", "brkn1000.26d.gz");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            using (var gz = new GZipStream(File.Create(file), CompressionLevel.Optimal))
+                gz.Write(Encoding.ASCII.GetBytes("1.0                 COMPACT RINEX FORMAT                    CRINEX VERS   / TYPE\n" +
+                    "RNX2CRX ver.4.0.7                       10-Apr-26 00:00     CRINEX PROG / DATE\n" +
+                    "     1    C1                                                # / TYPES OF OBSERV\n" +
+                    "                                                            END OF HEADER\n&26  4 10  0  0  0.0000000  0  1G01\n\n100\n"));
+            var files = new List<FileInfo>();
+
+            Assert.False(new BaseStationDownloader().DownloadBaseStationFile(new RemoteBaseStationFile(service.BaseStations[0], BaseStationServersFixture.Day),
+                Directory.CreateDirectory(Path.Combine(_f.Root, "broken")).FullName, null, out string error, files));
+            Assert.StartsWith("Error converting base station file", error);
+            Assert.Empty(files);
+        }
     }
 }

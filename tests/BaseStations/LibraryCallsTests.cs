@@ -209,15 +209,15 @@ namespace NavSolve.Tests.BaseStations
             Assert.False(Assert.Single(client.Casters).NMEA);
         }
 
-        /// <summary>L3: a known ECEF point gives its WGS84 latitude, longitude (radians) and height as a depth.</summary>
+        /// <summary>L3: a known ECEF point gives its WGS84 latitude, longitude (radians) and height.</summary>
         [Fact]
         public void L3_Ecef2Wgs84_GivesKnownPosition()
         {
-            Assert.Equal(0, CoordinateTranslate.Ecef2Wgs84(3916131.4446, -102547.5109, 5016568.3679, out double lat, out double lon, out double down));
+            Assert.Equal(0, CoordinateTranslate.Ecef2Wgs84(3916131.4446, -102547.5109, 5016568.3679, out double lat, out double lon, out double height));
 
             Assert.Equal(52.2, CoordinateTranslate.Rad2Deg(lat), 9);
             Assert.Equal(CoordinateTranslate.Deg2Rad(-1.5), lon, 9);
-            Assert.Equal(-120.0, down, 3);
+            Assert.Equal(120.0, height, 3);
         }
 
         /// <summary>L4: a template is filled from name, date and country, and the values read back from a formatted name.</summary>
@@ -232,6 +232,12 @@ namespace NavSolve.Tests.BaseStations
             Assert.True(format.Valid);
             Assert.Equal(new Dictionary<string, string> { ["NAME"] = "WTZR", ["COUNTRY"] = "DEU", ["year"] = "2026", ["yday"] = "100", ["time24"] = "0000" },
                 PathFormatDecoder.DecodeFormatted("WTZR00DEU_R_20261000000_01D.crx", format));
+
+            // A token used twice, as in a folder and a file name, is read from its first place.
+            var repeated = new PathFormat("<year>/<name>/<name><yday>0.<shortyear>o");
+            Assert.True(repeated.Valid);
+            Assert.Equal(new Dictionary<string, string> { ["year"] = "2026", ["name"] = "abcd", ["yday"] = "100", ["shortyear"] = "26" },
+                PathFormatDecoder.DecodeFormatted("2026/abcd/abcd1000.26o", repeated));
         }
 
         [Theory]
@@ -278,7 +284,18 @@ namespace NavSolve.Tests.BaseStations
             Assert.Equal(new[] { "berg", "trom" }, services[0].BaseStations.Select(b => b.Name));
             BaseStation berg = services[0].BaseStations[0];
             Assert.Same(services[0], berg.Service);
-            Assert.Equal(("BERG", 60.4, "pub/<year>/<yday>/"), (berg.MarkerName, berg.Latitude, berg.ReplacementPath));
+            Assert.Equal(("BERG", 60.4, "pub/<year>/<yday>/", "NOR"), (berg.MarkerName, berg.Latitude, berg.ReplacementPath, berg.Country));
+        }
+
+        /// <summary>L5: a version 2 file read as version 1 fails its schema check on every read, not only the first.</summary>
+        [Fact]
+        public void L5_V1Database_TooNewFileFailsOnEveryRead()
+        {
+            using var db = new OwnDatabase(Path.Combine(_dir, "v2.db"));
+            Assert.NotNull(RinexDatabase.Instance);
+
+            for (int i = 0; i < 2; i++)
+                Assert.Contains("too new", Assert.Throws<Exception>(() => EvriNix.BaseStationUtilities.Database.V1.RinexDatabase.Instance).Message);
         }
 
         /// <summary>L5: the JSON models written and read back with System.Text.Json, the period as its name.</summary>
@@ -295,6 +312,8 @@ namespace NavSolve.Tests.BaseStations
             Assert.Contains("\"RinexFilePeriod\":\"Hourly\"", json);
             Assert.Equal(json, JsonSerializer.Serialize(back));
             Assert.Equal(("berg", "BERG", "ftp://127.0.0.1", RinexFilePeriod.Hourly, 60.4, Day), (back.Name, back.MarkerName, back.ServerAddress, back.RinexFilePeriod, back.Location.Latitude, back.LastFileDownloaded.DateOfData));
+            // The version 1 record built from it keeps the last downloaded file.
+            Assert.Equal("berg1000.26o", new RinexFile(back).Convert().LastFileDownloaded.FileName);
         }
     }
 }

@@ -32,6 +32,7 @@ public class AutoDownloadTests : IDisposable
     [Theory]
     [InlineData("http", "AutoDownload", 20.0, "e2eh", "2.11", "<name><yday>0.<shortyear><type>.zip", "rinex/2026/100/e2eh1000.26o.zip", "e2eh1000.26o")]
     [InlineData("ftp", "Both", 22.0, "e2ef", "3.04", "<NAME>00<COUNTRY>_R_<year><yday>0000_01D_30S_MO.crx.gz", "rinex3/2026/100/E2EF00AUS_R_20261000000_01D_30S_MO.crx.gz", "E2EF00AUS_R_20261000000_01D_30S_MO.rnx")]
+    [InlineData("ftp", "AutoDownload", 24.0, "e2es", "3.04", "<NAME>00<COUNTRY>_R_<year><yday>0000_01D_30S_MO.crx.gz", "rinex3/2026/100/E2ES00AUS_S_20261000000_01D_30S_MO.crx.gz", "E2ES00AUS_S_20261000000_01D_30S_MO.rnx")]
     public void P6_NearbyStationFileDownloadedForTheEngine(string protocol, string option, double lon, string station, string version, string template, string served, string expected)
     {
         int port = protocol == "http" ? _f.HttpPort : _f.FtpPort;

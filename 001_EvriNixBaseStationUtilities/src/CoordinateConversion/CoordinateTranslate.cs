@@ -69,8 +69,8 @@ namespace EvriNix.BaseStationUtilities.CoordinateConversion
                 eps = Math.Abs( phi_i - lamda_ii );
             } while ((k <= (300)) && (eps > precision));
 
-            // Treats reaching 300 iterations as non-convergence and returns 5 with zero outputs.
-            if (k >= (300))
+            // An iteration that has not converged within its passes returns 5 with zero outputs.
+            if (eps > precision)
             {
                 Lat = (0.0);
                 Lon = (0.0);
@@ -81,9 +81,9 @@ namespace EvriNix.BaseStationUtilities.CoordinateConversion
             Lat = (Math.Atan(phi_i));
             a_ii = (Math.Sin(Lat));
             v = (a / Math.Sqrt((1.0 - eccentricity * eccentricity * a_ii * a_ii)));
-            // Height above the ellipsoid: distance along the normal, q / cos(lat), minus the prime
-            // vertical radius v.
-            De = (-((q / Math.Cos(Lat)) - v));
+            // Height above the ellipsoid along the normal, q cos(lat) + z sin(lat) - a^2 / v with v
+            // the prime vertical radius; unlike q / cos(lat) - v it holds on the axis too.
+            De = ((q * Math.Cos(Lat)) + (z * a_ii) - (a * a / v));
             return (0);
         }
 

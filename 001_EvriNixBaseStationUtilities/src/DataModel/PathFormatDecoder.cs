@@ -60,8 +60,11 @@ namespace EvriNix.BaseStationUtilities.DataModel
                         }
                         else
                         {
-                            // Check that the string is otherwise formatted correctly.
-                            string stripped = PathFormatter.ReplaceStrings(format, decodedItems);
+                            // Check that the string is otherwise formatted correctly. Only the
+                            // tokens before this one's '<' are replaced, so a repeated token is
+                            // found at its own place.
+                            int start = current - currentToken.Length - 1;
+                            string stripped = PathFormatter.ReplaceStrings(format.Substring(0, start), decodedItems) + format.Substring(start);
                             string test = $"<{currentToken}>";
                             int position = stripped.IndexOf(test);
                             if (position >= 0)

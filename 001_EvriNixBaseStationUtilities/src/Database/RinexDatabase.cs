@@ -32,9 +32,8 @@ namespace EvriNix.BaseStationUtilities.Database
 
         private static IRinexDatabase _Instance;
         /// <summary>
-        /// Created lazily and checked on first access. A failed version check throws but leaves
-        /// _Instance set, so later calls return the unchecked instance without error. Not guarded
-        /// for concurrent first access.
+        /// Created lazily and checked on first access. A failed version check throws and leaves
+        /// no instance, so the next call checks again. Not guarded for concurrent first access.
         /// </summary>
         public static IRinexDatabase Instance
         {
@@ -48,6 +47,7 @@ namespace EvriNix.BaseStationUtilities.Database
 
                     if (!_Instance.VersionCheck(out error_messages))
                     {
+                        _Instance = null;
                         throw new Exception(string.Join("\n", error_messages));
                     }
                 }

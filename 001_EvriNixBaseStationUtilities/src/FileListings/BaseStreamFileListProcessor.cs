@@ -62,7 +62,9 @@ namespace EvriNix.BaseStationUtilities.FileListings
             // The 'some/path/to/more' can be truncated with the common path sequence 'path/to' intact.
             while ((rootPosition + stemLength - 1) < root.Length)
             {
-                string testStem = stem.Substring(0, stemLength);
+                // Once the whole stem has matched but root goes on, the shorter testStem no
+                // longer equals testRoot and the search moves on.
+                string testStem = stem.Substring(0, Math.Min(stemLength, stem.Length));
                 string testRoot = root.Substring(rootPosition, stemLength);
 
                 if (testStem == testRoot)
@@ -88,18 +90,20 @@ namespace EvriNix.BaseStationUtilities.FileListings
         }
 
         /// <summary>
-        /// Decodes each 1024-byte chunk as UTF-8 separately, so a multi-byte character split across
-        /// a read boundary decodes wrongly. Reads until the stream returns 0.
+        /// Decodes the 1024-byte chunks as UTF-8 through one decoder, so a multi-byte character
+        /// split across a read boundary is kept whole. Reads until the stream returns 0.
         /// </summary>
         protected string ReadStream()
         {
             byte[] buffer = new byte[1024];
             string html = string.Empty;
+            Decoder decoder = Encoding.UTF8.GetDecoder();
+            char[] chars = new char[Encoding.UTF8.GetMaxCharCount(buffer.Length)];
 
             int readLength = Stream.Read(buffer, 0, buffer.Length);
             while (readLength > 0)
             {
-                html += Encoding.UTF8.GetString(buffer, 0, readLength);
+                html += new string(chars, 0, decoder.GetChars(buffer, 0, readLength, chars, 0));
                 readLength = Stream.Read(buffer, 0, buffer.Length);
             }
 

@@ -157,11 +157,7 @@ namespace EvriNix.BaseStationUtilities.FileManagers
 				}
 				else //If it hasn't been cached, we will retrieve the directory contents from remote server and cache it
 				{
-					remote_listing = RetrieveDirectoryListing(directory_to_fetch, request_time);
-					// Unlike GetDirectory, this caches a null or empty listing too, so later
-					// lookups in this directory keep reading that cached result and do not fetch
-					// again.
-					directoryInfoCache.Add(directory_to_fetch, remote_listing);
+					remote_listing = GetDirectory(directory_to_fetch, request_time);
 				}
 
 				//Check if remote files are returned from the above
@@ -230,7 +226,7 @@ namespace EvriNix.BaseStationUtilities.FileManagers
 						string expected_filename = FileSystem.GetFileName(rbs.PathToFile(FileSystem));
 						// Matching runs in three stages, and each later stage runs only if the
 						// earlier ones found nothing: exact name, then name without extension,
-						// then a listing name with _R_ swapped for _S_.
+						// then that name with _R_ swapped for _S_ in the expected name.
 						RemoteFileInfo listing_entry = remote_directory
                             .Where(fi => fi.Filename == expected_filename)
                             .FirstOrDefault();
@@ -247,7 +243,7 @@ namespace EvriNix.BaseStationUtilities.FileManagers
                         if (listing_entry == null)
                         {
                             listing_entry = remote_directory
-                                .Where(fi => fi.NameOnly.Replace("_R_", "_S_") == expected_filename)
+                                .Where(fi => fi.NameOnly == FileSystem.GetFilenameNoExtension(expected_filename).Replace("_R_", "_S_"))
                                 .FirstOrDefault();
                         }
 

@@ -69,9 +69,8 @@ namespace EvriNix.BaseStationUtilities.FileManagers
 				List<string> remote_direct_listing = null;
 				try
 				{
-					// The fallback name-only listing passes null, so it lists the client's current
-					// directory rather than remote_directory.
-					remote_direct_listing = this._Client.ListDirectory(null); //use filemanager.currentdirectory
+					// The fallback name-only listing of the same directory.
+					remote_direct_listing = this._Client.ListDirectory(remote_directory);
 				}
 				catch (Exception) { }
 

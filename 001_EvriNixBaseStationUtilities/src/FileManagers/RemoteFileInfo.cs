@@ -69,11 +69,11 @@ namespace EvriNix.BaseStationUtilities.FileManagers
             Size = size;
             FileDateTime = DateTime.MinValue;
             Permission = string.Empty;
-            NameOnly = fileSystem.GetFilenameNoExtension(name);
+            NameOnly = fileSystem.GetFilenameNoExtension(Filename);
             // Extension is whatever remains once the name without extension is removed, so
             // "abcd0010.21o.gz" yields the part after that stem. Date and permission are unknown
             // here, so they keep fixed defaults.
-            Extension = name.Replace(NameOnly, string.Empty);
+            Extension = Filename.Replace(NameOnly, string.Empty);
             Valid = true;
         }
     }

@@ -49,6 +49,7 @@ namespace EvriNix.BaseStationUtilities.DataModel.Json
             MarkerName = marker_name;
             Location = location;
             MaintainingCountry = country;
+            Country = country;
             ServerAddress = server_address;
             ReplacementPath = file_location;
             Filename = file_name;
@@ -162,12 +163,12 @@ namespace EvriNix.BaseStationUtilities.DataModel.Json
         /// </summary>
         internal string PathToFile(string year, string day_of_year, int hour_of_day)
         {
-            return PathFormatter.ReplaceStrings(Name, ReplacementPath + Filename, year, day_of_year, hour_of_day, Country);
+            return PathFormatter.ReplaceStrings(ReplacementPath + Filename, Name, year, day_of_year, hour_of_day, Country);
         }
 
         internal string GetFilename(string year, string day_of_year, int hour_of_day)
         {
-            return PathFormatter.ReplaceStrings(Name, Filename, year, day_of_year, hour_of_day, Country);
+            return PathFormatter.ReplaceStrings(Filename, Name, year, day_of_year, hour_of_day, Country);
         }
 
         /// <summary>

@@ -123,6 +123,7 @@ namespace EvriNix.BaseStationUtilities.DataModel.Json
             FileExtension = new_bs_file.FileExtension;
             FtpErrorMessage = new_bs_file.FtpErrorMessage;
 
+            m_file_info = new_bs_file.FileInfo;
             ConvertedFileInfo = new_bs_file.ConvertedFileInfo;
             DownloadAttemped = new_bs_file.DownloadAttemped;
             DownloadSucceeded = new_bs_file.DownloadSucceeded;

@@ -62,8 +62,8 @@ namespace EvriNix.BaseStationUtilities.DataModel.V1
         }
 
         /// <summary>
-        /// Copies every field from the serialisable form except LastFileDownloaded, which stays
-        /// null here even when the source carries one.
+        /// Copies every field from the serialisable form; LastFileDownloaded stays null only when
+        /// the source carries none.
         /// </summary>
         public RinexFile(Json.BaseStationServer file)
         {
@@ -81,6 +81,7 @@ namespace EvriNix.BaseStationUtilities.DataModel.V1
             // Location is wrapped in a new RinexLocation; file.Location must not be null or this
             // line throws.
             Location = new RinexLocation(file.Location);
+            LastFileDownloaded = file.LastFileDownloaded == null ? null : new RinexLocalBaseStationFile(file.LastFileDownloaded);
             Status = file.Status;
             City = file.City;
             Country = file.Country;
@@ -90,9 +91,7 @@ namespace EvriNix.BaseStationUtilities.DataModel.V1
         }
 
         /// <summary>
-        /// Builds the serialisable form. Both Location and LastFileDownloaded must be non-null, so
-        /// a record built from Json.BaseStationServer throws here unless LastFileDownloaded was
-        /// assigned in between.
+        /// Builds the serialisable form. Both Location and LastFileDownloaded must be non-null.
         /// </summary>
         public Json.BaseStationServer Convert()
         {

@@ -55,8 +55,8 @@ namespace EvriNix.BaseStationUtilities.Database.V1
         }
         /// <summary>
         /// Lazily creates the single instance and checks the schema on first access. A failed check
-        /// throws with one error message per line. The failed instance stays in _Instance, so later
-        /// reads return it without checking again.
+        /// throws with one error message per line and leaves no instance, so the next read checks
+        /// again.
         /// </summary>
         public static IRinexDatabase Instance
         {
@@ -67,7 +67,10 @@ namespace EvriNix.BaseStationUtilities.Database.V1
                     _Instance = new RinexDatabase(RinexDatabaseConnection.Instance);
                     List<string> ErrorMessages;
                     if (!_Instance.VersionCheck(out ErrorMessages))
+                    {
+                        _Instance = null;
                         throw new Exception(string.Join("\n", ErrorMessages));
+                    }
                 }
                 return _Instance;
             }
