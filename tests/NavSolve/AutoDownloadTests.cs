@@ -1,4 +1,8 @@
 using EvriNix.BaseStationUtilities;
+using EvriNix.NavSolve.Common.Enums;
+using EvriNix.NavSolve.Common.Interface;
+using EvriNix.NavSolve.Common.Processes;
+using EvriNix.NavSolve.Common.Utils;
 using NavSolve.Tests.BaseStations;
 using Xunit;
 
@@ -58,5 +62,26 @@ public class AutoDownloadTests : IDisposable
         Assert.Contains(station.ToUpper(), rinex);
         Assert.DoesNotContain("COMPACT", rinex);
         Assert.All(used, f => Assert.Contains($"base station file: {Path.Combine(folder, f)}", output));
+    }
+
+    [Fact]
+    public void P6_NoStationNearby_FileFailsWithoutEngineRun()
+    {
+        File.WriteAllLines(Path.Combine(Dir, "in", "a.rd"), new[] { "# test RD", "1400000000000000000;51.500;-1.250;100.5", "1400000000500000000;51.501;-1.250;101.5" });
+        File.WriteAllText(Path.Combine(Dir, "settings.xml"), "<BatchProcessSettingsDM><SelectedBaseStationOption>AutoDownload</SelectedBaseStationOption><MaximumDistance>50</MaximumDistance></BatchProcessSettingsDM>");
+
+        var (code, _) = NavSolveTests.Start(Dir, new[] { $"-i={Path.Combine(Dir, "in")}", $"-b={Path.Combine(Dir, "settings.xml")}", $"-w={Path.Combine(Dir, "work")}" });
+
+        Assert.Equal(4, code);
+        Assert.Contains(",Fail,Not Run,Not Run,Fail,", File.ReadAllLines(Path.Combine(Dir, "work", "Summary.csv"))[1]);
+    }
+
+    [Fact]
+    public void P6_Xcom2GpsCancelled_ReportsUserTerminated()
+    {
+        Type type = typeof(BatchProcess).Assembly.GetType("EvriNix.NavSolve.Common.Processes.XCOMToGPSProcess");
+        var process = (INAVSolveProcess)Activator.CreateInstance(type, new ConsoleLog(5, false), Path.Combine(Dir, "a.xcom"), 60);
+
+        Assert.Equal(ProcessRunResult.UserTerminated, process.Run(new CancellationToken(true)));
     }
 }

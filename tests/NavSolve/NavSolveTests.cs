@@ -162,6 +162,8 @@ public class NavSolveTests : IDisposable
     [InlineData("output exists", 8)]
     [InlineData("summary not writable", 9)]
     [InlineData("measurements file not writable", 5)]
+    [InlineData("engine fails", 4)]
+    [InlineData("base station file missing", 5)]
     public void Execute_ExitCodes(string situation, int expected)
     {
         var args = new List<string> { $"-i={P("in")}", $"-b={Settings("<ExportMeasurements><BPMeasurementItem><Name>Height</Name></BPMeasurementItem></ExportMeasurements>")}", $"-o={P("out")}", $"-w={P("work")}" };
@@ -181,6 +183,12 @@ public class NavSolveTests : IDisposable
             case "measurements file not writable":
                 Directory.CreateDirectory(P("work/measurements.txt"));
                 args.Add("-t=CSV");
+                break;
+            case "engine fails":
+                Rd("in/a.rd", 51.5, 0);
+                break;
+            case "base station file missing":
+                Settings($"<SelectedBaseStationOption>LocalFiles</SelectedBaseStationOption><BaseStationFileList><string>{P("none.23o")}</string></BaseStationFileList>");
                 break;
         }
 
@@ -298,5 +306,20 @@ public class NavSolveTests : IDisposable
         Assert.Single(rows, r => r.Contains(",Success,Success,"));
         Assert.Equal(2, rows.Count(r => r.Contains("Process Terminated")));
         Assert.Equal(2, Directory.GetDirectories(P("work")).Length);
+    }
+
+    [Fact]
+    public void P9_SigtermDuringLastFile_StagesStopAndExit1()
+    {
+        Rd("in/a.rd", 51.5, 200000);
+
+        var (code, _) = Start(Dir, new[] { $"-i={P("in")}", $"-b={Settings()}", $"-o={P("out")}", $"-w={P("work")}" }, process =>
+        {
+            SpinWait.SpinUntil(() => Directory.Exists(P("work")) && Directory.GetDirectories(P("work")).Length >= 1, 30000);
+            Assert.Equal(0, kill(process.Id, 15));
+        });
+
+        Assert.Equal(1, code);
+        Assert.EndsWith(",Not Run,Warning,\"Process Terminated\"", Assert.Single(Rows(P("work/Summary.csv"))));
     }
 }

@@ -246,11 +246,11 @@ public class BatchProcess
 
                         // process the Rinex
                         var resultRinex = ProcessRinex(rdFile, cwf, summary, cancelToken);
-                        if (resultRinex != ProcessRunResult.Fail)
+                        if (resultRinex != ProcessRunResult.Fail && resultRinex != ProcessRunResult.UserTerminated)
                         {
                             // process the RD to Ncom and publish to the contants (for the export run)...
                             var resultBlended = ProcessBlended(rdFile, rdFileCount, pp, out bool someOutputsMissing, summary, cancelToken);
-                            if (resultBlended != ProcessRunResult.Fail)
+                            if (resultBlended != ProcessRunResult.Fail && resultBlended != ProcessRunResult.UserTerminated)
                             {
                                 // This must run after ProcessBlended has published the blended
                                 // outputs into Settings.ExportSettings.InputFiles. The list is
@@ -275,7 +275,12 @@ public class BatchProcess
                                     }
                                 }
 
-                                if (resultExport == ProcessRunResult.Warning)
+                                // Missing export outputs give 4, as missing blended outputs do.
+                                if (someOutputsMissingExport)
+                                {
+                                    exitCode = 4;
+                                }
+                                else if (resultExport == ProcessRunResult.Warning)
                                 {
                                     if (exitCode == 0)
                                     {
@@ -303,12 +308,20 @@ public class BatchProcess
                                         exitCode = 5;
                                     }
                                 }
+                                else if (resultExport == ProcessRunResult.UserTerminated)
+                                {
+                                    exitCode = 1;
+                                }
                             }
                             else
                             {
                                 // Missing blended outputs give 4, which outranks the warning code
-                                // 5 in Execute.
-                                if (someOutputsMissing)
+                                // 5 in Execute. A cancelled run gives 1.
+                                if (resultBlended == ProcessRunResult.UserTerminated)
+                                {
+                                    exitCode = 1;
+                                }
+                                else if (someOutputsMissing)
                                 {
                                     exitCode = 4;
                                 }
@@ -320,16 +333,20 @@ public class BatchProcess
                                     }
                                 }
                             }
-                        }
-                        else
-                        {
-                            if (summary.RinexResult == ProcessRunResult.Warning)
+
+                            if (resultRinex == ProcessRunResult.Warning)
                             {
                                 if (exitCode == 0)
                                 {
                                     exitCode = 5;
                                 }
                             }
+                        }
+                        else
+                        {
+                            // The blended and export stages are skipped, so a failed RINEX stage
+                            // leaves the file's outputs missing and a cancelled one gives 1.
+                            exitCode = resultRinex == ProcessRunResult.UserTerminated ? 1 : 4;
                         }
                     }
                 }
@@ -394,6 +411,7 @@ public class BatchProcess
                 IEnumerable<IRinexProcess> rpv = RinexProcessFactory.Create(this.Logging, Settings.RinexSettings, rdFile);
                 if (rpv != null && rpv.Count() > 0)
                 {
+                    resultRinex = ProcessRunResult.Success;
                     foreach (IRinexProcess rp in rpv)
                     {
                         // Cancellation is checked before each processor so the remaining ones do
@@ -418,6 +436,10 @@ public class BatchProcess
                             if (summary.RinexResult == ProcessRunResult.Warning && resultRinex == ProcessRunResult.Success)
                             {
                                 resultRinex = ProcessRunResult.Warning;
+                            }
+                            else if (summary.RinexResult == ProcessRunResult.Fail)
+                            {
+                                resultRinex = ProcessRunResult.Fail;
                             }
                         }
                     }
@@ -499,6 +521,8 @@ public class BatchProcess
                             {
                                 summary.AppendError($"Blended error: {bp.Error}");
                                 this.Logging.Error("Blended error: {0}", bp.Error);
+                                // A failed run leaves all of this file's outputs missing.
+                                someOutputsMissing = true;
                             }
                             else
                             {
@@ -590,7 +614,7 @@ public class BatchProcess
                     }
                     else
                     {
-                        summary.ExportResult = ProcessRunResult.Fail;
+                        resultExport = ProcessRunResult.Fail;
                         summary.AppendError(exportError);
                         someOutputMissing = true;
                     }

@@ -225,8 +225,8 @@ namespace EvriNix.NavSolve.Common.Processes
 
                 retVal = RunXCOMToGPS(ExpectedOutputFile, cancelToken);
 
-                // Check all the output exists
-                if (!CheckOutputFiles(out string error))
+                // Check all the output exists; a cancelled run keeps UserTerminated
+                if (!CheckOutputFiles(out string error) && retVal != ProcessRunResult.UserTerminated)
                 {
                     Logger.Error("xcom2gps Error: {0}", error);
                     retVal = ProcessRunResult.Fail;

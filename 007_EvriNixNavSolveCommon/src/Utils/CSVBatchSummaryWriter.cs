@@ -69,11 +69,12 @@ namespace EvriNix.NavSolve.Common.Utils
 
         public void Write(BatchResultSummary summary)
         {
-            // Text fields are quoted so that commas inside paths do not split columns. Output
-            // files are joined with ';' to keep them in one column, e.g. {"a.obs","b.nav"} becomes
-            // "a.obs;b.nav". After Dispose the writer is null, so nothing is written.
-            writer?.WriteLine($"\"{summary.RDFile}\",\"{summary.WorkingFolder}\",\"{string.Join(";", summary.OutputFiles)}\"," +
-                $"{ResultToString(summary.RinexResult)},{ResultToString(summary.BlendedResult)},{ResultToString(summary.ExportResult)},{ResultToString(summary.OverallResult)},\"{summary.Error}\"");
+            // Text fields are quoted, with any quote inside doubled, so that commas inside paths
+            // do not split columns. Output files are joined with ';' to keep them in one column,
+            // e.g. {"a.obs","b.nav"} becomes "a.obs;b.nav". After Dispose the writer is null, so
+            // nothing is written.
+            writer?.WriteLine($"\"{summary.RDFile.Replace("\"", "\"\"")}\",\"{summary.WorkingFolder.Replace("\"", "\"\"")}\",\"{string.Join(";", summary.OutputFiles).Replace("\"", "\"\"")}\"," +
+                $"{ResultToString(summary.RinexResult)},{ResultToString(summary.BlendedResult)},{ResultToString(summary.ExportResult)},{ResultToString(summary.OverallResult)},\"{summary.Error.Replace("\"", "\"\"")}\"");
         }
 
         #region IDisposable Support

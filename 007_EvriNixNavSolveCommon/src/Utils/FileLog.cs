@@ -116,7 +116,7 @@ namespace EvriNix.NavSolve.Common.Utils
             {
                 // The line is always run through string.Format, even with no parameters. Literal
                 // braces in it must be escaped or a FormatException is thrown.
-                _Writer.WriteLine("{0}: {1}", LogLevelStrings[level - 1], string.Format(line, parameters));
+                _Writer.WriteLine("{0}{1}", SuppressLevelText ? string.Empty : LogLevelStrings[level - 1] + ": ", string.Format(line, parameters));
                 _WritesSinceLastFlush++;
 
                 // The flush runs only once the count exceeds FlushFrequency. With the default of
