@@ -315,8 +315,8 @@ public class BatchProcess
                             }
                             else
                             {
-                                // Missing blended outputs give 4, which outranks the warning code
-                                // 5 in Execute. A cancelled run gives 1.
+                                // Missing blended outputs give 4, which this file's warning code 5
+                                // does not replace. A cancelled run gives 1.
                                 if (resultBlended == ProcessRunResult.UserTerminated)
                                 {
                                     exitCode = 1;
