@@ -3,6 +3,8 @@ using EvriNix.Blended.NetCore.DataModel;
 using EvriNix.Blended.NetCore.Enums;
 using EvriNix.Blended.NetCore.Factory;
 using EvriNix.Blended.NetCore.Interface;
+using EvriNix.Blended.NetCore.Utils;
+using EvriNix.NavSolve.Common.Enums;
 using Xunit;
 
 namespace NavSolve.Tests.Blended
@@ -101,6 +103,26 @@ namespace NavSolve.Tests.Blended
             Assert.Equal(expected, used);
             Assert.Equal(gxix, File.ReadAllLines(used).TakeLast(4).SequenceEqual(GxIx));
             Assert.Equal(new[] { "-user_opt" }, File.ReadAllLines(userCfg));
+        }
+
+        [Fact]
+        public void B3_RunInFolderOfRdUsesItInPlace()
+        {
+            File.WriteAllLines(Path.Combine(input, "run.gap"), new[] { "gap 0.1 0.2 0.3" });
+            var settings = new BlendedSettingsModel(BlendedProcessEnum.Simulated, false, CfgFileOption.Device, null);
+            using var bp = Create(BlendedMode.BLENDED_MODE_OFFLINE, settings);
+            bp.CurrentWorkingFolder = input;
+
+            Assert.True(bp.Run(CancellationToken.None), bp.Error);
+            Assert.True(bp.CheckOutputFiles(out string error), error);
+            Assert.Equal(Records, File.ReadAllLines(Path.Combine(input, "run_rd", "fwd.ncom")));
+            Assert.Equal(Path.Combine(input, "run.gap"), UsedConfig());
+        }
+
+        [Fact]
+        public void ConvertToStringOfCombinedFlagsGivesTheirNames()
+        {
+            Assert.Equal("FromFolder, Autodownload", EnumUtils.ConvertToString(RinexGetMode.FromFolder | RinexGetMode.Autodownload));
         }
 
         [Theory]

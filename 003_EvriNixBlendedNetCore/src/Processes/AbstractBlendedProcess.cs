@@ -165,14 +165,18 @@ namespace EvriNix.Blended.NetCore.Processes
             string filename = Path.GetFileName(InputRDFile);
             string fullpath = Path.Combine(CurrentWorkingFolder, filename);
             // File.Copy without overwrite throws when the target exists, so any stale copy from an
-            // earlier run is removed first.
-            if (File.Exists(fullpath))
+            // earlier run is removed first. An input already in the working folder is used as it is.
+            bool inPlace = Path.GetFullPath(fullpath) == Path.GetFullPath(InputRDFile);
+            if (File.Exists(fullpath) && !inPlace)
             {
                 File.Delete(fullpath);
             }
             try
             {
-                File.Copy(InputRDFile, fullpath);
+                if (!inPlace)
+                {
+                    File.Copy(InputRDFile, fullpath);
+                }
             }
             catch (Exception ex)
             {

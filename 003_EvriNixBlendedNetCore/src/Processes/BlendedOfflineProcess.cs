@@ -50,7 +50,7 @@ namespace EvriNix.Blended.NetCore.Processes
                     foreach (var extension in ConfigFileExtensions)
                     {
                         string deviceFile = Path.ChangeExtension(InputRDFile, extension);
-                        if (File.Exists(deviceFile))
+                        if (File.Exists(deviceFile) && Path.GetFullPath(deviceFile) != Path.GetFullPath(Path.Combine(CurrentWorkingFolder, Path.GetFileName(deviceFile))))
                         {
                             File.Copy(deviceFile, Path.Combine(CurrentWorkingFolder, Path.GetFileName(deviceFile)), true);
                         }

@@ -62,13 +62,13 @@ namespace EvriNix.Blended.NetCore.Utils
 
         /// <summary>
         /// Returns the XmlEnum name when present, so the text matches what the XML serializer
-        /// writes. GetField returns null for values that match no named member, and fi is used
-        /// without a check.
+        /// writes. Combined flag values, which match no single member, give the enum's
+        /// ToString("G").
         /// </summary>
         public static string ConvertToString(Enum e)
         {
             FieldInfo fi = e.GetType().GetField(e.ToString("G"));
-            if (fi.IsDefined(typeof(XmlEnumAttribute), false))
+            if (fi != null && fi.IsDefined(typeof(XmlEnumAttribute), false))
             {
                 return ((XmlEnumAttribute)fi.GetCustomAttributes(typeof(XmlEnumAttribute), false)[0]).Name;
             }
