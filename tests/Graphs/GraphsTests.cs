@@ -58,6 +58,54 @@ namespace NavSolve.Tests.Graphs
         }
 
         [Fact]
+        public void G1_AllPathsAndCyclesReachEveryVertex()
+        {
+            // A third path into D (E->D); D leads to G and H, and G to H.
+            Graph<string> graph = Diamond();
+            graph.AddVertex("G");
+            graph.AddVertex("H");
+            graph.AddEdge("E", "D");
+            graph.AddEdge("D", "G");
+            graph.AddEdge("D", "H");
+            graph.AddEdge("G", "H");
+            Assert.Equal(new[] { "A,B,D,G,H", "A,B,D,H", "A,C,D,G,H", "A,C,D,H", "E,D,G,H", "E,D,H", "E,F" }, graph.ComputeAllPaths().Select(p => p.ToString()).OrderBy(s => s));
+
+            // A separate cycle X->Y->X that no source leads to.
+            graph.AddVertex("X");
+            graph.AddVertex("Y");
+            graph.AddEdge("X", "Y");
+            graph.AddEdge("Y", "X");
+            Assert.True(graph.IsCyclic);
+        }
+
+        [Fact]
+        public void G1_ValueTypeGraphWithoutJoinOrStart()
+        {
+            // 0 is a vertex like any other, not a join or a start that was left out.
+            var graph = new Graph<int>();
+            graph.AddVertex(1);
+            graph.AddVertex(0);
+            graph.AddVertex(2);
+            graph.AddEdge(1, 0);
+            graph.AddEdge(0, 2);
+
+            Assert.Equal(2, graph.EdgeCount);
+            Assert.Equal(new[] { 1, 0, 2 }, graph.DepthFirstTraversal());
+            Assert.Equal(new[] { 1, 0, 2 }, graph.BreadthFirstTraversal());
+        }
+
+        [Fact]
+        public void G1_SequencesBuiltFromListsJoinAndLoop()
+        {
+            Sequence<string> joined = new SequenceUnique<string>(new[] { "a", "b" }) + new Sequence<string>("c");
+            Assert.Equal(("a,b,c", "a", "c"), (joined.ToString(), joined.Start, joined.End));
+
+            var sequence = new Sequence<string>(new[] { "A", "B" });
+            sequence++;
+            Assert.Equal(("A,B,A", "A", "A"), (sequence.ToString(), sequence.Start, sequence.End));
+        }
+
+        [Fact]
         public void G2_StateMachineMovesAlongTransitions()
         {
             var machine = new StateMachine();

@@ -132,9 +132,8 @@ namespace EvriNix.Graphs
 
                 VertexAdded?.Invoke(this, vertex);
             }
-            // For value types default is never null, so vertexToJoin always passes this check for
-            // them and the join is attempted with the default value.
-            if (vertexToJoin != null)
+            // A default vertexToJoin (null, or e.g. 0 for value types) means no join was asked for.
+            if (EqualityComparer<V>.Default.Equals(vertexToJoin, default) == false)
             {
                 if (edge == null)
                 {
@@ -427,8 +426,8 @@ namespace EvriNix.Graphs
             {
                 List<V> startVertices = new();
 
-                // For value types start is never null, so start is always taken as given.
-                if (start == null)
+                // A default start (null, or e.g. 0 for value types) counts as none given.
+                if (EqualityComparer<V>.Default.Equals(start, default))
                 {
                     // No starting vertex was given to this method,	find source vertics to traverse down that chain
                     startVertices.AddRange(GetSourceVertices());
@@ -492,7 +491,7 @@ namespace EvriNix.Graphs
             {
                 List<V> startVertices = new();
 
-                if (start == null)
+                if (EqualityComparer<V>.Default.Equals(start, default))
                 {
                     // No starting vertex was given to this method,	find source vertics to traverse down that chain
                     startVertices.AddRange(GetSourceVertices());
@@ -553,7 +552,7 @@ namespace EvriNix.Graphs
             if (this.Vertices.Count() > 0)
             {
                 IEnumerable<V> startVertices = GetSourceVertices();
-                // With no source vertex, as in a pure cycle, the first vertex is the only seed.
+                // With no source vertex, as in a pure cycle, the walk starts at the first vertex.
                 if (startVertices == null || startVertices.Count() == 0)
                 {
                     startVertices = startVertices.Union(new List<V>() { this.Vertices[0] });
@@ -576,7 +575,7 @@ namespace EvriNix.Graphs
 
                     // A path stops growing once its end vertex occurs twice, which bounds the walk
                     // on cyclic graphs. Example: A→B→A yields A,B,A and stops.
-                    IEnumerable<Sequence<V>> activeSequences = sequences.Where<Sequence<V>>(seq => seq.End.Equals(current) && seq.CountOf(current) < 2);
+                    IEnumerable<Sequence<V>> activeSequences = sequences.Where<Sequence<V>>(seq => seq.End.Equals(current) && seq.CountOf(current) < 2).ToList();
 
                     // The queue can hold the same vertex many times; revisits with no active path
                     // do nothing.
@@ -611,6 +610,17 @@ namespace EvriNix.Graphs
 
                             // A neighbour is enqueued once per edge, not once per vertex.
                             queue.Enqueue(connectedVertex);
+                        }
+                    }
+
+                    // A vertex that no path has reached, such as one on a cycle that no source
+                    // leads to, seeds a path of its own once the walk so far is done.
+                    if (queue.Count == 0)
+                    {
+                        foreach (V vertex in this.Vertices.Where(v => sequences.Any(seq => seq.Contains(v)) == false).Take(1))
+                        {
+                            queue.Enqueue(vertex);
+                            sequences.Add(new Sequence<V>(vertex));
                         }
                     }
                 }

@@ -43,12 +43,12 @@ namespace EvriNix.Graphs
         /// <summary>
         /// This is the "head node".  Where this sequence starts.
         /// </summary>
-        public V Start { get; private set; }
+        public V Start { get; protected set; }
 
         /// <summary>
         /// This is the "tail node".  Where the sequence ends.
         /// </summary>
-        public V End { get; private set; }
+        public V End { get; protected set; }
 
         /// <summary>
         /// Positions start at 1. On an empty sequence ElementAt(1) throws, so Begin does too.
@@ -72,12 +72,12 @@ namespace EvriNix.Graphs
         /// </summary>
         public Sequence(V item) : this()
         {
-            // Going through Append sets Start and End, which the enumerable constructor does not.
+            // Going through Append sets Start and End.
             Append(item);
         }
 
         /// <summary>
-        /// Start and End stay default here even though positions are filled.
+        /// Start and End are taken from the first and last items, as Append would set them.
         /// </summary>
         public Sequence(IEnumerable<V> items) : this()
         {
@@ -96,6 +96,9 @@ namespace EvriNix.Graphs
 
                 position++;
             }
+
+            Start = Length > 0 ? ElementAt(1) : default;
+            End = Length > 0 ? ElementAt(Length) : default;
         }
 
         /// <summary>

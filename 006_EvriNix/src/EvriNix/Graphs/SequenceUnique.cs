@@ -14,8 +14,8 @@ namespace EvriNix.Graphs
         public SequenceUnique() { }
 
         /// <summary>
-        /// Positions are counted from 1 to match Sequence. Start and End are not set here, unlike
-        /// Append.
+        /// Positions are counted from 1 to match Sequence. Start and End are taken from the first
+        /// and last items, as Append would set them.
         /// </summary>
         public SequenceUnique(IEnumerable<T> items) : this()
         {
@@ -36,6 +36,9 @@ namespace EvriNix.Graphs
 
                 position++;
             }
+
+            Start = Length > 0 ? ElementAt(1) : default;
+            End = Length > 0 ? ElementAt(Length) : default;
         }
 
         #endregion

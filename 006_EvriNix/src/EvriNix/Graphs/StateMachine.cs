@@ -85,7 +85,7 @@ namespace EvriNix.Graphs
             // The first transition in PossibleTransitions order whose CanTransition is true is taken.
             foreach (StateMachineTransition transition in CurrentState.PossibleTransitions)
             {
-                if (transition.CanTransition())
+                if (transition != null && transition.CanTransition())
                 {
                     StateMachineState previous = CurrentState;
                     // Pushed before the state changes because the setter raises notifications, and
@@ -111,7 +111,7 @@ namespace EvriNix.Graphs
                 }
                 foreach (StateMachineTransition transition in this.CurrentState.PossibleTransitions)
                 {
-                    if (transition.CanTransition())
+                    if (transition != null && transition.CanTransition())
                     {
                         return true;
                     }
