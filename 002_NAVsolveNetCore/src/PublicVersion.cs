@@ -10,10 +10,10 @@ namespace NAVsolveNetCore
     {
         #region Private Variables
 
-        private static int Major;
-        private static int Minor;
-        private static int Build;
-        private static int Revision;
+        private static int Major = Assembly.GetExecutingAssembly().GetName().Version.Major;
+        private static int Minor = Assembly.GetExecutingAssembly().GetName().Version.Minor;
+        private static int Build = Assembly.GetExecutingAssembly().GetName().Version.Build;
+        private static int Revision = Assembly.GetExecutingAssembly().GetName().Version.Revision;
         #endregion Private Variables
         #region Public Properties
 
@@ -23,7 +23,7 @@ namespace NAVsolveNetCore
             {
                 System.Version version = null;
                 // Windows reads the assembly version; other platforms build it from the fields
-                // below, which are never assigned here and so stay 0.0.0.
+                // above, which hold that version's parts.
                 if (OSDetect.IsWindows)
                 {
                     version = Assembly.GetExecutingAssembly().GetName().Version;
