@@ -25,7 +25,7 @@ namespace EvriNix.DatabaseFramework
 
         public override int GetHashCode()
         {
-            return Value.GetHashCode();
+            return Value?.GetHashCode() ?? 0;
         }
 
         public object GetRawValue()
@@ -75,7 +75,7 @@ namespace EvriNix.DatabaseFramework
             }
             // Unlike Equals, this operator also requires both operands to have the same concrete
             // type.
-            return exp1.GetType() == exp2.GetType() && AbstractEqualityOperators.AreRawValuesEqual(exp1, exp2);
+            return exp1.GetType() == exp2.GetType() && exp1.Value == exp2.Value;
         }
 
         public static bool operator !=(AbstractInterpretedValue exp1, AbstractInterpretedValue exp2)

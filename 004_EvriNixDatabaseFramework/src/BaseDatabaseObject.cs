@@ -123,7 +123,7 @@ namespace EvriNix.DatabaseFramework
 
                 // Entered for every property when deepCheck is true; otherwise only when neither
                 // value is a list.
-                if (deepCheck || !DatabaseObjectCompare.IsList(value1) || !DatabaseObjectCompare.IsList(value2))
+                if (deepCheck || (!DatabaseObjectCompare.IsList(value1) && !DatabaseObjectCompare.IsList(value2)))
                 {
                     if (!deepCheck && ReflectionHelper.TypeImplements(p.PropertyType, typeof(IDatabaseObject)))
                     {
@@ -149,7 +149,7 @@ namespace EvriNix.DatabaseFramework
 
 
         /// <summary>
-        /// Copies every public property, so read-only properties would make SetValue throw.
+        /// Copies every public property that has a setter.
         /// </summary>
         private void CopyObjects(IDatabaseObject source, IDatabaseObject target)
         {
@@ -163,7 +163,8 @@ namespace EvriNix.DatabaseFramework
             {
                 object srcObj = p.GetValue(source);
 
-                p.SetValue(target, srcObj);
+                if (p.CanWrite)
+                    p.SetValue(target, srcObj);
             }
         }
 

@@ -38,8 +38,7 @@ namespace EvriNix.DatabaseFramework
 
         private DbTypeInfo _ExtendedTypeInfo;
         /// <summary>
-        /// Keeps its own field but the setter writes the base field, so a value set here is not
-        /// returned by this getter, which builds type info from the runtime type.
+        /// Built from the runtime type unless a provider assigned one first.
         /// </summary>
         public override DbTypeInfo ExtendedTypeInfo
         {
@@ -53,7 +52,7 @@ namespace EvriNix.DatabaseFramework
             }
             set
             {
-                base.ExtendedTypeInfo = value;
+                _ExtendedTypeInfo = value;
             }
         }
 

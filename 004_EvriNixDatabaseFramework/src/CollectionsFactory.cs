@@ -142,7 +142,7 @@ namespace EvriNix.DatabaseFramework
             if (listObjects is null)
                 return Activator.CreateInstance(collectionType.MakeGenericType(argType));
             else
-                return Activator.CreateInstance(collectionType.MakeGenericType(argType), listObjects as IEnumerable<object>);
+                return Activator.CreateInstance(collectionType.MakeGenericType(argType), typeof(Enumerable).GetMethod("Cast").MakeGenericMethod(argType).Invoke(null, new object[] { listObjects }));
         }
 
         /// <summary>
@@ -269,8 +269,8 @@ namespace EvriNix.DatabaseFramework
         {
             List<VirtualDatabaseObject> objectList = new List<VirtualDatabaseObject>();
             var type = inputCollection.GetType();
-            // A collection whose type name is "Dictionary`1" yields an empty result.
-            if (type.Name != "Dictionary`1")
+            // A dictionary yields an empty result.
+            if (type.Name != "Dictionary`2")
             {
                 var enumerator = type.GetMethod("GetEnumerator").Invoke(inputCollection, new object[0]) as IEnumerator;
                 while (enumerator.MoveNext())

@@ -62,8 +62,9 @@ namespace EvriNix.DatabaseFramework
                         var objsGrouped = database.GroupObjectsByProvider(listObjects);
                         foreach (var provider in objsGrouped.Keys)
                         {
-                            // The provider's cached indexes are copied once per provider, so
-                            // objects from the same batch are not checked against one another.
+                            // The provider's cached indexes are copied once per provider, and
+                            // each object's unique-key indexes join them, so objects from the
+                            // same batch are checked against one another.
                             List<DatabaseObjectIndex> cachedIndexes = new List<DatabaseObjectIndex>(provider.GetAllCachedIndexes());
                             
                             foreach (var obj in objsGrouped[provider])
@@ -84,6 +85,7 @@ namespace EvriNix.DatabaseFramework
                                             return false;
                                     }
                                 }
+                                cachedIndexes.AddRange(provider.CreateIndexes(obj, true));
                             }
                         }
                         return true;    // all indexes are unique

@@ -5,9 +5,9 @@ namespace EvriNix.DatabaseFramework
   public class DataUpdateEventArgs : EventArgs
   {
     /// <summary>
-    /// The operation is private, so handlers cannot read it through this type.
+    /// The operation that changed the data.
     /// </summary>
-    private CrudOperation Operation { get; }
+    public CrudOperation Operation { get; }
 
     public DataUpdateEventArgs( CrudOperation operation ) : base()
     {

@@ -121,9 +121,8 @@ namespace EvriNix.DatabaseFramework
         }
 
         /// <summary>
-        /// Walks both sequences in step. An exhausted enumerator's Current may throw
-        /// InvalidOperationException, which leaves that side null, so a longer list compares its
-        /// extra item against null and fails.
+        /// Walks both sequences in step. An exhausted side is read as null, so a longer list
+        /// compares its extra item against null and fails.
         /// </summary>
         public static bool ListsEqual(IEnumerable list1, IEnumerable list2)
         {
@@ -145,8 +144,8 @@ namespace EvriNix.DatabaseFramework
                     object obj2 = null;
                     try
                     {
-                        obj1 = enumerator1.Current;
-                        obj2 = enumerator2.Current;
+                        obj1 = movenext1 ? enumerator1.Current : null;
+                        obj2 = movenext2 ? enumerator2.Current : null;
                     }
                     catch (InvalidOperationException)
                     {

@@ -98,9 +98,7 @@ namespace EvriNix.DatabaseFramework
 
         public override int GetHashCode()
         {
-            // base.GetHashCode is per-instance, so two equal indexes usually hash differently, and
-            // hash-based lookups by value are unlikely to find them.
-            int retVal = base.GetHashCode();
+            int retVal = 0;
             foreach (string key in Index.Keys)
             {
                 retVal ^= key.GetHashCode();

@@ -42,7 +42,7 @@ namespace EvriNix.DatabaseFramework
 
         /// <summary>
         /// Stops at the first name with no matching property and returns false; properties set
-        /// before that point keep their new values.
+        /// before that point keep their new values. Properties without a setter are skipped.
         /// </summary>
         public static bool SetObjectProperties(IDatabaseObject obj, IEnumerable<PropertyValue> properties)
         {
@@ -52,7 +52,8 @@ namespace EvriNix.DatabaseFramework
                 var setProperty = obj.GetType().GetProperty(prop.Name);
                 if (setProperty != null)
                 {
-                    setProperty.SetValue(obj, prop.Value);
+                    if (setProperty.CanWrite)
+                        setProperty.SetValue(obj, prop.Value);
                 }
                 else
                 {

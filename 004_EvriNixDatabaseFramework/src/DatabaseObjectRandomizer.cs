@@ -148,8 +148,7 @@ namespace EvriNix.DatabaseFramework
 
                 if (ReflectionHelper.TypeImplements(propertyType, typeof(IInterpretedDataValue)))
                     retVal = GetRandomInterpretedValue(propertyType);
-
-                if (propertyType.IsEnum)
+                else if (propertyType.IsEnum)
                     retVal = GetRandomEnum(propertyType);
                 else if (columnDef.DataType.IsInheritedFrom(SchemaDataType.DateTime))
                     retVal = GetRandomDateTime(columnDef.Nullable);
@@ -206,6 +205,7 @@ namespace EvriNix.DatabaseFramework
                                         // parentList; if every try collides, the result is null.
                                         while (foundComplete && index < 100)
                                         {
+                                            forUpdateFound = false;
                                             foreach (IDatabaseObject obj in parentList)
                                             {
                                                 if ((obj.GetType() == retObject.GetType()) && (obj.Id == retObject.Id))

@@ -56,7 +56,7 @@ namespace EvriNix.DatabaseFramework
         {
             ParentType = parentType;
 
-            if ((ParentTable == null) != (ParentColumn == null))
+            if ((parentTable == null) != (parentColumn == null))
             {
                 throw new DatabaseLayerException("DbTypeInfo() expects either both ParentTable and ParentColumn null or non-null");
             }

@@ -28,11 +28,11 @@ namespace EvriNix.DatabaseFramework
            {
              if ( Comparison == WhereComparisonOperator.Equals ) return PropertyValue.Equals( objValue );
              if ( Comparison == WhereComparisonOperator.NotEquals ) return !PropertyValue.Equals( objValue );
-             // SQL LIKE wildcards become regex: "_" to "." and "%" to ".*"; the match is
-             // unanchored.
+             // SQL LIKE wildcards become regex: "_" to "." and "%" to ".*", other characters
+             // match themselves, and the pattern covers the whole value.
              if ( Comparison == WhereComparisonOperator.Like )
                return objValue != null && Regex.IsMatch( objValue.ToString(),
-                                     PropertyValue.ToString().Replace( "_", "." ).Replace( "%", ".*" ) );
+                                     "^" + Regex.Escape( PropertyValue.ToString() ).Replace( "_", "." ).Replace( "%", ".*" ) + "$" );
 
              // Ordering comparisons need both sides comparable; otherwise they do not match.
              if ( objValue is IComparable comparable && PropertyValue is IComparable )

@@ -373,12 +373,13 @@ namespace EvriNix.DatabaseFramework
                     }
                 }
 
-                // Runs after every property, so the clause is built from all the order-by columns
-                // collected so far.
+                // Runs after every property: the one clause shares the order-by column list, which
+                // is kept sorted as columns are collected.
                 if (orderByColumns.Count() > 0)
                 {
                     orderByColumns.Sort(new OrderByColumnComparer());
-                    orderByClauses.Add(new OrderByClause(true, orderByColumns));
+                    if (orderByClauses.Count() == 0)
+                        orderByClauses.Add(new OrderByClause(true, orderByColumns));
                 }
 
                 //

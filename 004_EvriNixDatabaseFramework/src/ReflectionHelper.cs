@@ -28,7 +28,7 @@ namespace EvriNix.DatabaseFramework
 
         public static IEnumerable<PropertyInfo> GetStaticProperties(Type type, Type fieldType)
         {
-            return type.GetProperties(BindingFlags.Static | BindingFlags.Public).Select(item => item);
+            return type.GetProperties(BindingFlags.Static | BindingFlags.Public).Where(item => item.PropertyType == fieldType);
         }
 
         /// <summary>
@@ -295,9 +295,16 @@ namespace EvriNix.DatabaseFramework
             }
             else if (property.PropertyType == typeof(DateTime) || property.PropertyType == typeof(DateTime?))
             {
+                // DateTime data is set as it is and does not go through text.
+                if (data.GetType() == typeof(DateTime))
+                {
+                    property.SetValue(obj, data);
+                    return;
+                }
+
                 DateTime dateTime;
-                // Parsed from the value's text form under the current culture. Unparseable text
-                // throws InvalidCastException.
+                // Other data is parsed from its text form under the current culture. Unparseable
+                // text throws InvalidCastException.
                 if (DateTime.TryParse(data.ToString(), out dateTime))
                 {
                     if (property.PropertyType == typeof(DateTime))

@@ -36,7 +36,7 @@ namespace EvriNix.DatabaseFramework
             }
             set
             {
-                base.ExtendedTypeInfo = value;
+                _ExtendedTypeInfo = value;
             }
         }
 

@@ -15,8 +15,8 @@ namespace EvriNix.DatabaseFramework
 
         [XmlIgnore] private string _Owner;
         /// <summary>
-        /// Filled lazily by PrimaryKeyColumnIndexes and kept once set. Later column or key edits do
-        /// not rebuild it.
+        /// Filled lazily by PrimaryKeyColumnIndexes and cleared when a column is removed. Other
+        /// column or key edits do not rebuild it.
         /// </summary>
         [XmlIgnore] private int[] _PrimaryKeyColumnIndexes;
 
@@ -87,8 +87,8 @@ namespace EvriNix.DatabaseFramework
         [XmlIgnore] public ITableManager TableManager { get; }
 
         /// <summary>
-        /// The caches below fill on first lookup and are never cleared. Adding or removing columns
-        /// leaves entries that point at the old layout.
+        /// The caches below fill on first lookup. Removing a column clears the column lookups;
+        /// adding columns leaves entries that point at the old layout.
         /// </summary>
         [XmlIgnore] private Dictionary<ColumnDef, ForeignKeyColumn> _CachedForeignKeyColumns = new Dictionary<ColumnDef, ForeignKeyColumn>();
         [XmlIgnore] private object _CachedForeignKeyColumnsLock = new object();
@@ -113,13 +113,10 @@ namespace EvriNix.DatabaseFramework
 
         /// <summary>
         /// Null lists become empty lists, so the collections are never null after construction.
-        /// Owner is set before Keys are assigned, so at this point the Owner setter does not reach
-        /// the keys.
         /// </summary>
         public TableDef(string owner, string name, List<ColumnDef> columns, List<UniqueKey> keys, List<ForeignKeyColumn> fkeyColumns, List<OrderByClause> orderByClauses, ITableManager tableManager, string friendlyName = null, Dictionary<ColumnDef, DbTypeInfo> unresolvedParentReferences = null)
         {
             Name = name;
-            Owner = owner;
 
             if (columns != null)
             {
@@ -147,6 +144,8 @@ namespace EvriNix.DatabaseFramework
             {
                 Keys = new List<UniqueKey>();
             }
+
+            Owner = owner;
 
             if (orderByClauses != null)
             {
@@ -247,6 +246,11 @@ namespace EvriNix.DatabaseFramework
             lock (_ColumnsLock)
             {
                 ((IList<ColumnDef>)Columns).Remove(column);
+
+                // Lookups cached for the old column layout no longer hold
+                lock (_PrimaryKeyColumnIndexesLock) _PrimaryKeyColumnIndexes = null;
+                lock (_CachedColumnsLock) _CachedColumns.Clear();
+                lock (_CachedColumnsByPropertyLock) _CachedColumnsByProperty.Clear();
 
                 // Remove any keys that reference the removed column
                 var keys = KeysWithColumn(column.Name).ToList();

@@ -99,30 +99,9 @@ namespace EvriNix.DatabaseFramework
 
         public override int GetHashCode()
         {
-            if (IsSystemNamed && IsPrimaryKey)
-            {
-                // Every system-named primary key hashes the same, because Equals compares such
-                // keys only by their columns.
-                return IsSystemNamed.GetHashCode() ^ IsPrimaryKey.GetHashCode();
-            }
-            else if (!IsSystemNamed && !IsPrimaryKey)
-            {
-                // If the key is not a system named PK, then use the name as the
-                // basis for the hash code
-                return KeyName.GetHashCode();
-            }
-            else
-            {
-                // If the key is a system named PK or Unique Key, we need to create
-                // a unique hash based on the contents of the column list and name
-                // so that the Equals() method can return true or false
-                int hash = KeyName.GetHashCode() ^ IsPrimaryKey.GetHashCode();
-                foreach(string column in this.Columns)
-                {
-                    hash ^= column.GetHashCode();
-                }
-                return hash;
-            }
+            // Equals matches a system-named key by its columns whatever its name, and user-named
+            // keys by their names whatever their columns, so only the key kind is hashed.
+            return IsPrimaryKey.GetHashCode();
         }
 
         #region ICopyableObject Members

@@ -55,9 +55,9 @@ namespace EvriNix.DatabaseFramework
         {
             string objName = string.Empty;
             string objOwner = string.Empty;
-            // Only types hanging off a parent table or column get a virtual table; anything else
+            // Only types hanging off a parent table and column get a virtual table; anything else
             // returns null, so the caller treats it as not found.
-            if (type.ParentTable != null || type.ParentColumn != null)
+            if (type.ParentTable != null && type.ParentColumn != null)
             {
                 objName = GetSuitableName(type.ToString());
             }

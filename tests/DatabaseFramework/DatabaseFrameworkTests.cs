@@ -231,5 +231,31 @@ namespace NavSolve.Tests.DatabaseFramework
             Assert.Null(conn.ExecuteQuery("SELECT * FROM NO_SUCH_TABLE"));
             Assert.Equal("SELECT * FROM NO_SUCH_TABLE", reported);
         }
+
+        [Fact]
+        public void D2_DataUpdate_TellsTheOperation()
+        {
+            TestDatabase db = Open();
+            var operations = new List<CrudOperation>();
+            db.Owners.SubscribeToDataUpdate((sender, args) => operations.Add(args.Operation));
+            var bob = new Owner { Name = "Bob" };
+            Assert.True(db.Owners.Insert(bob));
+            bob.Rank = 3;
+            Assert.True(db.Owners.Update(bob));
+            Assert.True(db.Owners.Delete(bob));
+            Assert.Equal(new[] { CrudOperation.Insert, CrudOperation.Update, CrudOperation.Delete }, operations);
+        }
+
+        [Fact]
+        public void D3_LikeFilterMatchesAsSql_AndOneDefaultOrder()
+        {
+            TestDatabase db = Open();
+            foreach (string name in new[] { "J.R.", "JKR", "A J.R." })
+                Assert.True(db.Owners.Insert(new Owner { Name = name }));
+            var like = new PropertyValueDataObjectFilter(db, new DbTypeInfo(typeof(Owner)), "Name", WhereComparisonOperator.Like, "J.R%");
+            Assert.Equal(new[] { "J.R." }, db.Owners.GetAll(like).Select(o => o.Name));
+            Assert.Equal(new[] { "J.R." }, db.Owners.GetAll().Where(o => like.Filter(o)).Select(o => o.Name));
+            Assert.Single(db.Owners.Table.OrderByClauses);
+        }
     }
 }

@@ -66,6 +66,26 @@ namespace NavSolve.Tests.DatabaseFramework
         public string Text { get; set; }
     }
 
+    /// <summary>Rows that may point at another row of the same table.</summary>
+    [SchemaTable("SPX_NODE")]
+    public class SpxNode : BaseDatabaseObject
+    {
+        [SchemaColumn(true)]
+        public SpxNode Parent { get; set; }
+
+        [SchemaColumn(true)]
+        public DateTime? Seen { get; set; }
+
+        public int Depth => Parent == null ? 0 : Parent.Depth + 1;
+    }
+
+    /// <summary>A text value interpreted through its declared settings.</summary>
+    public class SpxGrade : AbstractInterpretedValue
+    {
+        public static SpxGrade Gold => new SpxGrade { Value = "gold" };
+        public static IEnumerable<SpxGrade> All => new[] { Gold };
+    }
+
     /// <summary>Keeps SpxMemo objects in memory only.</summary>
     public class SpxMemoProvider : AbstractMemoryProvider<SpxMemo>, IDatabaseObjectProvider<SpxMemo>
     {
@@ -83,6 +103,7 @@ namespace NavSolve.Tests.DatabaseFramework
         public IDatabaseObjectProvider<SpxOrder> Orders { get; }
         public ITemporaryDatabaseObjectProvider<SpxScratch> Scratches { get; }
         public IDatabaseObjectProvider<SpxMemo> Memos { get; }
+        public IDatabaseObjectProvider<SpxNode> Nodes { get; }
         public IDatabaseConnection Conn => Connection;
 
         public static int TargetMinor = 0;
@@ -96,6 +117,7 @@ namespace NavSolve.Tests.DatabaseFramework
             Orders = AddBaseObjectProvider<SpxOrder>();
             Scratches = AddBaseTemporaryObjectProvider<SpxScratch>();
             Memos = AddBaseObjectProvider<SpxMemo>(new SpxMemoProvider(this));
+            Nodes = AddBaseObjectProvider<SpxNode>();
         }
     }
 
@@ -139,6 +161,26 @@ namespace NavSolve.Tests.DatabaseFramework
         }
 
         [Fact]
+        public void D2_ObjectValues_TimesKeptReadOnlyPropertiesSkippedListsCompared()
+        {
+            SpxDatabase db = Open();
+            var node = new SpxNode();
+            Assert.True(db.Nodes.Insert(node));
+            // a driver that reads times as DateTime values: the value is set as it was read
+            var seen = new DateTime(2024, 5, 6, 10, 11, 12, 345, DateTimeKind.Utc);
+            db.Nodes.TableManager.GetProperty(node, db.Nodes.Table.GetColumnByPropertyName("Seen")).SetValue(node, seen);
+            Assert.Equal((seen.Ticks, DateTimeKind.Utc), (node.Seen.Value.Ticks, node.Seen.Value.Kind));
+
+            // the computed Depth has no setter
+            Assert.True(DatabaseObjectProperties.SetObjectProperties(node, DatabaseObjectProperties.GetObjectProperties(node, false)));
+            node.LoadChildren();
+
+            // lists of different length differ
+            var one = new SpxCustomer { Name = "Ann", Tags = new List<string> { "gold" } };
+            Assert.False(one.MemberwiseEquals(new SpxCustomer { Name = "Ann", Tags = new List<string> { "gold", "north" } }));
+        }
+
+        [Fact]
         public void D5_ReferenceVirtualTemporaryAndMemoryTables()
         {
             SpxDatabase db = Open();
@@ -159,10 +201,24 @@ namespace NavSolve.Tests.DatabaseFramework
             (memo.Id, memo.Text) = (7, "in memory");
             Assert.True(db.Memos.Insert(memo));
             Assert.Same(memo, db.Memos.Get(7));
+            Assert.Same(memo, db.Memos.Get(db.Memos.CreateIndex(memo)));
             Assert.Equal(8, db.Memos.GetNextId());
             Assert.Equal(1, db.Memos.GetCountAll());
             Assert.True(db.Memos.Delete(memo));
             Assert.Equal(0, db.Memos.GetCountAll());
+        }
+
+        [Fact]
+        public void D5_CollectionsFactory_CopiesValueListsAndKeepsDictionariesOutOfVirtualRows()
+        {
+            SpxDatabase db = Open();
+            SpxCustomer ann = Ann(db);
+            CollectionsFactory factory = db.Customers.TableManager.CollectionFactory;
+            Assert.Equal(new[] { 1, 2 }, (List<int>)factory.CreateList(typeof(List<int>), new List<int> { 1, 2 }));
+
+            ColumnDef tagsColumn = db.Customers.Table.GetColumnByPropertyName("Tags");
+            TableDef tags = db.GetObjectProvider(new DbTypeInfo(db.Customers.ExtendedTypeInfo, db.Customers.Table, tagsColumn, typeof(List<string>))).Table;
+            Assert.Empty(factory.CreateVirtualList(tags, new Dictionary<int, string> { { 1, "gold" } }, ann));
         }
 
         [Fact]
@@ -206,6 +262,20 @@ namespace NavSolve.Tests.DatabaseFramework
             // random ints spread over the column's range
             var quantities = db.GetObjectRandomizer(new DbTypeInfo(typeof(SpxOrder))).CreatePerformanceTestCases(20).Cast<SpxOrder>().Select(o => o.Quantity).ToList();
             Assert.InRange(quantities.Max() - (long)quantities.Min(), 1_000_000, long.MaxValue);
+
+            // a self-reference is drawn again when it hits a row already in the chain
+            SpxNode[] nodes = { new SpxNode(), new SpxNode(), new SpxNode() };
+            Assert.All(nodes, n => Assert.True(db.Nodes.Insert(n)));
+            var nodeRandomizer = db.GetObjectRandomizer(new DbTypeInfo(typeof(SpxNode)));
+            ColumnDef parent = db.Nodes.Table.GetColumnByPropertyName("Parent");
+            for (int i = 0; i < 30; i++)
+                Assert.NotEqual(nodes[0].Id, Assert.IsType<SpxNode>(nodeRandomizer.GetRandomPropertyValue(db.Nodes.Table, parent, typeof(SpxNode), nodes.Take(1))).Id);
+
+            // an interpreted value on a text column is one of its declared settings
+            object grade = db.GetObjectRandomizer(new DbTypeInfo(typeof(SpxScratch))).GetRandomPropertyValue(
+                db.Scratches.Table, db.Scratches.Table.GetColumnByPropertyName("Note"), typeof(SpxGrade), new List<IDatabaseObject>());
+            Assert.Equal("gold", Assert.IsType<SpxGrade>(grade).ToString());
+            Assert.Equal(new[] { "gold" }, new SpxGrade().GetAvailableInterpretedValues().Select(v => v?.ToString()));
         }
 
         [Fact]
@@ -232,6 +302,20 @@ namespace NavSolve.Tests.DatabaseFramework
             Schema schema = new XmlSchemaSerializer().Deserialize(file);
             Assert.Equal(db.SchemaInfo().Tables.Select(t => t.Name + ":" + string.Join(",", t.Columns.Select(c => c.Name))),
                 schema.Tables.Select(t => t.Name + ":" + string.Join(",", t.Columns.Select(c => c.Name))));
+
+            // a column taken out of a table read back is no longer found
+            TableDef orders = schema.Tables.Single(t => t.Name == "SPX_ORDER");
+            ColumnDef amount = orders.Columns.Single(c => c.PropertyName == "Amount");
+            Assert.Same(amount, orders.GetColumn(amount.Name));
+            orders.RemoveColumn(amount);
+            Assert.Null(orders.GetColumn(amount.Name));
+
+            // keys equal by their columns match in a hash set: a system-named key stored under a
+            // name, and a user-named key
+            var nameKey = new UniqueKey("", "SPX_CUSTOMER", "", false, true, new List<string> { "NAME" });
+            var keys = new HashSet<UniqueKey> { nameKey };
+            Assert.True(keys.Contains(new UniqueKey(nameKey) { KeyName = "SPX_CUSTOMER_UK1" }));
+            Assert.True(keys.Contains(new UniqueKey(nameKey) { KeyName = "NAME_UK", IsSystemNamed = false }));
         }
 
         [Fact]
@@ -268,6 +352,9 @@ namespace NavSolve.Tests.DatabaseFramework
             Assert.False(ConstraintEnforcer.ValidateColumnConstraints(db, tooLong, true));
 
             Assert.False(db.Customers.PreviewInsert(new[] { new SpxCustomer { Name = "Ann" } }, out error));
+            Assert.Equal("Unique key violated", error);
+            Assert.True(db.Customers.PreviewInsert(new[] { new SpxCustomer { Name = "Dee" }, new SpxCustomer { Name = "Eve" } }, out error), error);
+            Assert.False(db.Customers.PreviewInsert(new[] { new SpxCustomer { Name = "Dee" }, new SpxCustomer { Name = "Dee" } }, out error));
             Assert.Equal("Unique key violated", error);
             bob.Name = "Ann";
             Assert.False(db.Customers.PreviewUpdate(new[] { bob }, out error));
