@@ -314,8 +314,8 @@ namespace NavSolve.Tests.DatabaseFramework
             // name, and a user-named key
             var nameKey = new UniqueKey("", "SPX_CUSTOMER", "", false, true, new List<string> { "NAME" });
             var keys = new HashSet<UniqueKey> { nameKey };
-            Assert.True(keys.Contains(new UniqueKey(nameKey) { KeyName = "SPX_CUSTOMER_UK1" }));
-            Assert.True(keys.Contains(new UniqueKey(nameKey) { KeyName = "NAME_UK", IsSystemNamed = false }));
+            Assert.Contains(new UniqueKey(nameKey) { KeyName = "SPX_CUSTOMER_UK1" }, keys);
+            Assert.Contains(new UniqueKey(nameKey) { KeyName = "NAME_UK", IsSystemNamed = false }, keys);
         }
 
         [Fact]
