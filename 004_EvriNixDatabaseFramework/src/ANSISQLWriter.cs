@@ -611,7 +611,7 @@ namespace EvriNix.DatabaseFramework
                 
                 // Conditions are written as "(expression operator value)" with both sides
                 // converted through GetExpressionSql.
-                if (!simpleWhereCondition.CanAppearInWhereClauseCondition)
+                if (simpleWhereCondition.Expression.CanAppearInWhereClauseCondition)
                 {
                     result += String.Format("({0} {1} {2})", GetExpressionSql(simpleWhereCondition.Expression),
                         GetComparisonOperatorString(simpleWhereCondition.Operator), GetExpressionSql(simpleWhereCondition.Value));

@@ -390,7 +390,7 @@ namespace EvriNix.DatabaseFramework
             {
                 part2 = names[0];
             }
-            else
+            else if (names.Count() > 1)
             {
                 part1 = names[0];
                 part2 = names[1];
@@ -417,7 +417,7 @@ namespace EvriNix.DatabaseFramework
             {
                 // The value must really be a DateTime or the cast throws. The "yyyy-MM-dd HH:mm:ss"
                 // pattern drops fractional seconds.
-                retval = string.Format("'{0}'", ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss"));
+                retval = string.Format("'{0}'", ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
             }
             else if (dataType.IsInheritedFrom(SchemaDataType.String))
             {
@@ -438,7 +438,7 @@ namespace EvriNix.DatabaseFramework
                 }
                 else
                 {
-                    retval = value.ToString();
+                    retval = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
             else

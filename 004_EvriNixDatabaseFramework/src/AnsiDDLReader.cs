@@ -285,8 +285,7 @@ namespace EvriNix.DatabaseFramework
 
                     string currentToken = tokens.ElementAt(tokenIndex);
                 
-                    // Keywords are matched without case here; PRIMARY and KEY further down use
-                    // exact case, so lower-case primary keys fail to parse.
+                    // Keywords are matched without case, here and further down.
                     if (currentToken.ToUpper() == this.ConstraintKeyword)
                     {
                         if (parseState != DDLParserState.InsideCreateTable)
@@ -350,7 +349,7 @@ namespace EvriNix.DatabaseFramework
                         {
                             parseState = DDLParserState.ExpectingColumnConstraint;
                         }
-                        else if (parseState == DDLParserState.ExpectingEndColumn)
+                        else if (parseState == DDLParserState.ExpectingEndColumn || parseState == DDLParserState.ExpectingColumnConstraint)
                         {
                             parseState = DDLParserState.GotFullColumn;
                             immediateExpect = true;
@@ -472,7 +471,8 @@ namespace EvriNix.DatabaseFramework
                         else if (parseState == DDLParserState.ExpectingColumnScale)
                         {
                             colScale = int.Parse(currentToken);
-                            parseState = DDLParserState.ExpectingColumnConstraint;
+                            // The closing bracket of the precision comes next.
+                            parseState = DDLParserState.ExpectingColumnScale;
                             continue;
                         }
                         else if (parseState == DDLParserState.InsideTableConstraint)
@@ -483,13 +483,13 @@ namespace EvriNix.DatabaseFramework
                         }
                         else if (parseState == DDLParserState.ExpectingConstraintType)
                         {
-                            if (currentToken == this.PrimaryKeyword)
+                            if (currentToken.ToUpper() == this.PrimaryKeyword)
                             {
                                 constraintIsPrimaryKey = true;
                                 parseState = DDLParserState.ExpectingKey;
                                 continue;
                             }
-                            else if (currentToken == this.UniqueKeyword)
+                            else if (currentToken.ToUpper() == this.UniqueKeyword)
                             {
                                 constraintIsPrimaryKey = false;
                                 parseState = DDLParserState.ExpectingKeyColumn;
@@ -502,7 +502,7 @@ namespace EvriNix.DatabaseFramework
                         }
                         else if (parseState == DDLParserState.ExpectingKey)
                         {
-                            if (currentToken != this.KeyKeyword)
+                            if (currentToken.ToUpper() != this.KeyKeyword)
                             {
                                 throw new DDLParseException(string.Format("Expecting '{0}'", this.KeyKeyword), ddl);
                             }

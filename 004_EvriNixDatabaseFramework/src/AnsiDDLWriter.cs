@@ -238,7 +238,8 @@ namespace EvriNix.DatabaseFramework
         /// <summary>
         /// Builds one UPDATE that fills a key column before it becomes NOT NULL. With a
         /// single-column key every row gets a distinct ROW_NUMBER, ordered by all other columns.
-        /// With a composite key each row gets the max of its group plus one.
+        /// With a composite key each null row gets the max of its group (0 if none) plus its
+        /// distinct ROW_NUMBER.
         /// </summary>
         public string UpdateSqlKeyColumnDefault(TableDef table, string keyColumnToUpdate, UniqueKey key)
         {
@@ -249,7 +250,7 @@ namespace EvriNix.DatabaseFramework
                 //key only has this column so the column itself has to be the key
                 var update = string.Format("UPDATE {0}\nSET {1} = rownumber\nFROM {0}\n", tablename, keyColumnToUpdate);
                 // Other columns are aliased c0, c1, ... so the join back to the table can match
-                // rows on every non-key column.
+                // rows on every non-key column, a null matching a null.
                 var subSelect = "JOIN (\nSELECT ";
                 var on = " ON ";
                 var order = "ORDER BY ";
@@ -267,7 +268,7 @@ namespace EvriNix.DatabaseFramework
                         }
                         var columnname = Connection.DelimitName(column.Name);
                         subSelect += string.Format("{0} c{1}", columnname, col);
-                        on += string.Format("{0} = s.c{1}", columnname, col);
+                        on += string.Format("({0} = s.c{1} OR ({0} IS NULL AND s.c{1} IS NULL))", columnname, col);
                         order += columnname;
                         col++;
                     }
@@ -279,7 +280,7 @@ namespace EvriNix.DatabaseFramework
             }
             else
             {
-                var update = string.Format("UPDATE {0}\nSET {1} = t2.MAX_{1} + 1\nFROM {0}\n", tablename, keyColumnToUpdate);
+                var update = string.Format("UPDATE t3\nSET {1} = t2.MAX_{1} + t3.rownumber\nFROM (SELECT *, ROW_NUMBER() OVER (ORDER BY {1}) rownumber FROM {0}) t3\n", tablename, keyColumnToUpdate);
                 var subSelect = "JOIN (\nSELECT ";
                 var group = "GROUP BY ";
                 var on = "ON ";
@@ -303,12 +304,12 @@ namespace EvriNix.DatabaseFramework
                         // name must be valid as a bare identifier.
                         subSelect += string.Format("{0} in_{1}", columnname, column);
                         group += columnname;
-                        on += string.Format("t2.in_{0} = {1}", column, columnname);
+                        on += string.Format("(t2.in_{0} = {1} OR (t2.in_{0} IS NULL AND {1} IS NULL))", column, columnname);
                         col++;
                     }
                 }
                 
-                subSelect += string.Format(", MAX({0}) MAX_{1} FROM {2} t1\n{3}) t2\n", Connection.DelimitName(keyColumnToUpdate), keyColumnToUpdate, tablename, group);
+                subSelect += string.Format(", COALESCE(MAX({0}), 0) MAX_{1} FROM {2} t1\n{3}) t2\n", Connection.DelimitName(keyColumnToUpdate), keyColumnToUpdate, tablename, group);
                 update += subSelect + on + "\n" + where;
                 return update;
             }
@@ -338,7 +339,7 @@ namespace EvriNix.DatabaseFramework
                 //so we need to:
                 //- update all null values to the new column default
                 //- alter the column to NOT NULL
-                var existing = existingColumns.FirstOrDefault(c => c.Name == newColumn.Name);
+                var existing = existingColumns.FirstOrDefault(c => c != null && c.Name == newColumn.Name);
                 if (existing != null)
                 {
                     // Only columns inside a unique key need special handling, because a single

@@ -60,8 +60,10 @@ namespace EvriNix.DatabaseFramework {
             if (DatabaseType == SupportedDatabaseTypes.SqlServer)
             {
                 // Example: host "db1", instance "SQLEXPRESS" gives "Data
-                // Source=tcp:db1\SQLEXPRESS;".
-                connectionString += string.Format("Data Source=tcp:{0}\\{1};", Hostname, Instance);
+                // Source=tcp:db1\SQLEXPRESS;"; port 1500 and no instance give "Data
+                // Source=tcp:db1,1500;".
+                connectionString += string.Format("Data Source=tcp:{0}{1}{2};", Hostname,
+                    string.IsNullOrEmpty(Instance) ? string.Empty : "\\" + Instance, Port > 0 ? "," + Port : string.Empty);
                 connectionString += string.Format("Database={0};", Database);
 
                 // An empty username switches to Windows integrated authentication and ignores the

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
@@ -13,9 +14,9 @@ namespace EvriNix.DatabaseFramework
     {
         /// <summary>
         /// Cache keyed by database type, so each driver assembly is loaded at most once per
-        /// process; it has no locking.
+        /// process; it is safe to use from several threads.
         /// </summary>
-        private static Dictionary<string, Assembly> loadedDatabaseAssemblies = new Dictionary<string, Assembly>();
+        private static ConcurrentDictionary<string, Assembly> loadedDatabaseAssemblies = new ConcurrentDictionary<string, Assembly>();
 
         public static IDatabaseConnection Create(ConnectionParams connectionParams, IDatabaseLogger log, SqlErrorEventHandler onError = null)
         {
@@ -47,7 +48,7 @@ namespace EvriNix.DatabaseFramework
                     }
                     // Only reached after a successful load, so a failed load is never cached and
                     // is retried on the next call.
-                    loadedDatabaseAssemblies.Add(connectionParams.DatabaseType, assembly);
+                    assembly = loadedDatabaseAssemblies.GetOrAdd(connectionParams.DatabaseType, assembly);
                 }
                 if (assembly != null)
                 {

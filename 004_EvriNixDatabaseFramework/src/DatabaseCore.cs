@@ -593,10 +593,10 @@ namespace EvriNix.DatabaseFramework
                         }
                     }
 
-                    success = true;
+                    success = doneABackup;
 
                     // Schemas are upgraded only after a successful backup, or when none was
-                    // needed; after a failed backup no schema is touched.
+                    // needed; after a failed backup no schema is touched and the check fails.
                     if (doneABackup)
                     {
                         foreach (string schema in schemaVersionsUpdated)
@@ -855,8 +855,8 @@ namespace EvriNix.DatabaseFramework
                 {
                     ObjectRandomizers.Add(type, toCopy.GetObjectRandomizer(type).Copy(this));
                 }
-                _CachedTableDefs.Add(type, newTableDef);
-                TypesCache.Add(newTableDef.Name, type);
+                _CachedTableDefs[type] = newTableDef;
+                TypesCache[newTableDef.Name] = type;
                 if (!string.IsNullOrEmpty(newTableDef.FriendlyName))
                 {
                     _CachedFriendlyNameTypes.Add(newTableDef.FriendlyName, type);
@@ -1761,7 +1761,7 @@ namespace EvriNix.DatabaseFramework
         {
             return await Task.Run<bool>(() =>
             {
-                return Insert(listObjects, false);
+                return Insert(listObjects, verifyInsert);
             });
         }
 

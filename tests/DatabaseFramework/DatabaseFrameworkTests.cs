@@ -107,6 +107,12 @@ namespace NavSolve.Tests.DatabaseFramework
             Assert.True(db.Conn.ExecuteNonQuery($"ALTER TABLE {db.Conn.DelimitName(owners.Name)} DROP COLUMN {db.Conn.DelimitName(score)}"));
             db.Conn.Close();
 
+            // the backup cannot be written (folders where it would go): no upgrade, and the check fails
+            string[] blocked = Enumerable.Range(0, 60).Select(s => Path.Combine(_dir, $"test.db_{DateTime.Now.AddSeconds(s):yyyyMMdd_HHmmss}.bak")).ToArray();
+            foreach (string b in blocked) Directory.CreateDirectory(b);
+            Open(targetMinor: 1, expectCheck: false).Conn.Close();
+            foreach (string b in blocked) Directory.Delete(b);
+
             TestDatabase upgraded = Open(targetMinor: 1);
             Assert.Equal("1.1.0", upgraded.CurrentVersions["testsql"].ToString());
             Assert.Contains(upgraded.Conn.Catalog.GetTable("", owners.Name).Columns, c => c.Name == score);

@@ -79,6 +79,24 @@ namespace NavSolve.Tests.DatabaseFramework
         }
     }
 
+    /// <summary>A self-referencing table: a part may sit inside another part.</summary>
+    [SchemaTable("DDL_PART")]
+    public class DdlPart : BaseDatabaseObject
+    {
+        [SchemaColumn]
+        public DdlPart Assembly { get; set; }
+    }
+
+    public class DdlPartDatabase : DatabaseCore
+    {
+        public DdlPartDatabase(IDatabaseConnection connection) : base(connection)
+        {
+            AddBaseObjectProvider(new BaseDataObjectProvider<DdlPart>(this, connection));
+        }
+
+        public DdlPartDatabase(DdlPartDatabase toCopy) : base(toCopy) { }
+    }
+
     /// <summary>What a setup program hands to CommandLineArgumentInterpreter (no product class implements it).</summary>
     public class DdlDatabaseFactory : IDatabaseFactory
     {
@@ -165,6 +183,13 @@ namespace NavSolve.Tests.DatabaseFramework
                 part.Columns.Select(c => (c.Name, c.DataType.Name.ToUpper(), c.Length, c.Scale, c.Nullable)));
             Assert.Equal(new[] { "PART_PK True ID", "PART_UK False NAME,PRICE" },
                 part.Keys.Select(k => $"{k.KeyName.Trim('[', ']')} {k.IsPrimaryKey} {string.Join(",", k.Columns)}"));
+            // keywords in lower case; a last column with only its data type
+            Assert.True(Assert.Single(db.DDLReader.GetTableDef("create table [LOW] ([ID] numeric(10) not null, constraint [LOW_PK] primary key (ID))", null).Keys).IsPrimaryKey);
+            Assert.Equal(new[] { ("ID", 10, false), ("NOTE", 40, true) },
+                db.DDLReader.GetTableDef("CREATE TABLE [BARE] ([ID] NUMERIC(10) NOT NULL, [NOTE] NVARCHAR(40))", null).Columns.Select(c => (c.Name, c.Length, c.Nullable)));
+
+            // a column added to a table that lacks it
+            Assert.True(db.Conn.ExecuteNonQuery(Assert.Single(db.DDLWriter.Create(coded, part.Columns.ElementAt(1)))));
         }
 
         [Theory]
@@ -205,6 +230,7 @@ namespace NavSolve.Tests.DatabaseFramework
         [InlineData("CREATE TABLE [T] ([A] NUMERIC, CONSTRAINT [K] FOREIGN KEY (A))", "Expecting 'PRIMARY' or 'UNIQUE'")]
         [InlineData("CREATE TABLE ( [A] NUMERIC)", "Not expecting '('")]
         [InlineData("TABLE [T] ([A] NUMERIC)", "Did not expect token TABLE")]
+        [InlineData("CREATE TABLE [] ([A] NUMERIC)", "Invalid table name")]
         public void DdlReader_RejectsMalformedCreateTable(string ddl, string message)
         {
             DdlDatabase db = Open("bad.db");
@@ -261,14 +287,51 @@ namespace NavSolve.Tests.DatabaseFramework
             Assert.Equal(0, Count(tgt, "DDL_CUSTOMER"));
         }
 
-        [Fact]
-        public void InsertLiteralSql_DateTimeValueRunsOnSQLite()
+        [Theory]
+        [InlineData("")]
+        [InlineData("de-DE")]
+        [InlineData("th-TH")]
+        public void InsertLiteralSql_ValuesRunOnSQLiteInAnyCulture(string culture)
         {
             DdlDatabase src = Open("lit-src.db"), tgt = Open("lit-tgt.db");
             DdlOrder order = Seed(src).Orders[0];
-            // the copy action's script mode writes rows with literal values like this
-            Assert.True(tgt.Conn.ExecuteNonQuery(src.Orders.InsertLiteralSql(order)));
-            Assert.Equal(new DateTime(2024, 5, 6, 7, 8, 9), tgt.Orders.Get(order.Id).Placed);
+            CultureInfo current = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo(culture);
+            try
+            {
+                // the copy action's script mode writes rows with literal values like this
+                Assert.True(tgt.Conn.ExecuteNonQuery(src.Orders.InsertLiteralSql(order)));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = current;
+            }
+            DdlOrder copied = tgt.Orders.Get(order.Id);
+            Assert.Equal((2.5, new DateTime(2024, 5, 6, 7, 8, 9)), (copied.Amount, copied.Placed));
+        }
+
+        [Fact]
+        public void SqlWriter_WhereConditionComparesColumnsNotConditions()
+        {
+            DdlDatabase db = Open("where.db");
+            var byName = new WhereClause(db.Customers.Table.GetColumnByPropertyName("Name"), WhereComparisonOperator.Equals, "Ann");
+            Assert.Contains("[Name] = 'Ann'", db.SQLWriter.SelectAllSql(db.Customers.Table, byName));
+            Assert.Throws<SQLWriterException>(() => db.SQLWriter.SelectAllSql(db.Customers.Table, new WhereClause(byName, WhereComparisonOperator.Equals, 1)));
+        }
+
+        [Fact]
+        public void CopiedDatabase_KeepsSelfReferencingTable()
+        {
+            var parts = new DdlPartDatabase(Open("parts.db").Conn);
+            Assert.Equal(parts.GetAllObjectTypes(), new DdlPartDatabase(parts).GetAllObjectTypes());
+        }
+
+        [Theory]
+        [InlineData("", 0, "Data Source=tcp:db1;")]
+        [InlineData("SQLEXPRESS", 1500, "Data Source=tcp:db1\\SQLEXPRESS,1500;")]
+        public void ConnectionParams_SqlServerDataSource(string instance, int port, string dataSource)
+        {
+            Assert.StartsWith(dataSource, new ConnectionParams(SupportedDatabaseTypes.SqlServer, "db1", instance, port, "nav", "", "").GetConnectionString());
         }
 
         private int Setup(params string[] args)
@@ -287,6 +350,8 @@ namespace NavSolve.Tests.DatabaseFramework
             Assert.Equal((int)ExitCode.Success, Setup("-schemacheck", "-t_tgt=SQLITE", target));
             Assert.Equal((int)ExitCode.Success, Setup("/schemacheck", "-t_tgt=SQLITE", target, "-o=" + PathOf("schema.sql")));
             Assert.Contains("TABLE [DDL_ORDER]", File.ReadAllText(PathOf("schema.sql")));
+            // an existing script is left as it is
+            Assert.Equal((int)ExitCode.FileWriteFailed, Setup("/schemacheck", "-t_tgt=SQLITE", target, "-o=" + PathOf("schema.sql")));
 
             // copy: every row of the source into the target (SQLite needs no host or instance)
             DdlCustomer ann = Seed(Open("setup-src.db"));

@@ -149,8 +149,8 @@ namespace EvriNix.DatabaseFramework.Setup
                         {
                             try
                             {
-                                // A false return counts as a failure just like an exception; other
-                                // exception types are not caught and end the copy.
+                                // A false return counts as a failure just like an exception, so
+                                // the copy is rolled back at the end.
                                 if (provider.Insert(obj, false))
                                 {
                                     successCount++;
@@ -160,7 +160,7 @@ namespace EvriNix.DatabaseFramework.Setup
                                     failureCount++;
                                 }
                             }
-                            catch (DatabaseLayerException e)
+                            catch (Exception e)
                             {
                                 Logger?.Error(e, "Exception");
                                 failureCount++;

@@ -50,9 +50,16 @@ namespace EvriNix.DatabaseFramework.Setup
         /// <returns>Integer indication of success</returns>
         public int Perform(bool isUpgrade)
         {
-            // CreateNew throws if the file exists; File.Open either returns a stream or throws, so
-            // the null branch does not handle that case.
-            FileStream fs = File.Open(OutputFilename, FileMode.CreateNew, FileAccess.Write, FileShare.Read);
+            // CreateNew refuses a file that exists; that, or a file that cannot be created, leaves
+            // the stream null.
+            FileStream fs = null;
+            try
+            {
+                fs = File.Open(OutputFilename, FileMode.CreateNew, FileAccess.Write, FileShare.Read);
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            {
+            }
             if (fs != null)
             {
                 using (StreamWriter sw = new StreamWriter(fs))
