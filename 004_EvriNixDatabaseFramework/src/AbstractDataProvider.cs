@@ -563,6 +563,11 @@ namespace EvriNix.DatabaseFramework
 
                                         if (parentTableProvider != null)
                                         {
+                                            if (parentList == null)
+                                            {
+                                                parentList = new List<IDatabaseObject>();
+                                            }
+
                                             // The row being built is pushed onto the parent chain
                                             // while its parent loads, so the parent provider can
                                             // find this child through GetSuitableParent. It is
@@ -896,8 +901,8 @@ namespace EvriNix.DatabaseFramework
                             if (!ret)
                             {
                                 // A failed child upsert resets the id to 0. This skips the cache
-                                // update and the change notification below, although the result is
-                                // still committed when this method opened the transaction.
+                                // update and the change notification below, and the transaction
+                                // this method opened is rolled back.
                                 obj.Id = 0;
                             }
 
@@ -906,7 +911,14 @@ namespace EvriNix.DatabaseFramework
 
                         if (selfCreatedTrans && this.Connection.HasTransaction)
                         {
-                            this.Connection.CommitTransaction();
+                            if (ret)
+                            {
+                                this.Connection.CommitTransaction();
+                            }
+                            else
+                            {
+                                this.Connection.RollbackTransaction();
+                            }
                         }
                     }
                     else
@@ -961,8 +973,9 @@ namespace EvriNix.DatabaseFramework
                 int iRet = 0;
                 bool overallResult = true;
 
-                // A transaction is opened whenever one is required, even if one is already open.
-                // Its result alone decides the later commit or rollback.
+                // A transaction is opened whenever one is required, without checking for one
+                // already open, which then throws. Its result alone decides the later commit or
+                // rollback.
                 bool selfCreatedTrans = requireTransaction ? this.Connection.BeginTransaction(true) : false;
 
                 foreach (IDatabaseObject id in objs)
@@ -1198,6 +1211,10 @@ namespace EvriNix.DatabaseFramework
                                 this.Connection.RollbackTransaction();
                             }
                         }
+                    }
+                    else if (selfCreatedTrans && this.Connection.HasTransaction)
+                    {
+                        this.Connection.RollbackTransaction();
                     }
 
                     return ret;

@@ -505,9 +505,9 @@ namespace EvriNix.DatabaseFramework
                     }
                 }
 
-                // GetFromCache skips invalidated entries, so an invalidated entry is not removed
-                // here and the Add below would then throw on the duplicate key.
-                if (this.GetFromCache(obj.Index) != null)
+                // The entry is looked up directly, not through GetFromCache, so an invalidated
+                // entry is removed too and the Add below does not throw on the duplicate key.
+                if (this.IndexCache.ContainsKey(obj.Index))
                 {
                     if (!this.IndexCache.Remove(obj.Index))
                     {
@@ -1001,8 +1001,8 @@ namespace EvriNix.DatabaseFramework
             IDatabaseObject obj,
             CrudOperation callingOperation)
         {
-            // Each child column is handled with its own provider; the loop runs for every column
-            // even after a failure, but success holds the last outcome.
+            // Each child column is handled with its own provider; the loop stops after the first
+            // column whose write fails, so success holds that failure.
             var columnsToProviders = this.Database.GetChildProviders(obj);
             var success = true;
             foreach (var column in columnsToProviders.Keys)
@@ -1105,6 +1105,11 @@ namespace EvriNix.DatabaseFramework
 
                 // reset transaction initiation if object provider is provided by database
                 childProvider.InitiatesTransaction = originalTransactionInitiationValue;
+
+                if (!success)
+                {
+                    break;
+                }
             }
 
             return success;
@@ -1931,6 +1936,8 @@ namespace EvriNix.DatabaseFramework
                                         maxDepth,
                                         ref nextDepth));
                                 }
+
+                                this.Database.ListFactory.RemoveFromList(parentList, obj);
                             }
 
                             // randomize children

@@ -227,7 +227,7 @@ namespace EvriNix.DatabaseFramework
         protected abstract DbTypeInfo LoadTypeFromTableName(string tableName, IEnumerable<DbTypeInfo> existingTypes);
         /// <summary>
         /// A cached type is reused only when existingTypes is empty or contains it. Otherwise the
-        /// type is loaded again, and Add throws because the table name is already cached.
+        /// type is loaded again and returned, and the type cached first for the name stays cached.
         /// </summary>
         public DbTypeInfo GetTypeFromTableName(string tableName, IEnumerable<DbTypeInfo> existingTypes = null)
         {
@@ -245,7 +245,7 @@ namespace EvriNix.DatabaseFramework
                         return TypesCache[tableName];
                 }
                 DbTypeInfo objType = LoadTypeFromTableName(tableName, existingTypes);
-                TypesCache.Add(tableName, objType);
+                TypesCache.TryAdd(tableName, objType);
                 return objType;
             }
         }
@@ -435,11 +435,14 @@ namespace EvriNix.DatabaseFramework
         }
 
         /// <summary>
-        /// Bypasses the table-definition lock and throws when the type is already cached.
+        /// Takes the table-definition lock and replaces a definition already cached for the type.
         /// </summary>
         public void AddToCache(DbTypeInfo dbTypeInfo, TableDef tableDef)
         {
-            _CachedTableDefs.Add(dbTypeInfo, tableDef);
+            lock (_CachedTableDefsLock)
+            {
+                _CachedTableDefs[dbTypeInfo] = tableDef;
+            }
         }
     }
 }

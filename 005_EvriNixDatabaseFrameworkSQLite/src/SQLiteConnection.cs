@@ -297,15 +297,14 @@ namespace EvriNix.DatabaseFramework.SQLite
             RowsAffected = 0;
             bool result = false;
 
-            // Only SqliteException is caught below; any other exception leaves this semaphore held
-            // and blocks later queries.
+            // Every exception is caught below, so this semaphore is released on the error path too.
             QuerySemaphore.Wait();
 
             try
             {
                 LogDebug("Executing non-query: {0}", query.Replace('\n', ' '));
 
-                var cmd = CreateCommand(query, parameters);
+                using var cmd = CreateCommand(query, parameters);
 
                 if (Transaction != null)
                 {
@@ -318,7 +317,7 @@ namespace EvriNix.DatabaseFramework.SQLite
 
                 QuerySemaphore.Release();
             }
-            catch (SqliteException ex)
+            catch (Exception ex)
             {
                 LogException(ex, "Error executing non-query {0}: {1}", query, ex.Message);
 
@@ -362,11 +361,9 @@ namespace EvriNix.DatabaseFramework.SQLite
 
         public override bool BeginTransaction(bool exceptionIfInTransaction = true)
         {
-            // The semaphore stays held until a commit or rollback. Because it is acquired before
-            // the check, a nested call on another thread waits here, and on the same thread it
-            // deadlocks instead of throwing.
-            TransactionSemaphore.Wait();
-
+            // A call while a transaction is open, on any thread, throws or returns false without
+            // waiting. Otherwise the semaphore taken below stays held until a commit, rollback or
+            // Close.
             if (Transaction != null)
             {
                 if (exceptionIfInTransaction)
@@ -377,7 +374,17 @@ namespace EvriNix.DatabaseFramework.SQLite
                 return false;
             }
 
-            Transaction = Connection.BeginTransaction();
+            TransactionSemaphore.Wait();
+
+            try
+            {
+                Transaction = Connection.BeginTransaction();
+            }
+            catch
+            {
+                TransactionSemaphore.Release();
+                throw;
+            }
 
             return true;
         }
@@ -418,11 +425,12 @@ namespace EvriNix.DatabaseFramework.SQLite
         public override void Close()
         {
             // Disposing an open transaction without committing it discards its changes, and
-            // TransactionSemaphore is not released here.
+            // TransactionSemaphore is released so a later BeginTransaction can proceed.
             if (Transaction != null)
             {
                 Transaction.Dispose();
                 Transaction = null;
+                TransactionSemaphore.Release();
             }
 
             if (Connection != null && Connection.State == ConnectionState.Open)
@@ -432,6 +440,7 @@ namespace EvriNix.DatabaseFramework.SQLite
                 Connection.Dispose();
 
                 Connection = null;
+                Connected = false;
             }
             // Together with ClearAllPools, this releases pooled handles so that the file can be
             // copied or deleted.

@@ -25,13 +25,14 @@ namespace EvriNix.DatabaseFramework.SQLite
         }
 
         /// <summary>
-        /// Generates a use database statement for the dialect.
+        /// SQLite has no statement for switching database (the database is the file that is
+        /// opened), so an empty string is returned and Concatenate adds no database header.
         /// </summary>
         /// <param name="dbName">The name of the database</param>
-        /// <returns>The SQL string for beginning use of the database.</returns>
+        /// <returns>An empty string.</returns>
         public override string SetDatabaseStatement(string dbName)
         {
-            return string.Format("USE {0}", Connection.DelimitName(dbName));
+            return string.Empty;
         }
 
         #endregion Sqlite implementation
@@ -193,10 +194,11 @@ namespace EvriNix.DatabaseFramework.SQLite
         /// </summary>
         /// <param name="updateStatement">The update statement.</param>
         /// <param name="insertStatement">The insert statement.</param>
-        /// <returns>The singleton join of both SQL statements.</returns>
+        /// <returns>The singleton join of both SQL statements; the insert does nothing when the row
+        /// already exists.</returns>
         public override string Upsert(string updateStatement, string insertStatement)
         {
-            return string.Format("{0}{1}\nIF @@ROWCOUNT == 0\n   {2}{1}\n", updateStatement, StatementTerminator, insertStatement);
+            return string.Format("{0}{1}\n{2}\nON CONFLICT DO NOTHING{1}\n", updateStatement, StatementTerminator, insertStatement);
         }
 
         protected override IList<string> Alter(TableDef newTable, TableDef existingTable, IEnumerable<ColumnDef> columnsMissingInNew, IEnumerable<ColumnDef> columnsMissingInExisting, IEnumerable<ColumnDef> mismatchedColumns)

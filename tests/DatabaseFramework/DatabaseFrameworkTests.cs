@@ -101,6 +101,9 @@ namespace NavSolve.Tests.DatabaseFramework
             Assert.True(db.TableExists(typeof(Owner)));
             Assert.True(db.TableExists(typeof(Pet)));
             Assert.Equal("1.0.0", db.CurrentVersions["testsql"].ToString());
+            // a table name looked up again with types that do not hold it
+            Assert.Equal(typeof(Owner), db.GetTypeFromTableName("TEST_OWNER").DataType);
+            Assert.Null(db.GetTypeFromTableName("TEST_OWNER", new[] { new DbTypeInfo(typeof(Pet)) }));
             TableDef owners = db.GetTableDef(new DbTypeInfo(typeof(Owner)));
             string score = owners.GetColumnByPropertyName("Score").Name;
             // an older file: one column missing
@@ -141,6 +144,8 @@ namespace NavSolve.Tests.DatabaseFramework
             Pet rex = db.Pets.GetAll().Single(p => p.Name == "Rex");
             Assert.Equal(ann.Id, rex.Owner.Id);
             Assert.Equal("Ann", rex.Owner.Name);
+            db.Pets.ClearCache();
+            Assert.Equal(2, db.Pets.GetAll((List<IDatabaseObject>)null).Count());
 
             read.Score = 7.25;
             read.Pets.RemoveAll(p => p.Name == "Tom");
@@ -149,6 +154,13 @@ namespace NavSolve.Tests.DatabaseFramework
             Assert.Equal(7.25, again.Score);
             Assert.Equal("Rex", Assert.Single(again.Pets).Name);
             Assert.Equal(1, db.Pets.GetCountAll());
+            // an invalidated cache entry is read again
+            again.IsInvalidated = true;
+            Assert.Equal(7.25, db.Owners.Get(ann.Id).Score);
+
+            // a row that is not there: nothing deleted, no transaction left open
+            Assert.False(db.Owners.Delete(new Owner { Id = 99 }));
+            Assert.False(db.Conn.HasTransaction);
 
             Assert.True(db.Owners.Delete(again));
             Assert.Null(db.Owners.Get(ann.Id));
@@ -156,6 +168,25 @@ namespace NavSolve.Tests.DatabaseFramework
             Assert.True(db.Owners.DeleteAll());
             Assert.Equal(0, db.Owners.GetCountAll());
             Assert.Equal(4, updates);
+        }
+
+        [Fact]
+        public void D2_Providers_RefusedChildRowUndoesTheWholeInsert()
+        {
+            DatabaseFrameworkConfigurator.ConnectionParameters = SQLiteConnectionParameters.Create(Path.Combine(_dir, "spx.db"), null);
+            DatabaseFrameworkConfigurator.Logger = new DummyDatabaseLogger();
+            IDatabaseConnection conn = DatabaseConnectionFactory.CreateFromConfig(null);
+            _connections.Add(conn);
+            var db = new SpxDatabase(conn);
+            Assert.True(db.VersionCheck(out List<string> errors), string.Join("\n", errors));
+            // the database drops blank tags; tags are written before orders
+            string tags = conn.DelimitName(db.GetChildProviders(new DbTypeInfo(typeof(SpxCustomer))).Values.First().Table.Name);
+            Assert.True(conn.ExecuteNonQuery($"CREATE TRIGGER no_blank_tag BEFORE INSERT ON {tags} WHEN NEW.String = '' BEGIN SELECT RAISE(IGNORE); END"));
+
+            var cid = new SpxCustomer { Name = "Cid", Tags = new List<string> { "" }, Orders = new List<SpxOrder> { new SpxOrder { Amount = 2 } } };
+            Assert.False(db.Customers.Insert(cid));
+            Assert.Equal(0, db.Customers.GetCountAll());
+            Assert.Equal(0, db.Orders.GetCountAll());
         }
 
         [Fact]
@@ -198,6 +229,51 @@ namespace NavSolve.Tests.DatabaseFramework
             Assert.Equal(new[] { "ann-marie", "Ann" }, all.Where(o => search.Filter(o)).Select(o => o.Name));
             Assert.Equal(new[] { "ann-marie", "Ann" }, db.Owners.GetAll(search).Select(o => o.Name));
             Assert.DoesNotContain(all, o => db.Owners.CreateFilter("ANN", true).Filter(o));
+        }
+
+        [Fact]
+        public void D3_RawSql_UpsertAndSchemaScriptRunOnSQLite()
+        {
+            TestDatabase db = Open();
+            var ann = new Owner { Name = "Ann", Rank = 2 };
+            Assert.True(db.Owners.Insert(ann));
+            ann.Name = "Ann B";
+            Assert.True(db.Conn.ExecuteNonQuery(db.Owners.UpsertLiteralSql(ann)));
+            Assert.True(db.Conn.ExecuteNonQuery(db.Owners.UpsertLiteralSql(new Owner { Id = 5, Name = "Cid", Rank = 3 })));
+            db.Owners.ClearCache();
+            Assert.Equal(new[] { "Cid", "Ann B" }, db.Owners.GetAll(false).Select(o => o.Name));
+
+            // the schema script, split at its delimiter lines, builds an empty file
+            string script = db.CreateSchemaDDL(db.ConnectionParameters.Database, false);
+            DatabaseFrameworkConfigurator.ConnectionParameters = SQLiteConnectionParameters.Create(Path.Combine(_dir, "fresh.db"), null);
+            IDatabaseConnection fresh = DatabaseConnectionFactory.CreateFromConfig(null);
+            _connections.Add(fresh);
+            foreach (string part in script.Split("\n" + db.DDLWriter.StatementDelimiter + "\n"))
+                Assert.True(fresh.ExecuteNonQuery(part));
+            Assert.Equal(new[] { "DB_VERSIONS", "Pet", "TEST_OWNER" }, fresh.Catalog.GetTables("").Select(t => t.Name).OrderBy(n => n, StringComparer.Ordinal));
+        }
+
+        [Fact]
+        public async Task Connection_ClosedAndNestedCallsThrowInsteadOfHanging()
+        {
+            TestDatabase db = Open();
+            IDatabaseConnection conn = db.Conn;
+            // on one thread, with a time limit so a hang fails the test (TimeoutException)
+            await Task.Run(() =>
+            {
+                Assert.True(conn.BeginTransaction());
+                Assert.False(conn.BeginTransaction(false));
+                Assert.Throws<TransactionException>(() => conn.BeginTransaction());
+                conn.Close();
+                Assert.False(conn.Connected);
+                Assert.ThrowsAny<Exception>(() => conn.ExecuteNonQuery("DELETE FROM Pet"));
+                Assert.ThrowsAny<Exception>(() => conn.BeginTransaction());
+                conn.Reconnect();
+                Assert.True(conn.Connected);
+                Assert.True(conn.BeginTransaction());
+                Assert.True(conn.ExecuteNonQuery("DELETE FROM Pet"));
+                conn.CommitTransaction();
+            }).WaitAsync(TimeSpan.FromSeconds(30));
         }
 
         [Fact]
