@@ -24,6 +24,8 @@ namespace EvriNix.DatabaseFramework.SQLite
 
         private SqliteTransaction Transaction { get; set; }
 
+        private int TransactionThread { get; set; }
+
         protected SqliteConnection Connection { get; private set; }
 
         /// <summary>
@@ -361,9 +363,14 @@ namespace EvriNix.DatabaseFramework.SQLite
 
         public override bool BeginTransaction(bool exceptionIfInTransaction = true)
         {
-            // A call while a transaction is open, on any thread, throws or returns false without
-            // waiting. Otherwise the semaphore taken below stays held until a commit, rollback or
-            // Close.
+            // The semaphore stays held until a commit, rollback or Close, so a call on another
+            // thread waits here for its turn. A nested call on the thread that holds the
+            // transaction does not wait, and throws or returns false.
+            if (Transaction == null || TransactionThread != Environment.CurrentManagedThreadId)
+            {
+                TransactionSemaphore.Wait();
+            }
+
             if (Transaction != null)
             {
                 if (exceptionIfInTransaction)
@@ -374,11 +381,10 @@ namespace EvriNix.DatabaseFramework.SQLite
                 return false;
             }
 
-            TransactionSemaphore.Wait();
-
             try
             {
                 Transaction = Connection.BeginTransaction();
+                TransactionThread = Environment.CurrentManagedThreadId;
             }
             catch
             {
