@@ -1559,7 +1559,7 @@ namespace EvriNix.DatabaseFramework
 
                 if (retType != null)
                 {
-                    TypesCache.Add(tableName, retType);
+                    TypesCache.TryAdd(tableName, retType);
                     return retType;
                 }
 

@@ -171,25 +171,6 @@ namespace NavSolve.Tests.DatabaseFramework
         }
 
         [Fact]
-        public void D2_Providers_RefusedChildRowUndoesTheWholeInsert()
-        {
-            DatabaseFrameworkConfigurator.ConnectionParameters = SQLiteConnectionParameters.Create(Path.Combine(_dir, "spx.db"), null);
-            DatabaseFrameworkConfigurator.Logger = new DummyDatabaseLogger();
-            IDatabaseConnection conn = DatabaseConnectionFactory.CreateFromConfig(null);
-            _connections.Add(conn);
-            var db = new SpxDatabase(conn);
-            Assert.True(db.VersionCheck(out List<string> errors), string.Join("\n", errors));
-            // the database drops blank tags; tags are written before orders
-            string tags = conn.DelimitName(db.GetChildProviders(new DbTypeInfo(typeof(SpxCustomer))).Values.First().Table.Name);
-            Assert.True(conn.ExecuteNonQuery($"CREATE TRIGGER no_blank_tag BEFORE INSERT ON {tags} WHEN NEW.String = '' BEGIN SELECT RAISE(IGNORE); END"));
-
-            var cid = new SpxCustomer { Name = "Cid", Tags = new List<string> { "" }, Orders = new List<SpxOrder> { new SpxOrder { Amount = 2 } } };
-            Assert.False(db.Customers.Insert(cid));
-            Assert.Equal(0, db.Customers.GetCountAll());
-            Assert.Equal(0, db.Orders.GetCountAll());
-        }
-
-        [Fact]
         public void D3_Queries_WhereOrderByFiltersAndRawSql()
         {
             TestDatabase db = Open();

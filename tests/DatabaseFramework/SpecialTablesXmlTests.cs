@@ -181,6 +181,21 @@ namespace NavSolve.Tests.DatabaseFramework
         }
 
         [Fact]
+        public void D2_Providers_RefusedChildRowUndoesTheWholeInsert()
+        {
+            SpxDatabase db = Open();
+            IDatabaseConnection conn = db.Conn;
+            // the database drops blank tags; tags are written before orders
+            string tags = conn.DelimitName(db.GetChildProviders(new DbTypeInfo(typeof(SpxCustomer))).Values.First().Table.Name);
+            Assert.True(conn.ExecuteNonQuery($"CREATE TRIGGER no_blank_tag BEFORE INSERT ON {tags} WHEN NEW.String = '' BEGIN SELECT RAISE(IGNORE); END"));
+
+            var cid = new SpxCustomer { Name = "Cid", Tags = new List<string> { "" }, Orders = new List<SpxOrder> { new SpxOrder { Amount = 2 } } };
+            Assert.False(db.Customers.Insert(cid));
+            Assert.Equal(0, db.Customers.GetCountAll());
+            Assert.Equal(0, db.Orders.GetCountAll());
+        }
+
+        [Fact]
         public void D5_ReferenceVirtualTemporaryAndMemoryTables()
         {
             SpxDatabase db = Open();
