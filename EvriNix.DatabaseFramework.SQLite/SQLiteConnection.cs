@@ -138,13 +138,13 @@ namespace EvriNix.DatabaseFramework.SQLite
                 ResultFactory = new SQLiteImmediateDatabaseResultFactory();
 
                 //  register SQLiteDataTypes
-                foreach (var type in ReflectionHelper.GetStaticFields(typeof(SQLiteDataType), typeof(SchemaDataType)))
+                foreach (var field in ReflectionHelper.GetStaticFields(typeof(SQLiteDataType), typeof(SchemaDataType)))
                 {
                     // The fields are static, so the instance passed to GetValue is ignored.
-                    SchemaDataType type1 = type.GetValue(new SQLiteDataType()) as SchemaDataType;
+                    SchemaDataType dataType = field.GetValue(new SQLiteDataType()) as SchemaDataType;
 
                     //  need to use the id, as reflection does not consume the parameters to the registration method :o(
-                    SchemaDataType.Get(type1.Id, SupportedDatabaseTypes.SQLite);
+                    SchemaDataType.Get(dataType.Id, SupportedDatabaseTypes.SQLite);
                 }
             }
         }
