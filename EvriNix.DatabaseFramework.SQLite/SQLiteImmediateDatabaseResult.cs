@@ -39,7 +39,7 @@ namespace EvriNix.DatabaseFramework.SQLite
                     row[i] = reader[i];
                 }
 
-                ((List<object[]>)Data).Add(row);
+                Data.Add(row);
                 ++RowCount;
             }
 
