@@ -26,7 +26,7 @@ namespace NavSolve.Tests.Graphs
         }
 
         [Fact]
-        public void G1_GraphSearchesPathsAndSequences()
+        public void GraphSearchesPathsAndSequences()
         {
             Graph<string> graph = Diamond();
 
@@ -58,7 +58,7 @@ namespace NavSolve.Tests.Graphs
         }
 
         [Fact]
-        public void G1_AllPathsAndCyclesReachEveryVertex()
+        public void AllPathsAndCyclesReachEveryVertex()
         {
             // A third path into D (E->D); D leads to G and H, and G to H.
             Graph<string> graph = Diamond();
@@ -79,7 +79,7 @@ namespace NavSolve.Tests.Graphs
         }
 
         [Fact]
-        public void G1_ValueTypeGraphWithoutJoinOrStart()
+        public void ValueTypeGraphWithoutJoinOrStart()
         {
             // 0 is a vertex like any other, not a join or a start that was left out.
             var graph = new Graph<int>();
@@ -95,7 +95,7 @@ namespace NavSolve.Tests.Graphs
         }
 
         [Fact]
-        public void G1_SequencesBuiltFromListsJoinAndLoop()
+        public void SequencesBuiltFromListsJoinAndLoop()
         {
             Sequence<string> joined = new SequenceUnique<string>(new[] { "a", "b" }) + new Sequence<string>("c");
             Assert.Equal(("a,b,c", "a", "c"), (joined.ToString(), joined.Start, joined.End));
@@ -106,7 +106,7 @@ namespace NavSolve.Tests.Graphs
         }
 
         [Fact]
-        public void G2_StateMachineMovesAlongTransitions()
+        public void StateMachineMovesAlongTransitions()
         {
             var machine = new StateMachine();
             var first = new StateMachineState(machine);
