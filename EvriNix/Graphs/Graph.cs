@@ -261,7 +261,7 @@ namespace EvriNix.Graphs
         {
             // With includeAsTarget false this returns targets of outgoing edges; with true it
             // returns sources of incoming edges, never both.
-            IEnumerable<V> connectedVertices = new List<V>();
+            List<V> connectedVertices = new List<V>();
 
             foreach (Edge<V> edge in Edges)
             {
@@ -269,7 +269,7 @@ namespace EvriNix.Graphs
                 {
                     if (edge.Source.Equals(source))
                     {
-                        (connectedVertices as List<V>).Add(edge.Target);
+                        connectedVertices.Add(edge.Target);
                     }
                 }
 
@@ -279,7 +279,7 @@ namespace EvriNix.Graphs
                     // true.
                     if (edge.Target.Equals(source))
                     {
-                        (connectedVertices as List<V>).Add(edge.Source);
+                        connectedVertices.Add(edge.Source);
                     }
                 }
             }
@@ -295,13 +295,13 @@ namespace EvriNix.Graphs
         public IEnumerable<Edge<V>> GetConnectedEdges(V source)
         {
             // Only outgoing edges are returned; edges pointing at the vertex are ignored.
-            IEnumerable<Edge<V>> connectedEdges = new List<Edge<V>>();
+            List<Edge<V>> connectedEdges = new List<Edge<V>>();
 
             foreach (Edge<V> edge in Edges)
             {
                 if (edge.Source.Equals(source))
                 {
-                    (connectedEdges as List<Edge<V>>).Add(edge);
+                    connectedEdges.Add(edge);
                 }
             }
 
