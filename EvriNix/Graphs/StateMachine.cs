@@ -87,10 +87,9 @@ namespace EvriNix.Graphs
             {
                 if (transition != null && transition.CanTransition())
                 {
-                    StateMachineState previous = CurrentState;
                     // Pushed before the state changes because the setter raises notifications, and
                     // HasPrevious must already count this entry when handlers read it.
-                    PreviousStates.Push(previous);
+                    PreviousStates.Push(CurrentState);
                     this.CurrentState = transition.Target;
                     return true;
                 }
