@@ -505,8 +505,8 @@ namespace EvriNix.Graphs
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            // SequenceEnumerator implements IEnumerator, so this cast always succeeds.
-            return (IEnumerator)GetEnumerator();
+            // SequenceEnumerator implements IEnumerator, so the generic enumerator serves here too.
+            return GetEnumerator();
         }
 
         #endregion
