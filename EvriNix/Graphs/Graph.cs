@@ -590,22 +590,22 @@ namespace EvriNix.Graphs
 
                             for (int j = 0; j < activeSequences.Count(); j++)
                             {
-                                Sequence<V> activeSeqeunce = null;
+                                Sequence<V> activeSequence = null;
 
                                 // Each active path is copied for all but the last neighbour and
                                 // the original is extended last, so the original is not extended
                                 // before it is copied.
                                 if (i < (connectedVertices.Count() - 1)) // Copy all but the last one...
                                 {
-                                    activeSeqeunce = new Sequence<V>(activeSequences.ElementAt(j));
-                                    sequences.Add(activeSeqeunce);
+                                    activeSequence = new Sequence<V>(activeSequences.ElementAt(j));
+                                    sequences.Add(activeSequence);
                                 }
                                 else // The last one...just use the base one without copying
                                 {
-                                    activeSeqeunce = activeSequences.ElementAt(j);
+                                    activeSequence = activeSequences.ElementAt(j);
                                 }
 
-                                activeSeqeunce.Append(connectedVertex);
+                                activeSequence.Append(connectedVertex);
                             }
 
                             // A neighbour is enqueued once per edge, not once per vertex.
