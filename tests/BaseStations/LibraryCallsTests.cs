@@ -17,7 +17,7 @@ using Xunit;
 namespace NavSolve.Tests.BaseStations
 {
     /// <summary>
-    /// The calls of the base-station library that the program does not reach (L1..L5). Tests that
+    /// The calls of the base-station library that the program does not reach. Tests that
     /// open the database share the process-wide configurator and singletons, hence the collection.
     /// </summary>
     [Collection("DatabaseFrameworkConfigurator")]
@@ -101,12 +101,12 @@ namespace NavSolve.Tests.BaseStations
         }
 
         /// <summary>
-        /// L1: the EphemerisSource rows are tried by Priority; a RINEX 2 source without satellite
+        /// The EphemerisSource rows are tried by Priority; a RINEX 2 source without satellite
         /// systems gives nothing, so the next one fetches one file per system, unpacked into the
         /// folder. A RINEX 3 source asked directly fetches its single file.
         /// </summary>
         [Fact]
-        public async Task L1_DownloadNavigationFiles_TriesSourcesByPriorityAndUnpacks()
+        public async Task DownloadNavigationFiles_TriesSourcesByPriorityAndUnpacks()
         {
             string server = Path.Combine(_dir, "server"), folder = Path.Combine(_dir, "nav");
             const string gps = "     2.11           N: GPS NAV DATA                         RINEX VERSION / TYPE\n" +
@@ -173,9 +173,9 @@ namespace NavSolve.Tests.BaseStations
             }
         }
 
-        /// <summary>L2: the source table's STR, CAS and NET records are read, and mount points kept by format.</summary>
+        /// <summary>The source table's STR, CAS and NET records are read, and mount points kept by format.</summary>
         [Fact]
-        public async Task L2_NtripClient_ReadsSourceTableAndFiltersMountPointsByFormat()
+        public async Task NtripClient_ReadsSourceTableAndFiltersMountPointsByFormat()
         {
             const string table =
                 "STR;HERS0;Herstmonceux;RTCM 3.2;1004(1),1006(10);2;GPS+GLO;EUREF;GBR;50.87;0.34;1;0;sNTRIP;none;B;N;5600;first\r\n" +
@@ -209,9 +209,9 @@ namespace NavSolve.Tests.BaseStations
             Assert.False(Assert.Single(client.Casters).NMEA);
         }
 
-        /// <summary>L3: a known ECEF point gives its WGS84 latitude, longitude (radians) and height.</summary>
+        /// <summary>A known ECEF point gives its WGS84 latitude, longitude (radians) and height.</summary>
         [Fact]
-        public void L3_Ecef2Wgs84_GivesKnownPosition()
+        public void Ecef2Wgs84_GivesKnownPosition()
         {
             Assert.Equal(0, CoordinateTranslate.Ecef2Wgs84(3916131.4446, -102547.5109, 5016568.3679, out double lat, out double lon, out double height));
 
@@ -220,9 +220,9 @@ namespace NavSolve.Tests.BaseStations
             Assert.Equal(120.0, height, 3);
         }
 
-        /// <summary>L4: a template is filled from name, date and country, and the values read back from a formatted name.</summary>
+        /// <summary>A template is filled from name, date and country, and the values read back from a formatted name.</summary>
         [Fact]
-        public void L4_PathTemplates_FillAndDecode()
+        public void PathTemplates_FillAndDecode()
         {
             Assert.Equal("2026/100/0abc100f.26o_GBR_0500",
                 PathFormatter.ReplaceStrings("<year>/<yday>/<name><yday><a-x>.<shortyear>o_<COUNTRY>_<time24>", "abc", Day.AddHours(5), "gbr"));
@@ -254,11 +254,11 @@ namespace NavSolve.Tests.BaseStations
         }
 
         /// <summary>
-        /// L5: version 1 rows stored through the V1 database's providers on SQLite, read back, and
+        /// Version 1 rows stored through the V1 database's providers on SQLite, read back, and
         /// converted into version 2 services whose stations belong to them.
         /// </summary>
         [Fact]
-        public void L5_V1Database_RowsConvertToServicesAndStations()
+        public void V1Database_RowsConvertToServicesAndStations()
         {
             using var db = new OwnDatabase(Path.Combine(_dir, "v1.db"));
             EvriNix.BaseStationUtilities.Database.V1.IRinexDatabase v1 = EvriNix.BaseStationUtilities.Database.V1.RinexDatabase.Instance;
@@ -287,9 +287,9 @@ namespace NavSolve.Tests.BaseStations
             Assert.Equal(("BERG", 60.4, "pub/<year>/<yday>/", "NOR"), (berg.MarkerName, berg.Latitude, berg.ReplacementPath, berg.Country));
         }
 
-        /// <summary>L5: a version 2 file read as version 1 fails its schema check on every read, not only the first.</summary>
+        /// <summary>A version 2 file read as version 1 fails its schema check on every read, not only the first.</summary>
         [Fact]
-        public void L5_V1Database_TooNewFileFailsOnEveryRead()
+        public void V1Database_TooNewFileFailsOnEveryRead()
         {
             using var db = new OwnDatabase(Path.Combine(_dir, "v2.db"));
             Assert.NotNull(RinexDatabase.Instance);
@@ -298,9 +298,9 @@ namespace NavSolve.Tests.BaseStations
                 Assert.Contains("too new", Assert.Throws<Exception>(() => EvriNix.BaseStationUtilities.Database.V1.RinexDatabase.Instance).Message);
         }
 
-        /// <summary>L5: the JSON models written and read back with System.Text.Json, the period as its name.</summary>
+        /// <summary>The JSON models written and read back with System.Text.Json, the period as its name.</summary>
         [Fact]
-        public void L5_JsonModels_RoundTrip()
+        public void JsonModels_RoundTrip()
         {
             var server = new BaseStationServer("berg", "BERG", "ftp://127.0.0.1", "NOR", "IGS", "ANT", "REC", true, RinexFilePeriod.Hourly,
                 "pub/<year>/", "<name><yday>.<shortyear>o", new GlobalPosition(60.4, 5.3, 10.0), new LocalBaseStationFile { FileName = "berg1000.26o", DateOfData = Day },
