@@ -37,8 +37,8 @@ namespace EvriNix.BaseStationUtilities.FileManagers
             FullName = ftpFileInfo.FullName;
             Filename = ftpFileInfo.Filename;
             Path = ftpFileInfo.Path;
-            // Only a Directory maps to 1; every other FTP entry type becomes File.
-            FileType = (RemoteFileInfo.DirectoryEntryTypes)(ftpFileInfo.FileType== FTPFileInfo.DirectoryEntryTypes.Directory ? 1 : 0);
+            // Only a Directory maps to Directory; every other FTP entry type becomes File.
+            FileType = ftpFileInfo.FileType== FTPFileInfo.DirectoryEntryTypes.Directory ? DirectoryEntryTypes.Directory : DirectoryEntryTypes.File;
             Size = ftpFileInfo.Size;
             FileDateTime = ftpFileInfo.FileDateTime;
             Permission = ftpFileInfo.Permission;
