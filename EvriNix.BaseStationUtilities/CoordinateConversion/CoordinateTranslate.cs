@@ -28,11 +28,11 @@ namespace EvriNix.BaseStationUtilities.CoordinateConversion
             double	eps;
             double	q;
             double	phi_i;
-            double	lamda_ii;
-            double	a_ii;
+            double	phi_previous;
+            double	sin_lat;
             double	b;
             double	v;
-            double	a9dqv1div2;
+            double	a_e2;
 
             // The earth's centre has no defined latitude, so it is rejected with -1 and zero
             // outputs.
@@ -57,16 +57,16 @@ namespace EvriNix.BaseStationUtilities.CoordinateConversion
             // Starts from the spherical guess tan(lat) = z/q and refines it for the ellipsoid
             // until it changes by no more than 1e-15.
             phi_i = (z / q);
-            a9dqv1div2 = (a * eccentricity * eccentricity);
+            a_e2 = (a * eccentricity * eccentricity);
             b = (1.0 - eccentricity * eccentricity);
             k = (0);
 
             do
             {
                 k++;
-                lamda_ii = (phi_i);
-                phi_i = (z / (q - a9dqv1div2 / Math.Sqrt((1.0 + b * phi_i * phi_i))));
-                eps = Math.Abs( phi_i - lamda_ii );
+                phi_previous = (phi_i);
+                phi_i = (z / (q - a_e2 / Math.Sqrt((1.0 + b * phi_i * phi_i))));
+                eps = Math.Abs( phi_i - phi_previous );
             } while ((k <= (300)) && (eps > precision));
 
             // An iteration that has not converged within its passes returns 5 with zero outputs.
@@ -79,11 +79,11 @@ namespace EvriNix.BaseStationUtilities.CoordinateConversion
             }
 
             Lat = (Math.Atan(phi_i));
-            a_ii = (Math.Sin(Lat));
-            v = (a / Math.Sqrt((1.0 - eccentricity * eccentricity * a_ii * a_ii)));
+            sin_lat = (Math.Sin(Lat));
+            v = (a / Math.Sqrt((1.0 - eccentricity * eccentricity * sin_lat * sin_lat)));
             // Height above the ellipsoid along the normal, q cos(lat) + z sin(lat) - a^2 / v with v
             // the prime vertical radius; unlike q / cos(lat) - v it holds on the axis too.
-            De = ((q * Math.Cos(Lat)) + (z * a_ii) - (a * a / v));
+            De = ((q * Math.Cos(Lat)) + (z * sin_lat) - (a * a / v));
             return (0);
         }
 
