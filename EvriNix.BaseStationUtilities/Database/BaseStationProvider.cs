@@ -121,22 +121,22 @@ namespace EvriNix.BaseStationUtilities.Database
                 }
             }
 
-            Dictionary<Tuple<int, string>, List<DataModel.BaseStation>> filenames = new Dictionary<Tuple<int, string>, List<DataModel.BaseStation>>();
+            Dictionary<Tuple<int, string>, List<DataModel.BaseStation>> duplicates = new Dictionary<Tuple<int, string>, List<DataModel.BaseStation>>();
 
             foreach (Tuple<int,string> name_in_duplicate in names_duplicated)
             {
-                SimpleWhereCondition where_sw = new SimpleWhereCondition(new SQLIdentifierExpression(servc), WhereComparisonOperator.Equals, name_in_duplicate.Item1);
+                SimpleWhereCondition where_service = new SimpleWhereCondition(new SQLIdentifierExpression(servc), WhereComparisonOperator.Equals, name_in_duplicate.Item1);
                 SimpleWhereCondition where_name = new SimpleWhereCondition(new SQLIdentifierExpression(name), WhereComparisonOperator.Equals, name_in_duplicate.Item2);
-                List<IWhereCondition> conds = new List<IWhereCondition>() { where_sw, where_name };
+                List<IWhereCondition> conds = new List<IWhereCondition>() { where_service, where_name };
                 List<DataModel.BaseStation> dupl = GetAll(new WhereClause(conds, WhereLogicalOperator.And), false).ToList();
                 // Groups whose rows cannot be read back again are left out of the result.
                 if (dupl != null && dupl.Count() > 0)
                 {
-                    filenames.Add(name_in_duplicate, dupl);
+                    duplicates.Add(name_in_duplicate, dupl);
                 }
             }
 
-            return filenames;
+            return duplicates;
         }
 
         /// <summary>
