@@ -371,11 +371,11 @@ namespace EvriNix.BaseStationUtilities
             {
                 // Sources are tried in the order GetAll returns and the first success for a day
                 // wins, so the order of the list decides which source is used.
-                var fsources = RinexDatabase.Instance.EphemerisSources.GetAll(true);
+                var sources = RinexDatabase.Instance.EphemerisSources.GetAll(true);
                 // Downloads a day for one source
 
                 bool source_success = false;
-                foreach (EphemerisSource source in fsources)
+                foreach (EphemerisSource source in sources)
                 {
                     source_success = await DownloadNavigationFiles(source, day, downloadLocation, inBatch, downloadedFiles, progress, cancel);
                     
@@ -563,7 +563,7 @@ namespace EvriNix.BaseStationUtilities
                 if (download_success)
                 {
                     // Move the file if its name has surrounding whitespace.
-                    string new_location = download_location_file.FullName.Trim(); ;
+                    string new_location = download_location_file.FullName.Trim();
                     // A path with leading or trailing whitespace is copied to the trimmed path and
                     // the original deleted; any file already at the trimmed path is replaced
                     // first.
