@@ -119,8 +119,8 @@ namespace EvriNix.BaseStationUtilities.FileManagers
 		public IEnumerable<string> GetAllFilenames(DateTime request_time, out string error_message, bool rinex_v3 = false)
 		{
 			LastError = string.Empty;
-			string filename = PathFormatter.ReplaceStrings(rinex_v3 ? Service.ReplacementPathRinex3 : Service.ReplacementPath, string.Empty, request_time, string.Empty);
-			List<string> listing = _Client.ListDirectory(filename);
+			string directory = PathFormatter.ReplaceStrings(rinex_v3 ? Service.ReplacementPathRinex3 : Service.ReplacementPath, string.Empty, request_time, string.Empty);
+			List<string> listing = _Client.ListDirectory(directory);
 			error_message = LastError;
 			//Extract the filenames without path
 			if (listing != null && listing.Count() > 0)
