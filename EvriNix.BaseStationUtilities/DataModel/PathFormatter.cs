@@ -40,7 +40,7 @@ namespace EvriNix.BaseStationUtilities.DataModel
             }
             
             // time24 is always the hour followed by "00", e.g. hour 7 gives "0700".
-            string shortyearhourmin = string.Format("{0:D2}00", hour_of_day); // Another bizarre format for hhmm strings
+            string hhmm = string.Format("{0:D2}00", hour_of_day); // Another bizarre format for hhmm strings
 
             day_of_year = day_of_year.PadLeft(3, '0'); // in case of 0s at front of string, converted to ints
             if (country == null)
@@ -51,7 +51,7 @@ namespace EvriNix.BaseStationUtilities.DataModel
 
             // Short year is the year with its first two characters removed, so "2015" gives "15".
             // The year must have at least two characters.
-            return ReplaceStrings(string_to_replace, name, year, year.Remove(0, 2), day_of_year, new string(hour[hour_of_day], 1), country, shortyearhourmin);
+            return ReplaceStrings(string_to_replace, name, year, year.Remove(0, 2), day_of_year, new string(hour[hour_of_day], 1), country, hhmm);
         }
 
         public static string ReplaceStrings(string string_to_replace, string name, string year, string short_year, string day_of_year, string hour_of_day, string country, string hhmm)
