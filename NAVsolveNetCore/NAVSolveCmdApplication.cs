@@ -1,3 +1,4 @@
+using EvriNix.NavSolve.Common.Enums;
 using EvriNix.NavSolve.Common.Interface;
 using EvriNix.NavSolve.Common.Processes;
 using EvriNix.NavSolve.Common.Utils;
@@ -91,9 +92,9 @@ namespace NAVsolveNetCore
         /// Ctrl+C or process exit gives 1, an unhandled exception 100, a parse error 2 and help or
         /// version 0.
         /// </summary>
-        protected override int ProcessKilledReturnCode => 1;
+        protected override int ProcessKilledReturnCode => BatchReturnCodes.ProcessKilled;
 
-        protected override int UnhandledExceptionReturnCode => 100;
+        protected override int UnhandledExceptionReturnCode => BatchReturnCodes.UnhandledException;
         #endregion Protected Properties
         #region Public Constructors
 
@@ -120,14 +121,14 @@ namespace NAVsolveNetCore
             // Parse our inputs
             CommandLineParser parser = new CommandLineParser(Logging, args);
 
-            ReturnCode = 0;
+            ReturnCode = BatchReturnCodes.Success;
             // The banner is logged before parsing, so it shows at the default console level
             // whatever --loglevel says.
             if (!parser.Parse())
             {
                 Logging.Fatal("Error parsing command-line: {0}", parser.Error);
                 System.Console.Out.Write(parser.Usage());
-                ReturnCode = 2;
+                ReturnCode = BatchReturnCodes.CommandLineError;
                 return ReturnCode;
             }
 
@@ -135,14 +136,14 @@ namespace NAVsolveNetCore
             if (parser.VersionCalled)
             {
                 System.Console.Out.Write(Banner(true));
-                ReturnCode = 0;
+                ReturnCode = BatchReturnCodes.Success;
                 return ReturnCode;
             }
 
             if (parser.HelpCalled)
             {
                 System.Console.Out.Write(parser.Usage());
-                ReturnCode = 0;
+                ReturnCode = BatchReturnCodes.Success;
                 return ReturnCode;
             }
 
