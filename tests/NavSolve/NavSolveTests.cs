@@ -5,7 +5,7 @@ using Xunit;
 namespace NavSolve.Tests.NavSolve;
 
 /// <summary>
-/// navsolve-cmd jobs P1-P5, P7-P9, each through the built program (parser and BatchProcess as
+/// navsolve-cmd tests, each through the built program (parser and BatchProcess as
 /// Program joins them) with the stand-ins beside it.
 /// </summary>
 public class NavSolveTests : IDisposable
@@ -64,7 +64,7 @@ public class NavSolveTests : IDisposable
     [Theory]
     [InlineData("--help", "Usage:")]
     [InlineData("-v", "Version ID:")]
-    public void P1_HelpAndVersion_PrintAndExitZero(string arg, string expected)
+    public void HelpAndVersion_PrintAndExitZero(string arg, string expected)
     {
         var (code, output) = Start(Dir, new[] { arg });
 
@@ -82,7 +82,7 @@ public class NavSolveTests : IDisposable
     [InlineData("-i={in} -b={xml} --skipexisting=maybe")]
     [InlineData("-i={in} -b={dir}/missing.xml")]
     [InlineData("-i={in} -b={dir}/bad.xml")]
-    public void P2_CommandLineOrSettingsError_MessageUsageAndExit2(string args)
+    public void CommandLineOrSettingsError_MessageUsageAndExit2(string args)
     {
         Rd("in/a.rd", 51.5);
         string xml = Settings();
@@ -97,7 +97,7 @@ public class NavSolveTests : IDisposable
     }
 
     [Fact]
-    public void P3_RdToNcom_FolderAndSingleFile_OutputsAndSummary()
+    public void RdToNcom_FolderAndSingleFile_OutputsAndSummary()
     {
         Rd("in/a.rd", 51.5);
         Rd("in/b.rd", 52.5);
@@ -141,7 +141,7 @@ public class NavSolveTests : IDisposable
     }
 
     [Fact]
-    public void P3_ListFileWithSameFileNames_KeepsEachInputApart()
+    public void ListFileWithSameFileNames_KeepsEachInputApart()
     {
         string x = Rd("x/log.rd", 51.5);
         string y = Rd("y/log.rd", 61.5);
@@ -196,7 +196,7 @@ public class NavSolveTests : IDisposable
     }
 
     [Fact]
-    public void P4_RdToCsv_SettingsReachTheConverter()
+    public void RdToCsv_SettingsReachTheConverter()
     {
         Rd("in/a.rd", 51.5);
         string xml = Settings("<BlendedProcessType>SimulatednCombined</BlendedProcessType><ExportDataRate>1</ExportDataRate><ExportTimeFormat>UTC</ExportTimeFormat><ExportMeasurements>" +
@@ -215,7 +215,7 @@ public class NavSolveTests : IDisposable
     }
 
     [Fact]
-    public void P5_LocalBaseStationFiles_CopiedFilteredAndUsed()
+    public void LocalBaseStationFiles_CopiedFilteredAndUsed()
     {
         Rd("in/a.rd", 51.5);
         foreach (string file in new[] { "s1.23o", "s1.23n", "s1.23g", "s2.rnx", "notes.txt", "noext" })
@@ -252,7 +252,7 @@ public class NavSolveTests : IDisposable
     }
 
     [Fact]
-    public void P7_SkipExisting_SkipsInputsWhoseOutputsAllExist()
+    public void SkipExisting_SkipsInputsWhoseOutputsAllExist()
     {
         Rd("in/a.rd", 51.5);
         Rd("in/b.rd", 52.5);
@@ -271,7 +271,7 @@ public class NavSolveTests : IDisposable
     [Theory]
     [InlineData("DEBUG", true)]
     [InlineData("ERROR", false)]
-    public void P8_LogLevelLogFileAndCleanUp(string level, bool cleanUp)
+    public void LogLevelLogFileAndCleanUp(string level, bool cleanUp)
     {
         Rd("in/a.rd", 51.5);
         string xml = Settings($"<CleanUp>{cleanUp.ToString().ToLower()}</CleanUp>");
@@ -286,7 +286,7 @@ public class NavSolveTests : IDisposable
     }
 
     [Fact]
-    public void P9_SigtermDuringBatch_RemainingFilesTerminated()
+    public void SigtermDuringBatch_RemainingFilesTerminated()
     {
         foreach (string name in new[] { "a", "b", "c" })
         {
@@ -309,7 +309,7 @@ public class NavSolveTests : IDisposable
     }
 
     [Fact]
-    public void P9_SigtermDuringLastFile_StagesStopAndExit1()
+    public void SigtermDuringLastFile_StagesStopAndExit1()
     {
         Rd("in/a.rd", 51.5, 200000);
 
