@@ -52,7 +52,7 @@ namespace NavSolve.Tests.Blended
         }
 
         [Fact]
-        public void B1_PassiveRunWritesCdAndXcom()
+        public void PassiveRunWritesCdAndXcom()
         {
             using var bp = Create(BlendedMode.Passive, null);
 
@@ -63,7 +63,7 @@ namespace NavSolve.Tests.Blended
         }
 
         [Fact]
-        public void B2_GxIxWithoutConfigFileExportsConfigFromRd()
+        public void GxIxWithoutConfigFileExportsConfigFromRd()
         {
             var settings = new BlendedSettingsModel(BlendedProcessEnum.Simulated, false, CfgFileOption.RawData, null) { EnableGxIx = true };
             using var bp = Create(BlendedMode.BLENDED_MODE_OFFLINE, settings);
@@ -79,7 +79,7 @@ namespace NavSolve.Tests.Blended
         [InlineData(BlendedProcessEnum.Combined, true, CfgFileOption.RawData, "comb")]
         [InlineData(BlendedProcessEnum.SimulatednCombined, true, CfgFileOption.File, "fwd,comb")]
         [InlineData(BlendedProcessEnum.Simulated, false, CfgFileOption.Device, "fwd")]
-        public void B3_OfflineRunWritesNcomOfProcessType(BlendedProcessEnum type, bool gxix, CfgFileOption option, string kinds)
+        public void OfflineRunWritesNcomOfProcessType(BlendedProcessEnum type, bool gxix, CfgFileOption option, string kinds)
         {
             string userCfg = Path.Combine(input, "user.cfg");
             File.WriteAllLines(userCfg, new[] { "-user_opt" });
@@ -106,7 +106,7 @@ namespace NavSolve.Tests.Blended
         }
 
         [Fact]
-        public void B3_RunInFolderOfRdUsesItInPlace()
+        public void RunInFolderOfRdUsesItInPlace()
         {
             File.WriteAllLines(Path.Combine(input, "run.gap"), new[] { "gap 0.1 0.2 0.3" });
             var settings = new BlendedSettingsModel(BlendedProcessEnum.Simulated, false, CfgFileOption.Device, null);
@@ -128,7 +128,7 @@ namespace NavSolve.Tests.Blended
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
-        public void B4_MissingOrUnreadableRdFailsWithError(bool missing)
+        public void MissingOrUnreadableRdFailsWithError(bool missing)
         {
             string rd = Path.Combine(input, "bad.rd");
             if (!missing)
@@ -143,7 +143,7 @@ namespace NavSolve.Tests.Blended
         }
 
         [Fact]
-        public void B4_CancelStopsEngine()
+        public void CancelStopsEngine()
         {
             string engine = Path.Combine(root, "slow");
             File.WriteAllText(engine, "#!/bin/sh\nsleep 60\n");
