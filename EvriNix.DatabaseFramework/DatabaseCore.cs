@@ -921,7 +921,7 @@ namespace EvriNix.DatabaseFramework
         /// <returns></returns>
         public Schema SchemaInfo()
         {
-            List<TableDef> otherTables = new List<TableDef>();
+            List<TableDef> tables = new List<TableDef>();
             List<ForeignKeyColumn> fcols = new List<ForeignKeyColumn>();
          
             foreach (DbTypeInfo type in ObjectProviders.Keys)
@@ -930,14 +930,14 @@ namespace EvriNix.DatabaseFramework
                 TableDef tableDef = GetTableDef(type);
                 // Keys are collected from every table's list, so a key mirrored into its parent's
                 // list appears once for each side.
-                otherTables.Add(tableDef);
+                tables.Add(tableDef);
                 foreach (ForeignKeyColumn parentKey in tableDef.ForeignKeyColumns)
                 {
                     fcols.Add(parentKey);
                 }
             }
 
-            return new Schema(otherTables, fcols);
+            return new Schema(tables, fcols);
         }
 
         /// <summary>
@@ -1322,21 +1322,21 @@ namespace EvriNix.DatabaseFramework
                         IDatabaseObjectProvider<IDatabaseObject> childProv = GetObjectProvider(curType);
                         Type objType = string.IsNullOrEmpty(fkCol.ParentContainerColumn) ? prov.ExtendedTypeInfo.DataType : null;
 
-                        var retVal = childProv.GetAll(obj, false, objType);
-                        if (retVal == null)
+                        var referencingObjects = childProv.GetAll(obj, false, objType);
+                        if (referencingObjects == null)
                         {
-                            retVal = new List<IDatabaseObject>();
+                            referencingObjects = new List<IDatabaseObject>();
                         }
                         if (objectsToInclude != null)
                         {
                             // In-memory objects from the requested set that point at obj are
                             // added, so children not yet read back from the database still appear.
-                            retVal = retVal.Union(GetObjectsWithParent(objectsToInclude, obj));
+                            referencingObjects = referencingObjects.Union(GetObjectsWithParent(objectsToInclude, obj));
                         }
 
-                        if (retVal != null && retVal.Count() > 0)
+                        if (referencingObjects != null && referencingObjects.Count() > 0)
                         {
-                            foreach (IDatabaseObject referencingObj in retVal)
+                            foreach (IDatabaseObject referencingObj in referencingObjects)
                             {
                                 if (referencingObj != null)
                                 {
@@ -1375,10 +1375,10 @@ namespace EvriNix.DatabaseFramework
                     foreach (ColumnDef col in columns)
                     {
                         IPropertyInfo prop = prov.TableManager.GetProperty(obj, col);
-                        var retVal = prov.GetChildObjects(obj, col);
-                        if (retVal != null && retVal.Count() > 0)
+                        var parentObjects = prov.GetChildObjects(obj, col);
+                        if (parentObjects != null && parentObjects.Count() > 0)
                         {
-                            foreach (IDatabaseObject parentObj in retVal)
+                            foreach (IDatabaseObject parentObj in parentObjects)
                             {
                                 if (parentObj != null)
                                 {
@@ -1446,19 +1446,19 @@ namespace EvriNix.DatabaseFramework
         /// <returns></returns>
         public Graph<IDatabaseObject> GetObjectGraph(IEnumerable<IDatabaseObject> objects, ObjectGraphSearchType searchType)
         {
-            Graph<IDatabaseObject> returnList = new Graph<IDatabaseObject>();
+            Graph<IDatabaseObject> returnGraph = new Graph<IDatabaseObject>();
             if (objects != null && objects.Count() > 0)
             {
                 foreach (IDatabaseObject obj in objects)
                 {
-                    returnList.AddVertex(obj);
+                    returnGraph.AddVertex(obj);
                     // The whole list is passed as objectsToInclude, so in-memory links among the
                     // given objects are followed too.
-                    ExpandObjectGraph(obj, returnList, searchType, objects);
+                    ExpandObjectGraph(obj, returnGraph, searchType, objects);
                 }
             }
 
-            return returnList;
+            return returnGraph;
         }
 
         /// <summary>
@@ -1690,7 +1690,7 @@ namespace EvriNix.DatabaseFramework
         public bool Insert(IEnumerable<IDatabaseObject> listObjects, bool verifyInsert = false)
         {
             bool result = true;
-            Dictionary<IDatabaseObjectProvider<IDatabaseObject>, List<IDatabaseObject>> dict = GroupObjectsByProvider(listObjects);
+            Dictionary<IDatabaseObjectProvider<IDatabaseObject>, List<IDatabaseObject>> groupedObjects = GroupObjectsByProvider(listObjects);
             var sortedProviders = GetProvidersInInsertOrder();
 
             // All providers insert inside one transaction, parents before children.
@@ -1698,14 +1698,14 @@ namespace EvriNix.DatabaseFramework
 
             foreach (var prov in sortedProviders)
             {
-                if (dict.ContainsKey(prov))
+                if (groupedObjects.ContainsKey(prov))
                 {
                     // The override is on only around this call.
                     prov.OverrideHardcodeLimit = true;
                     // A provider counts as failed when fewer objects are inserted than it was
                     // given. Later providers are still attempted, but the transaction is rolled
                     // back.
-                    result &= (prov.Insert(dict[prov], false, true, true) == dict[prov].Count());
+                    result &= (prov.Insert(groupedObjects[prov], false, true, true) == groupedObjects[prov].Count());
                     prov.OverrideHardcodeLimit = false;
                 }
             }
@@ -1793,19 +1793,19 @@ namespace EvriNix.DatabaseFramework
                         // references, so rows linked to it by foreign keys are exported with it.
                         if (!toInsert.Contains(o))
                         {
-                            foreach (IDatabaseObject parent in GetObjectGraph(o, ObjectGraphSearchType.SearchForReferencingObjects).GetVertices())
+                            foreach (IDatabaseObject referencingObj in GetObjectGraph(o, ObjectGraphSearchType.SearchForReferencingObjects).GetVertices())
                             {
-                                if (!toInsert.Contains(parent))
+                                if (!toInsert.Contains(referencingObj))
                                 {
-                                    toInsert.Add(parent);
+                                    toInsert.Add(referencingObj);
                                 }
                             }
 
-                            foreach (IDatabaseObject child in GetObjectGraph(o, ObjectGraphSearchType.SearchForReferencedObjects).GetVertices())
+                            foreach (IDatabaseObject referencedObj in GetObjectGraph(o, ObjectGraphSearchType.SearchForReferencedObjects).GetVertices())
                             {
-                                if (!toInsert.Contains(child))
+                                if (!toInsert.Contains(referencedObj))
                                 {
-                                    toInsert.Add(child);
+                                    toInsert.Add(referencedObj);
                                 }
                             }
                         }
