@@ -868,11 +868,10 @@ namespace EvriNix.DatabaseFramework
 
             if (toCopy != null)
             {
-                DatabaseCore baseSchema = toCopy;
-                InheritingAssembly = baseSchema.InheritingAssembly;
+                InheritingAssembly = toCopy.InheritingAssembly;
                 // The entries are the same serializer instances toCopy created, each one built
                 // with toCopy and one of its providers.
-                Serializers = new Dictionary<DatabaseObjectSerializerIndex, IDatabaseObjectSerializer<IDatabaseObject>>(baseSchema.Serializers);
+                Serializers = new Dictionary<DatabaseObjectSerializerIndex, IDatabaseObjectSerializer<IDatabaseObject>>(toCopy.Serializers);
             }
 
             if (Connection != null)
@@ -970,7 +969,7 @@ namespace EvriNix.DatabaseFramework
         {
             // The ".sql" suffix is matched without case; a name of four characters or fewer is
             // skipped.
-            return InheritingAssembly.GetManifestResourceNames().Cast<string>().Where(item => item.Length > 4 && item.Substring(item.Length - 4).ToUpper() == ".SQL");
+            return InheritingAssembly.GetManifestResourceNames().Where(item => item.Length > 4 && item.Substring(item.Length - 4).ToUpper() == ".SQL");
         }
 
         /// <summary>
