@@ -173,7 +173,7 @@ namespace EvriNix.DatabaseFramework
                             {
                                 if (fkc.ChildTableName == tableDef.Name && fkc.ChildColumns.Contains(columnDef.Name))
                                 {
-                                    typeInfo = ((ISchemaManager)Database).GetTypeFromTableName(fkc.ParentTableName, Database.RegisteredObjectTypes);
+                                    typeInfo = Database.GetTypeFromTableName(fkc.ParentTableName, Database.RegisteredObjectTypes);
                                     childObjectProvider = Database.GetObjectProvider(typeInfo);
                                 }
                             }
