@@ -132,11 +132,11 @@ namespace EvriNix.DatabaseFramework
         public object GetRandomPropertyValue(TableDef tableDef, ColumnDef columnDef, Type propertyType, IEnumerable<IDatabaseObject> parentList)
         {
             object retVal = null;
-            int randomValues = 0;
+            int attempts = 0;
 
             // Retries up to 100 times to find a value that is unique for its column. On non-unique
             // columns it exits after the first pass.
-            while (randomValues < 100)
+            while (attempts < 100)
             {
                 if (columnDef.Nullable)
                 {
@@ -199,32 +199,32 @@ namespace EvriNix.DatabaseFramework
                                     if (typeInfo == this.ExtendedTypeInfo)
                                     {
                                         int index = 0;
-                                        bool foundComplete = true;
-                                        bool forUpdateFound = false;
+                                        bool keepSearching = true;
+                                        bool alreadyInParentList = false;
                                         // Up to 100 redraws to avoid picking a record already in
                                         // parentList; if every try collides, the result is null.
-                                        while (foundComplete && index < 100)
+                                        while (keepSearching && index < 100)
                                         {
-                                            forUpdateFound = false;
+                                            alreadyInParentList = false;
                                             foreach (IDatabaseObject obj in parentList)
                                             {
                                                 if ((obj.GetType() == retObject.GetType()) && (obj.Id == retObject.Id))
                                                 {
-                                                    forUpdateFound = true;
+                                                    alreadyInParentList = true;
                                                     break;
                                                 }
                                             }
-                                            if (forUpdateFound)
+                                            if (alreadyInParentList)
                                             {
                                                 retObject = childObjectProvider.GetRandom();
                                                 index++;
                                             }
                                             else
                                             {
-                                                foundComplete = false;
+                                                keepSearching = false;
                                             }
                                         }
-                                        if (forUpdateFound)
+                                        if (alreadyInParentList)
                                             retObject = null;
                                     }
                                 }
@@ -278,7 +278,7 @@ namespace EvriNix.DatabaseFramework
                             if (defList.Contains(retVal))
                             {
                                 retVal = null;
-                                randomValues++;
+                                attempts++;
                             }
                             else
                             {
@@ -292,12 +292,12 @@ namespace EvriNix.DatabaseFramework
                     break;
             }
             // After 100 collisions a nullable column gets null, and a required column throws.
-            if (randomValues >= 100)
+            if (attempts >= 100)
             {
                 if (columnDef.Nullable)
                     retVal = null;
                 else
-                    throw new DatabaseLayerException(string.Format("Unable to randomize value for column {0} after {1} attempts!", columnDef.Name, randomValues));
+                    throw new DatabaseLayerException(string.Format("Unable to randomize value for column {0} after {1} attempts!", columnDef.Name, attempts));
             }
 
             return retVal;
