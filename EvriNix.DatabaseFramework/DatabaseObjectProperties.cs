@@ -15,24 +15,24 @@ namespace EvriNix.DatabaseFramework
             List<PropertyValue> unpacked = new List<PropertyValue>();
             foreach (var property in obj.GetType().GetProperties())
             {
-                bool nextObjectValid = !schemaObjectsOnly;
+                bool includeProperty = !schemaObjectsOnly;
                 if (schemaObjectsOnly)
                 {
                     foreach (Attribute attrib in property.GetCustomAttributes())
                     {
                         if (attrib is SchemaColumnAttribute)
                         {
-                            nextObjectValid = true;
+                            includeProperty = true;
                             break;
                         }
                         else if (attrib is SchemaLinkHintAttribute)
                         {
-                            nextObjectValid = true;
+                            includeProperty = true;
                             break;
                         }
                     }
                 }
-                if (nextObjectValid)
+                if (includeProperty)
                 {
                     unpacked.Add(new PropertyValue(obj.Database, property.Name, property.GetValue(obj), property.PropertyType, !ReflectionHelper.IsReadonlyProperty(property)));
                 }
