@@ -217,7 +217,7 @@ namespace EvriNix.DatabaseFramework
                                  // Looks up the referenced type's table definition through the
                                  // database before this table is finished, so the referenced
                                  // type's table is resolved first.
-                                 TableDef refTable = ((ISchemaManager)Database).GetTableDef(refType, true);
+                                 TableDef refTable = Database.GetTableDef(refType, true);
 
 
                                  // Reference columns default to 0, replacing the default inferred

@@ -153,7 +153,7 @@ namespace EvriNix.DatabaseFramework
         {
             if (columnNames != null && columnNames.Count() > 0)
             {
-                TableDef tableReference = ((ISchemaManager)database).GetTableDef(type, false);
+                TableDef tableReference = database.GetTableDef(type, false);
 
                 List<ColumnDef> filterColumns = new List<ColumnDef>();
                 foreach (string columnOrPropertyName in columnNames)

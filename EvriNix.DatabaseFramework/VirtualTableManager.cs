@@ -35,7 +35,7 @@ namespace EvriNix.DatabaseFramework
         {
             // The owning table's definition must already be loadable; passing false is taken to
             // mean no fallback creation is attempted here.
-            TableDef refTable = ((ISchemaManager)Database).GetTableDef(type, false);
+            TableDef refTable = Database.GetTableDef(type, false);
             if (refTable == null)
             {
                 throw new SchemaTableDefNotFoundException(type.DataType);
@@ -72,7 +72,7 @@ namespace EvriNix.DatabaseFramework
             Type refType = null;
             // The reference type may stay null when the parent table maps to no known type; the
             // column is still created.
-            DbTypeInfo refTypeInfo = ((ISchemaManager)Database).GetTypeFromTableName(type.ParentTable.Name);
+            DbTypeInfo refTypeInfo = Database.GetTypeFromTableName(type.ParentTable.Name);
             if (refTypeInfo != null)
             {
                 refType = refTypeInfo.DataType;

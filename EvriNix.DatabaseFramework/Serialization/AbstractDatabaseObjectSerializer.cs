@@ -106,7 +106,7 @@ namespace EvriNix.DatabaseFramework.Serialization
             // Table falls back to the schema definition if the provider had none.
             if (Table == null)
             {
-                Table = ((ISchemaManager)Provider.Database).GetTableDef(obj);
+                Table = Provider.Database.GetTableDef(obj);
             }
 
             // Get all parents if required
@@ -122,7 +122,7 @@ namespace EvriNix.DatabaseFramework.Serialization
                         IDatabaseObject dbObj = val as IDatabaseObject;
                         if (dbObj != null)
                         {
-                            result.Add(column.PropertyName, dbObj as object);
+                            result.Add(column.PropertyName, dbObj);
                         }
                     }
                 }

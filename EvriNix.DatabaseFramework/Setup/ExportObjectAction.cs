@@ -53,7 +53,7 @@ namespace EvriNix.DatabaseFramework.Setup
         {
             // The table name is turned into a type first; an unknown table gives
             // ExportTypeNotFound.
-            DbTypeInfo exportType = ((ISchemaManager)Database).GetTypeFromTableName(ExportTable);
+            DbTypeInfo exportType = Database.GetTypeFromTableName(ExportTable);
             if (exportType != null)
             {
                 IDatabaseObjectProvider<IDatabaseObject> provider = Database.GetObjectProvider(exportType);
