@@ -72,7 +72,7 @@ namespace EvriNix.DatabaseFramework
             // null when there is none. The implicit "Id" key further down is added only when this
             // is null or empty, and the link step at the end uses it as the parent columns of this
             // table.
-            var unqiuePrimaryKey = uniqueKeys.Count(k => k.IsPrimaryKey) > 0 ? uniqueKeys.First(k => k.IsPrimaryKey).Columns.ToArray() : null;
+            var uniquePrimaryKey = uniqueKeys.Count(k => k.IsPrimaryKey) > 0 ? uniqueKeys.First(k => k.IsPrimaryKey).Columns.ToArray() : null;
 
             if (string.IsNullOrEmpty(tableName))
             {
@@ -410,7 +410,7 @@ namespace EvriNix.DatabaseFramework
                 //
                 // If a column with information, create the structure
                 //
-                ColumnDef column1 = null;
+                ColumnDef columnDef = null;
                 // Only properties with a column attribute, a link hint, or the name "Id" become
                 // columns. All other properties are ignored.
                 if (isColumn || primary || isCollectionProxy)
@@ -443,17 +443,17 @@ namespace EvriNix.DatabaseFramework
 
                         // The implicit key is always Numeric with length 10, not nullable and with
                         // no default, whatever the property's own type is.
-                        column1 = new ColumnDef(columnName, SchemaDataType.Numeric, 10, false, null,
+                        columnDef = new ColumnDef(columnName, SchemaDataType.Numeric, 10, false, null,
                             property.Name, property.PropertyType, false, false, unique);
 
                         // Adds a system-named primary key on this column only when the class
                         // attributes declared no primary key.
-                        if (unqiuePrimaryKey == null || unqiuePrimaryKey.Count() == 0)
+                        if (uniquePrimaryKey == null || uniquePrimaryKey.Count() == 0)
                         {       // add in a primary key constraint if there isn't one already!
                             uniqueKeys.Add(new UniqueKey(string.Empty, tableName, string.Empty, true, true, new List<string>() { columnName }));
                         }
                         // Get the updated version of the unique primary key
-                        unqiuePrimaryKey = uniqueKeys.Count(k => k.IsPrimaryKey) > 0 ? uniqueKeys.First(k => k.IsPrimaryKey).Columns.ToArray() : null;
+                        uniquePrimaryKey = uniqueKeys.Count(k => k.IsPrimaryKey) > 0 ? uniqueKeys.First(k => k.IsPrimaryKey).Columns.ToArray() : null;
                     }
                     else
                     {
@@ -461,25 +461,25 @@ namespace EvriNix.DatabaseFramework
                         // a normal column
                         //
                         bool unique = uniqueKeys != null && uniqueKeys.FirstOrDefault(k => k.Columns.Count() == 1 && k.Columns[0] == columnName) != null;
-                        column1 = new ColumnDef(columnName, datatype, maxLength, scale, nullable, defaultValue,
+                        columnDef = new ColumnDef(columnName, datatype, maxLength, scale, nullable, defaultValue,
                             property.Name, property.PropertyType, isCollectionProxy, isParentRelation, unique);
                     }
                 }
 
-                if (column1 != null)
+                if (columnDef != null)
                 {
                     //
                     // the column is valid and ready to add
                     //
-                    if (column1.Name == "Id")
+                    if (columnDef.Name == "Id")
                     {
                         // Always place the primary key at the front of the column order as some dbs (Snowflake) do not support column ordering and
                         // we want to make sure that the primary key appears first
-                        columns.Insert(0, column1);
+                        columns.Insert(0, columnDef);
                     }
                     else
                     {
-                        columns.Add(column1);
+                        columns.Add(columnDef);
                     }
 
                     // link
@@ -491,21 +491,21 @@ namespace EvriNix.DatabaseFramework
                             // The target name for an extra type is built from the table name, the
                             // column name and the name found above, so each extra-type property
                             // gets its own name.
-                            otherTableFKName = DbTypeInfo.CreateName(tableName, column1.Name, otherTableFKName);
-                            extraDBTypes.Add(column1, extraDBType);
+                            otherTableFKName = DbTypeInfo.CreateName(tableName, columnDef.Name, otherTableFKName);
+                            extraDBTypes.Add(columnDef, extraDBType);
                         }
 
                         // Link entries use this table as the parent and leave the parent columns
                         // empty. They are filled in with the primary key once all properties have
                         // been read.
                         foreignKeyColumns.Add(new ForeignKeyColumn(
-                                    string.Empty, tableName, new string[] { column1.Name }, linkName, string.Empty, otherTableFKName, new string[] { }));
+                                    string.Empty, tableName, new string[] { columnDef.Name }, linkName, string.Empty, otherTableFKName, new string[] { }));
                     }
 
                     // Only map columns for schema generation, embedded types will be skipped
-                    columnsToPropertyInfo.Add(new TypeColumnIndex(type, column1), property);
+                    columnsToPropertyInfo.Add(new TypeColumnIndex(type, columnDef), property);
                     if (dbType != null)
-                        columnDataTypes.Add(column1, dbType);
+                        columnDataTypes.Add(columnDef, dbType);
                 }
 
             }
@@ -515,7 +515,7 @@ namespace EvriNix.DatabaseFramework
             {
                 // Any link or foreign key needs a primary key on this table. This applies to the
                 // implicit "Id" key as well.
-                if (unqiuePrimaryKey == null || unqiuePrimaryKey.Length == 0)
+                if (uniquePrimaryKey == null || uniquePrimaryKey.Length == 0)
                 {
                     throw new InvalidSchemaObjectException(string.Format("Foreign key defined but no primary key columns defined for table: {0}", tableName));
                 }
@@ -525,7 +525,7 @@ namespace EvriNix.DatabaseFramework
                     // Foreign keys to other tables keep the columns they already have.
                     if (fkc.ParentTableName == tableName)
                     {
-                        fkc.ParentColumns = unqiuePrimaryKey;
+                        fkc.ParentColumns = uniquePrimaryKey;
                     }
                 }
             }
@@ -555,11 +555,11 @@ namespace EvriNix.DatabaseFramework
                 //
                 if (extraDBTypes.Count() > 0)
                 {
-                    foreach (ColumnDef column2 in extraDBTypes.Keys)
+                    foreach (ColumnDef extraColumn in extraDBTypes.Keys)
                     {
                         // Uses the first type in the stored array, which is always the single
                         // collection type recorded for the property.
-                        DbTypeInfo extraDBType = new DbTypeInfo(type, tableDef, column2, extraDBTypes[column2][0]);
+                        DbTypeInfo extraDBType = new DbTypeInfo(type, tableDef, extraColumn, extraDBTypes[extraColumn][0]);
                         Database.AddVirtualObjectProvider(extraDBType);
                     }
                 }
