@@ -156,9 +156,9 @@ namespace EvriNix.DatabaseFramework
                     // For example, -2 becomes 0x80000000 | 0x7FFFFFFE = 4294967294.
                     if (mydata < 0)
                     {
-                        int unsignedval = Decimal.ToInt32(mydata);
-                        uint mydata2 = (uint)((int.MinValue) | (unsignedval & int.MaxValue));
-                        property.SetValue(obj, mydata2);
+                        int signedValue = Decimal.ToInt32(mydata);
+                        uint unsignedValue = (uint)((int.MinValue) | (signedValue & int.MaxValue));
+                        property.SetValue(obj, unsignedValue);
                     }
                     else
                         property.SetValue(obj, Decimal.ToUInt32(mydata));
@@ -208,8 +208,7 @@ namespace EvriNix.DatabaseFramework
                 {
                     // Anything that is not a DateTimeOffset must be a boxed DateTime. Local and
                     // unspecified kinds take the local offset, and UTC takes a zero offset.
-                    DateTimeOffset? x = new DateTimeOffset((DateTime)data);
-                    property.SetValue(obj, x);
+                    property.SetValue(obj, new DateTimeOffset((DateTime)data));
                 }
             }
             else if (property.PropertyType.GetInterface("IInterpretedDataValue") != null)
@@ -597,9 +596,9 @@ namespace EvriNix.DatabaseFramework
             {
                 if (prop.PropertyType.Name == "IEnumerable`1" || prop.PropertyType.Name == "List`1")
                 {
-                    IEnumerable<IDatabaseObject> legs = ReflectionHelper.GetPropertyValue(obj, prop) as IEnumerable<IDatabaseObject>;
-                    if (legs != null)
-                        references.AddRange(legs);
+                    IEnumerable<IDatabaseObject> children = ReflectionHelper.GetPropertyValue(obj, prop) as IEnumerable<IDatabaseObject>;
+                    if (children != null)
+                        references.AddRange(children);
                 }
             }
             return references;
