@@ -451,11 +451,11 @@ namespace EvriNix.DatabaseFramework
             if ((Columns != null) &&
                 (Columns.Count() > 0))
             {
-                for (int columnCount = 0; columnCount < Columns.Count(); columnCount++)
+                for (int columnIndex = 0; columnIndex < Columns.Count(); columnIndex++)
                 {
-                    if (Columns.ElementAt(columnCount).Name == columnName)
+                    if (Columns.ElementAt(columnIndex).Name == columnName)
                     {
-                        return columnCount;
+                        return columnIndex;
                     }
                 }
             }
