@@ -477,7 +477,7 @@ namespace EvriNix.DatabaseFramework
         /// </summary>
         public static bool IsStringType(Type type)
         {
-            return type == typeof(string) || type == typeof(string);
+            return type == typeof(string);
         }
         
         public static bool IsDateTimeType(Type type)
