@@ -115,32 +115,32 @@ namespace EvriNix.DatabaseFramework
         /// A String type. This datatype is used by database specific implementations for this framework to mean String and are not to be exposed to components.
         /// </summary>
         [XmlIgnore]
-        public static readonly SchemaDataType String = RegisterDataType(0xFFFFFF01, "String");
+        public static readonly SchemaDataType String = RegisterDataType((uint)SchemaGenericDataTypes.String, "String");
 
         /// <summary>
         /// A numeric type. This datatype will be mapped to integer datatypes in various databases. For example int32, int64 etc.
         /// This datatype is used by database specific implementations for this framework to mean Numeric.
         /// </summary>
         [XmlIgnore]
-        public static readonly SchemaDataType Numeric = RegisterDataType(0xFFFFFF02, "Numeric");
+        public static readonly SchemaDataType Numeric = RegisterDataType((uint)SchemaGenericDataTypes.Numeric, "Numeric");
 
         /// <summary>
         /// A DateTime type. This datatype is used by database specific implementations for this framework to mean DateTime and are not to be exposed to components.
         /// </summary>
         [XmlIgnore]
-        public static readonly SchemaDataType DateTime = RegisterDataType(0xFFFFFF04, "DateTime");
+        public static readonly SchemaDataType DateTime = RegisterDataType((uint)SchemaGenericDataTypes.DateTime, "DateTime");
 
         /// <summary>
         /// A Binary type. This datatype is used by database specific implementations for this framework to mean Binary data and are not to be exposed to components.
         /// </summary>
         [XmlIgnore]
-        public static readonly SchemaDataType Binary = RegisterDataType(0xFFFFFF08, "Binary");
+        public static readonly SchemaDataType Binary = RegisterDataType((uint)SchemaGenericDataTypes.Binary, "Binary");
 
         /// <summary>
         /// A Real type
         /// </summary>
         [XmlIgnore]
-        public static readonly SchemaDataType Real = RegisterDataType(0xFFFFFF12, "Real", string.Empty, SchemaDataType.Numeric);
+        public static readonly SchemaDataType Real = RegisterDataType((uint)SchemaGenericDataTypes.Real, "Real", string.Empty, SchemaDataType.Numeric);
 
         #region Register
 
