@@ -9,7 +9,7 @@ using Xunit;
 namespace NavSolve.Tests.NavSolve;
 
 /// <summary>
-/// Job P6 from the built program: the base-station database in the program's folder holds a
+/// From the built program: the base-station database in the program's folder holds a
 /// service on a 127.0.0.1 server with a station near the RD's positions; the station's file is
 /// listed, downloaded, unpacked, decompressed where compact and used by the engine.
 /// </summary>
@@ -17,7 +17,7 @@ namespace NavSolve.Tests.NavSolve;
 public class AutoDownloadTests : IDisposable
 {
     private readonly BaseStationServersFixture _f;
-    private readonly string Dir = Path.Combine(Path.GetTempPath(), "navsolve-p6-" + Guid.NewGuid().ToString("N"));
+    private readonly string Dir = Path.Combine(Path.GetTempPath(), "navsolve-autodownload-" + Guid.NewGuid().ToString("N"));
     private readonly string Database = Path.Combine(AppContext.BaseDirectory, "BaseStations.db");
 
     public AutoDownloadTests(BaseStationServersFixture fixture)
@@ -37,7 +37,7 @@ public class AutoDownloadTests : IDisposable
     [InlineData("http", "AutoDownload", 20.0, "e2eh", "2.11", "<name><yday>0.<shortyear><type>.zip", "rinex/2026/100/e2eh1000.26o.zip", "e2eh1000.26o")]
     [InlineData("ftp", "Both", 22.0, "e2ef", "3.04", "<NAME>00<COUNTRY>_R_<year><yday>0000_01D_30S_MO.crx.gz", "rinex3/2026/100/E2EF00AUS_R_20261000000_01D_30S_MO.crx.gz", "E2EF00AUS_R_20261000000_01D_30S_MO.rnx")]
     [InlineData("ftp", "AutoDownload", 24.0, "e2es", "3.04", "<NAME>00<COUNTRY>_R_<year><yday>0000_01D_30S_MO.crx.gz", "rinex3/2026/100/E2ES00AUS_S_20261000000_01D_30S_MO.crx.gz", "E2ES00AUS_S_20261000000_01D_30S_MO.rnx")]
-    public void P6_NearbyStationFileDownloadedForTheEngine(string protocol, string option, double lon, string station, string version, string template, string served, string expected)
+    public void NearbyStationFileDownloadedForTheEngine(string protocol, string option, double lon, string station, string version, string template, string served, string expected)
     {
         int port = protocol == "http" ? _f.HttpPort : _f.FtpPort;
         _f.AddService(protocol + " e2e", $"{protocol}://127.0.0.1:{port}", template, version, (station, 45.1, lon));
@@ -65,7 +65,7 @@ public class AutoDownloadTests : IDisposable
     }
 
     [Fact]
-    public void P6_NoStationNearby_FileFailsWithoutEngineRun()
+    public void NoStationNearby_FileFailsWithoutEngineRun()
     {
         File.WriteAllLines(Path.Combine(Dir, "in", "a.rd"), new[] { "# test RD", "1400000000000000000;51.500;-1.250;100.5", "1400000000500000000;51.501;-1.250;101.5" });
         File.WriteAllText(Path.Combine(Dir, "settings.xml"), "<BatchProcessSettingsDM><SelectedBaseStationOption>AutoDownload</SelectedBaseStationOption><MaximumDistance>50</MaximumDistance></BatchProcessSettingsDM>");
@@ -77,7 +77,7 @@ public class AutoDownloadTests : IDisposable
     }
 
     [Fact]
-    public void P6_Xcom2GpsCancelled_ReportsUserTerminated()
+    public void Xcom2GpsCancelled_ReportsUserTerminated()
     {
         Type type = typeof(BatchProcess).Assembly.GetType("EvriNix.NavSolve.Common.Processes.XCOMToGPSProcess");
         var process = (INAVSolveProcess)Activator.CreateInstance(type, new ConsoleLog(5, false), Path.Combine(Dir, "a.xcom"), 60);
