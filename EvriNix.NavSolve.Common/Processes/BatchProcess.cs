@@ -210,7 +210,7 @@ public class BatchProcess
     /// <returns> the exit code for this file.</returns>
     private int ProcessRDFile(string rdFile, int rdFileCount, BatchResultSummary summary, CancellationToken cancelToken)
     {
-        int exitCode = 0;
+        int exitCode = BatchReturnCodes.Success;
 
         string cwf = string.Empty;
 
@@ -218,7 +218,7 @@ public class BatchProcess
         if (cancelToken.IsCancellationRequested)
         {
             summary.AppendError("Process Terminated");
-            return 1;
+            return BatchReturnCodes.ProcessKilled;
         }
         else
         {
@@ -269,24 +269,24 @@ public class BatchProcess
                                 // and tie up any loose ends...
                                 if (resultExport == ProcessRunResult.NotSpecified)
                                 {
-                                    if (exitCode == 0)
+                                    if (exitCode == BatchReturnCodes.Success)
                                     {
-                                        exitCode = 5;
+                                        exitCode = BatchReturnCodes.WithWarnings;
                                     }
                                 }
 
                                 // Missing export outputs give 4, as missing blended outputs do.
                                 if (someOutputsMissingExport)
                                 {
-                                    exitCode = 4;
+                                    exitCode = BatchReturnCodes.SomeOutputsMissing;
                                 }
                                 else if (resultExport == ProcessRunResult.Warning)
                                 {
-                                    if (exitCode == 0)
+                                    if (exitCode == BatchReturnCodes.Success)
                                     {
                                         Logging.Warn(exportError);
                                         summary.AppendError(exportError);
-                                        exitCode = 5;
+                                        exitCode = BatchReturnCodes.WithWarnings;
                                     }
                                 }
                                 else if (resultExport == ProcessRunResult.Fail)
@@ -295,7 +295,7 @@ public class BatchProcess
                                     summary.AppendError(exportError);
                                     // Fail always sets 8, overriding any earlier code, while
                                     // warnings set 5 only when nothing has been recorded yet.
-                                    exitCode = 8;
+                                    exitCode = BatchReturnCodes.ExportError;
                                 }
                                 else if (resultExport == ProcessRunResult.NotSpecified)
                                 {
@@ -303,14 +303,14 @@ public class BatchProcess
                                     summary.ExportResult = ProcessRunResult.NotSpecified;
                                     summary.AppendError(noExporterMessage);
                                     Logging.Warn(noExporterMessage);
-                                    if (exitCode == 0)
+                                    if (exitCode == BatchReturnCodes.Success)
                                     {
-                                        exitCode = 5;
+                                        exitCode = BatchReturnCodes.WithWarnings;
                                     }
                                 }
                                 else if (resultExport == ProcessRunResult.UserTerminated)
                                 {
-                                    exitCode = 1;
+                                    exitCode = BatchReturnCodes.ProcessKilled;
                                 }
                             }
                             else
@@ -319,26 +319,26 @@ public class BatchProcess
                                 // does not replace. A cancelled run gives 1.
                                 if (resultBlended == ProcessRunResult.UserTerminated)
                                 {
-                                    exitCode = 1;
+                                    exitCode = BatchReturnCodes.ProcessKilled;
                                 }
                                 else if (someOutputsMissing)
                                 {
-                                    exitCode = 4;
+                                    exitCode = BatchReturnCodes.SomeOutputsMissing;
                                 }
                                 else if (summary.BlendedResult == ProcessRunResult.Warning)
                                 {
-                                    if (exitCode == 0)
+                                    if (exitCode == BatchReturnCodes.Success)
                                     {
-                                        exitCode = 5;
+                                        exitCode = BatchReturnCodes.WithWarnings;
                                     }
                                 }
                             }
 
                             if (resultRinex == ProcessRunResult.Warning)
                             {
-                                if (exitCode == 0)
+                                if (exitCode == BatchReturnCodes.Success)
                                 {
-                                    exitCode = 5;
+                                    exitCode = BatchReturnCodes.WithWarnings;
                                 }
                             }
                         }
@@ -346,7 +346,7 @@ public class BatchProcess
                         {
                             // The blended and export stages are skipped, so a failed RINEX stage
                             // leaves the file's outputs missing and a cancelled one gives 1.
-                            exitCode = resultRinex == ProcessRunResult.UserTerminated ? 1 : 4;
+                            exitCode = resultRinex == ProcessRunResult.UserTerminated ? BatchReturnCodes.ProcessKilled : BatchReturnCodes.SomeOutputsMissing;
                         }
                     }
                 }
@@ -367,7 +367,7 @@ public class BatchProcess
 
                 // 100 is the highest code, so Math.Max in Execute makes it dominate the batch
                 // result.
-                exitCode = 100;
+                exitCode = BatchReturnCodes.UnhandledException;
             }
         }
 
@@ -377,9 +377,9 @@ public class BatchProcess
         {
             // A cleanup failure can only turn a clean result into 5. It never overrides a worse
             // code.
-            if (Cleanup(cwf, summary) != ProcessRunResult.Success && exitCode == 0)
+            if (Cleanup(cwf, summary) != ProcessRunResult.Success && exitCode == BatchReturnCodes.Success)
             {
-                exitCode = 5;
+                exitCode = BatchReturnCodes.WithWarnings;
             }
         }
 
@@ -763,7 +763,7 @@ public class BatchProcess
             {
                 Logging.Fatal("Error creating summary file \"{0}\": {1}", Settings.SummaryFile, exc.Message);
                 // 9 replaces any code from processing, even 100.
-                exitCode = 9;
+                exitCode = BatchReturnCodes.SummaryFileError;
             }
 
             string debugString = string.Empty;
@@ -773,7 +773,7 @@ public class BatchProcess
                 debugString = string.Format("Time - {0}ms: ", RunningClock.ElapsedMilliseconds);
             }
 
-            if (exitCode == 0)
+            if (exitCode == BatchReturnCodes.Success)
             {
                 this.Logging.Debug("{0}Finished processing all files.", debugString);
             }
@@ -789,7 +789,7 @@ public class BatchProcess
         else
         {
             this.Logging.Fatal("No input RD files found, exiting...");
-            exitCode = 3;
+            exitCode = BatchReturnCodes.NoInputFilesFound;
             this.Logging.Info("Process exit code = {0}", exitCode);
             return exitCode;
         }
