@@ -5,7 +5,7 @@ namespace EvriNix.NavSolve.Common.Enums;
 /// <summary>
 /// Rates for 250 Hz data; 125 Hz is half of 250.
 /// </summary>
-public enum TwoHundreadFiftyDataRate
+public enum TwoHundredFiftyDataRate
 {
     [DisplayName("250 Hz")]
     TwoHundreadFifty,

@@ -5,7 +5,7 @@ namespace EvriNix.NavSolve.Common.Enums
     /// <summary>
     /// Output rates for 100 Hz data; each step lists a lower rate, ending at 1 Hz.
     /// </summary>
-    public enum OneHundreadDataRate
+    public enum OneHundredDataRate
     {
         /// <summary>
         /// Member order is the value, so new rates must go where existing numbers stay.

@@ -5,7 +5,7 @@ namespace EvriNix.NavSolve.Common.Enums
     /// <summary>
     /// Output rates for 200 Hz data, from full rate down to 1 Hz.
     /// </summary>
-    public enum TwoHundreadDataRate
+    public enum TwoHundredDataRate
     {
         /// <summary>
         /// Unlike the 100 Hz list there is no 4 Hz step, so indexes differ between the two lists.
