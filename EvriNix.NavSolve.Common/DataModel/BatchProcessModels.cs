@@ -6,7 +6,6 @@ using EvriNix.Blended.NetCore.Enums;
 
 namespace EvriNix.NavSolve.Common.DataModel
 {
-    using String = System.String;
     public class BPMeasurementItem
     {
         public string DisplayName { get; set; }

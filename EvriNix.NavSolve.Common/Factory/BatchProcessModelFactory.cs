@@ -5,7 +5,6 @@ using EvriNix.NavSolve.Common.DataModel;
 
 namespace EvriNix.NavSolve.Common.Factory
 {
-    using Exception = System.Exception;
     public static class BatchProcessModelFactory
     {
         /// <summary>
