@@ -178,7 +178,7 @@ namespace EvriNix.NavSolve.Common.Processes
                         }
                         else
                         {
-                            Error = $"No base station files found within specified distance.";
+                            Error = "No base station files found within specified distance.";
                             processRunResult = ProcessRunResult.Fail;
                         }
                     }

@@ -29,15 +29,14 @@ namespace EvriNix.NavSolve.Common.Utils
         public void WriteHeader()
         {
             // The column order must match the field order in Write.
-            writer?.WriteLine($"RDFile,WorkingFolder,OutputFiles,RinexProcess,BlendedProcess,ExportProcess,Overall,ErrorMessage");
+            writer?.WriteLine("RDFile,WorkingFolder,OutputFiles,RinexProcess,BlendedProcess,ExportProcess,Overall,ErrorMessage");
         }
 
         private string ResultToString(ProcessRunResult result)
         {
             switch (result)
             {
-                case ProcessRunResult
-                .Fail:
+                case ProcessRunResult.Fail:
                     return "Fail";
 
                 case ProcessRunResult.NotSpecified:
@@ -46,16 +45,13 @@ namespace EvriNix.NavSolve.Common.Utils
                 case ProcessRunResult.NotRun:
                     return "Not Run";
 
-                case ProcessRunResult
-                .Success:
+                case ProcessRunResult.Success:
                     return "Success";
 
-                case ProcessRunResult
-                .Warning:
+                case ProcessRunResult.Warning:
                     return "Warning";
 
-                case ProcessRunResult
-                .UserTerminated:
+                case ProcessRunResult.UserTerminated:
                     return "User Terminated";
 
                 case ProcessRunResult.Skipped:
