@@ -232,8 +232,7 @@ public class BatchProcess
             try
             {
                 // A skipped file returns 0 and leaves cwf empty, so no cleanup is attempted.
-                bool go = HandleExisting(rdFile, summary);
-                if (go)
+                if (HandleExisting(rdFile, summary))
                 {
                     PreProcess pp = new PreProcess(this.Logging, rdFile, UniqueNames[rdFile]);
                     var ppr = pp.Run(Settings.WorkingFolder);

@@ -117,8 +117,7 @@ namespace EvriNix.NavSolve.Common.Processes
                                     // sometimes xcom2gps gives no position, so don't use these positions.
                                     if (Math.Abs(latitude) > 0.000010 && Math.Abs(longitude) > 0.000010 && Math.Abs(height) > 0.000010)
                                     {
-                                        var position = new GlobalPosition(latitude, longitude, height);
-                                        positions.Add(position);
+                                        positions.Add(new GlobalPosition(latitude, longitude, height));
                                     }
                                 }
                             }
