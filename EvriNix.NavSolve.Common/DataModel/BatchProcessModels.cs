@@ -104,7 +104,7 @@ namespace EvriNix.NavSolve.Common.DataModel
         /// Raised by both process type setters; the empty default handler keeps those setters from
         /// failing when nothing is subscribed.
         /// </summary>
-        public event Action<BlendedProcessEnum> IsBlendedProcessEnumChanged = (BlendedProcessEnum) => { };
+        public event Action<BlendedProcessEnum> IsBlendedProcessEnumChanged = (blendedProcessEnum) => { };
 
         private bool _CleanUp;
         public bool CleanUp { get => this._CleanUp; set => this._CleanUp = value; }
