@@ -40,8 +40,8 @@ namespace EvriNix.NavSolve.Common.Processes
                     var inputFilename = SettingsModel.InputFiles.ElementAt(i);
                     // OutputFilenamesUnique is read by the same index as InputFiles, so it needs
                     // at least as many entries, in the same order.
-                    var filenameWithoutExtension = SettingsModel.OutputFilenamesUnique[i];
-                    var fullOutputFilename = GetFullOutputFilename(inputFilename, filenameWithoutExtension, "ncom");
+                    var uniqueFilename = SettingsModel.OutputFilenamesUnique[i];
+                    var fullOutputFilename = GetFullOutputFilename(inputFilename, uniqueFilename, "ncom");
 
                     if (string.IsNullOrEmpty(fullOutputFilename))
                     {
