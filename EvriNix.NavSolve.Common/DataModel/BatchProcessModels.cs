@@ -6,7 +6,6 @@ using EvriNix.Blended.NetCore.Enums;
 
 namespace EvriNix.NavSolve.Common.DataModel
 {
-    using String = System.String;
     public class BPMeasurementItem
     {
         public string DisplayName { get; set; }
@@ -105,7 +104,7 @@ namespace EvriNix.NavSolve.Common.DataModel
         /// Raised by both process type setters; the empty default handler keeps those setters from
         /// failing when nothing is subscribed.
         /// </summary>
-        public event Action<BlendedProcessEnum> IsBlendedProcessEnumChanged = (BlendedProcessEnum) => { };
+        public event Action<BlendedProcessEnum> IsBlendedProcessEnumChanged = (blendedProcessEnum) => { };
 
         private bool _CleanUp;
         public bool CleanUp { get => this._CleanUp; set => this._CleanUp = value; }
