@@ -95,7 +95,7 @@ namespace NavSolve.Tests.DatabaseFramework
         }
 
         [Fact]
-        public void D1_VersionCheck_CreatesSchemaThenUpgradesWithBackup()
+        public void VersionCheck_CreatesSchemaThenUpgradesWithBackup()
         {
             TestDatabase db = Open();
             Assert.True(db.TableExists(typeof(Owner)));
@@ -126,7 +126,7 @@ namespace NavSolve.Tests.DatabaseFramework
         }
 
         [Fact]
-        public void D2_Providers_InsertReadUpdateDeleteCount()
+        public void Providers_InsertReadUpdateDeleteCount()
         {
             TestDatabase db = Open();
             int updates = 0;
@@ -171,7 +171,7 @@ namespace NavSolve.Tests.DatabaseFramework
         }
 
         [Fact]
-        public void D3_Queries_WhereOrderByFiltersAndRawSql()
+        public void Queries_WhereOrderByFiltersAndRawSql()
         {
             TestDatabase db = Open();
             foreach (var (name, rank, score) in new[] { ("Ann", 2, 1.5), ("Cid", 3, 9.0), ("Bob", 1, 4.0), ("ann-marie", 4, 2.5) })
@@ -213,7 +213,7 @@ namespace NavSolve.Tests.DatabaseFramework
         }
 
         [Fact]
-        public void D3_RawSql_UpsertAndSchemaScriptRunOnSQLite()
+        public void RawSql_UpsertAndSchemaScriptRunOnSQLite()
         {
             TestDatabase db = Open();
             var ann = new Owner { Name = "Ann", Rank = 2 };
@@ -296,7 +296,7 @@ namespace NavSolve.Tests.DatabaseFramework
         }
 
         [Fact]
-        public void D2_DataUpdate_TellsTheOperation()
+        public void DataUpdate_TellsTheOperation()
         {
             TestDatabase db = Open();
             var operations = new List<CrudOperation>();
@@ -310,7 +310,7 @@ namespace NavSolve.Tests.DatabaseFramework
         }
 
         [Fact]
-        public void D3_LikeFilterMatchesAsSql_AndOneDefaultOrder()
+        public void LikeFilterMatchesAsSql_AndOneDefaultOrder()
         {
             TestDatabase db = Open();
             foreach (string name in new[] { "J.R.", "JKR", "A J.R." })

@@ -152,7 +152,7 @@ namespace NavSolve.Tests.DatabaseFramework
             Convert.ToInt32(db.Conn.ExecuteSingletonQuery($"SELECT COUNT(*) FROM {db.Conn.DelimitName(table)}"));
 
         [Fact]
-        public void D4_SchemaDdlScript_DdlReader_Catalog()
+        public void SchemaDdlScript_DdlReader_Catalog()
         {
             DdlDatabase db = Open("d4.db");
 
@@ -239,7 +239,7 @@ namespace NavSolve.Tests.DatabaseFramework
         }
 
         [Fact]
-        public void D7_CopyTables_Clear_Export_Import()
+        public void CopyTables_Clear_Export_Import()
         {
             DdlDatabase src = Open("src.db"), tgt = Open("tgt.db");
             DdlCustomer ann = Seed(src);
@@ -342,7 +342,7 @@ namespace NavSolve.Tests.DatabaseFramework
         }
 
         [Fact]
-        public void D10_SetupArguments_RunEachAction()
+        public void SetupArguments_RunEachAction()
         {
             string target = "-d_tgt=" + PathOf("setup.db");
 

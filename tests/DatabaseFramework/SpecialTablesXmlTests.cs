@@ -161,7 +161,7 @@ namespace NavSolve.Tests.DatabaseFramework
         }
 
         [Fact]
-        public void D2_ObjectValues_TimesKeptReadOnlyPropertiesSkippedListsCompared()
+        public void ObjectValues_TimesKeptReadOnlyPropertiesSkippedListsCompared()
         {
             SpxDatabase db = Open();
             var node = new SpxNode();
@@ -181,7 +181,7 @@ namespace NavSolve.Tests.DatabaseFramework
         }
 
         [Fact]
-        public void D2_Providers_RefusedChildRowUndoesTheWholeInsert()
+        public void Providers_RefusedChildRowUndoesTheWholeInsert()
         {
             SpxDatabase db = Open();
             IDatabaseConnection conn = db.Conn;
@@ -196,7 +196,7 @@ namespace NavSolve.Tests.DatabaseFramework
         }
 
         [Fact]
-        public void D5_ReferenceVirtualTemporaryAndMemoryTables()
+        public void ReferenceVirtualTemporaryAndMemoryTables()
         {
             SpxDatabase db = Open();
             // base data written when the schema was made
@@ -224,7 +224,7 @@ namespace NavSolve.Tests.DatabaseFramework
         }
 
         [Fact]
-        public void D5_CollectionsFactory_CopiesValueListsAndKeepsDictionariesOutOfVirtualRows()
+        public void CollectionsFactory_CopiesValueListsAndKeepsDictionariesOutOfVirtualRows()
         {
             SpxDatabase db = Open();
             SpxCustomer ann = Ann(db);
@@ -237,7 +237,7 @@ namespace NavSolve.Tests.DatabaseFramework
         }
 
         [Fact]
-        public void D6_ObjectGraphsAndConstraints()
+        public void ObjectGraphsAndConstraints()
         {
             SpxDatabase db = Open();
             SpxCustomer ann = Ann(db);
@@ -259,7 +259,7 @@ namespace NavSolve.Tests.DatabaseFramework
         }
 
         [Fact]
-        public void D8_RandomObjectsInsertedAndPicked()
+        public void RandomObjectsInsertedAndPicked()
         {
             SpxDatabase db = Open();
             var randomizer = db.GetObjectRandomizer(new DbTypeInfo(typeof(SpxCustomer)));
@@ -294,7 +294,7 @@ namespace NavSolve.Tests.DatabaseFramework
         }
 
         [Fact]
-        public void D9_XmlObjectsAndSchemaRoundTrip()
+        public void XmlObjectsAndSchemaRoundTrip()
         {
             SpxDatabase db = Open();
             SpxCustomer ann = db.Customers.Get(Ann(db).Id);
