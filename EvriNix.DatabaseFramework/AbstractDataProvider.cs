@@ -283,7 +283,7 @@ namespace EvriNix.DatabaseFramework
         /// <returns>A list of database parameters to be supplied to a parameterised query for this database object.</returns>
         protected virtual List<DatabaseParameter> CreateParameterList(IDatabaseObject obj, CrudOperation op)
         {
-            List<DatabaseParameter> list = new List<DatabaseParameter>();
+            List<DatabaseParameter> paramList = new List<DatabaseParameter>();
 
             // Select and delete are keyed by the primary key, so only those columns become
             // parameters. A composite key gives one parameter per column.
@@ -302,7 +302,7 @@ namespace EvriNix.DatabaseFramework
                     IPropertyInfo primaryColumProperty = this.TableManager.GetProperty(obj, primaryKeyColumnDef);
                     // Parameter names are lowercased column names. The SQL builder must use the
                     // same names.
-                    list.Add(new DatabaseParameter(primaryKeyColumnName.ToLower(), primaryColumProperty.GetValue(obj, false)));
+                    paramList.Add(new DatabaseParameter(primaryKeyColumnName.ToLower(), primaryColumProperty.GetValue(obj, false)));
                 }
             }
             else if (op == CrudOperation.Update || op == CrudOperation.Insert)
@@ -338,7 +338,7 @@ namespace EvriNix.DatabaseFramework
                         val = (val as IDatabaseObject).Id;
                     }
 
-                    list.Add(new DatabaseParameter(cd.Name.ToLower(), val));
+                    paramList.Add(new DatabaseParameter(cd.Name.ToLower(), val));
                 }
             }
 
@@ -346,10 +346,10 @@ namespace EvriNix.DatabaseFramework
             // also needs its "<name>_default" parameter.
             if (op == CrudOperation.Select || op == CrudOperation.SelectAll)
             {
-                this.AddParametersForColumnDefaults(ref list);
+                this.AddParametersForColumnDefaults(ref paramList);
             }
 
-            return list;
+            return paramList;
         }
 
         /// <summary>
@@ -379,7 +379,7 @@ namespace EvriNix.DatabaseFramework
         /// <exception cref="NotSupportedException">Crud operation is not supported in this context.</exception>
         protected virtual List<DatabaseParameter> CreateParameterList(CrudOperation op, int id)
         {
-            List<DatabaseParameter> list = new List<DatabaseParameter>();
+            List<DatabaseParameter> paramList = new List<DatabaseParameter>();
 
             if (op == CrudOperation.Select || op == CrudOperation.Delete)
             {
@@ -396,7 +396,7 @@ namespace EvriNix.DatabaseFramework
                 }
 
                 string primaryKeyColumnName = this.Table.PrimaryKey.Columns[0];
-                list.Add(new DatabaseParameter(primaryKeyColumnName.ToLower(), id));
+                paramList.Add(new DatabaseParameter(primaryKeyColumnName.ToLower(), id));
             }
             else if (op == CrudOperation.Update || op == CrudOperation.Insert)
             {
@@ -409,12 +409,12 @@ namespace EvriNix.DatabaseFramework
                 {
                     if (cd.Nullable && cd.DefaultValue != null)
                     {
-                        list.Add(new DatabaseParameter(string.Format("{0}_default", cd.Name.ToLower()), cd.DefaultValue));
+                        paramList.Add(new DatabaseParameter(string.Format("{0}_default", cd.Name.ToLower()), cd.DefaultValue));
                     }
                 }
             }
 
-            return list;
+            return paramList;
         }
 
         /// <summary>
@@ -427,7 +427,7 @@ namespace EvriNix.DatabaseFramework
         /// <exception cref="NotSupportedException">Crud operation is not supported in this context.</exception>
         protected virtual List<DatabaseParameter> CreateParameterList(CrudOperation op, DatabaseObjectIndex index)
         {
-            List<DatabaseParameter> list = new List<DatabaseParameter>();
+            List<DatabaseParameter> paramList = new List<DatabaseParameter>();
 
             // SelectId binds only the index columns. It never gets the default parameters, because
             // it selects the id alone.
@@ -435,7 +435,7 @@ namespace EvriNix.DatabaseFramework
             {
                 foreach (string indexColumnName in index.Index.Keys)
                 {
-                    list.Add(new DatabaseParameter(indexColumnName.ToLower(), index.Index[indexColumnName]));
+                    paramList.Add(new DatabaseParameter(indexColumnName.ToLower(), index.Index[indexColumnName]));
                 }
             }
             else if (op == CrudOperation.Update || op == CrudOperation.Insert)
@@ -449,12 +449,12 @@ namespace EvriNix.DatabaseFramework
                 {
                     if (cd.Nullable && cd.DefaultValue != null)
                     {
-                        list.Add(new DatabaseParameter(string.Format("{0}_default", cd.Name.ToLower()), cd.DefaultValue));
+                        paramList.Add(new DatabaseParameter(string.Format("{0}_default", cd.Name.ToLower()), cd.DefaultValue));
                     }
                 }
             }
 
-            return list;
+            return paramList;
         }
 
         /// <summary>
@@ -864,11 +864,10 @@ namespace EvriNix.DatabaseFramework
                     // inserted as given.
                     if (obj.Id == 0 && this.IsIndexableByIdOnly)
                     {
-                        int nextid = this.GetNextId();
-                        obj.Id = nextid;
+                        obj.Id = this.GetNextId();
                     }
 
-                    List<DatabaseParameter> list = this.CreateParameterList(obj, CrudOperation.Insert);
+                    List<DatabaseParameter> paramList = this.CreateParameterList(obj, CrudOperation.Insert);
 
                     bool selfCreatedTrans = false;
 
@@ -884,7 +883,7 @@ namespace EvriNix.DatabaseFramework
                         }
                     }
 
-                    bool ret = this.Connection.ExecuteNonQuery(this.InsertSql, list);
+                    bool ret = this.Connection.ExecuteNonQuery(this.InsertSql, paramList);
                     // Success is judged by the affected row count, not by the value
                     // ExecuteNonQuery returns.
                     ret = this.Connection.RowsAffected > 0;
@@ -978,13 +977,13 @@ namespace EvriNix.DatabaseFramework
                 // rollback.
                 bool selfCreatedTrans = requireTransaction ? this.Connection.BeginTransaction(true) : false;
 
-                foreach (IDatabaseObject id in objs)
+                foreach (IDatabaseObject obj in objs)
                 {
                     // Each object gets a new list holding the shared parent, so pushes made during
                     // one insert cannot leak into the next.
                     List<IDatabaseObject> parentList = new List<IDatabaseObject>() { parent };
 
-                    bool curResult = this.Insert(parentList, id, upsertChildren);
+                    bool curResult = this.Insert(parentList, obj, upsertChildren);
                     overallResult &= curResult;
 
                     if (curResult)
@@ -1041,7 +1040,7 @@ namespace EvriNix.DatabaseFramework
                 // that is not updatable throws from BuildUpdateSql instead.
                 if (!string.IsNullOrEmpty(this.UpdateSql))
                 {
-                    List<DatabaseParameter> list = this.CreateParameterList(obj, CrudOperation.Update);
+                    List<DatabaseParameter> paramList = this.CreateParameterList(obj, CrudOperation.Update);
 
                     if (this.InitiatesTransaction && !this.Connection.HasTransaction && !this.IsInBulkMode)
                     {
@@ -1049,7 +1048,7 @@ namespace EvriNix.DatabaseFramework
                         this.Connection.BeginTransaction(true);
                     }
 
-                    bool ret = this.Connection.ExecuteNonQuery(this.UpdateSql, list);
+                    bool ret = this.Connection.ExecuteNonQuery(this.UpdateSql, paramList);
 
                     if (ret)
                     {
@@ -1126,9 +1125,9 @@ namespace EvriNix.DatabaseFramework
                 // flag stops the nested Update calls from opening their own.
                 this.Connection.BeginTransaction(true);
 
-                foreach (IDatabaseObject id in objs)
+                foreach (IDatabaseObject obj in objs)
                 {
-                    bool curResult = this.Update(id, noUpdateChildren);
+                    bool curResult = this.Update(obj, noUpdateChildren);
                     overallResult &= curResult;
 
                     if (curResult)
@@ -1169,7 +1168,7 @@ namespace EvriNix.DatabaseFramework
                 if (!string.IsNullOrEmpty(this.DeleteSql))
                 {
                     // Deletion is keyed by obj.Id alone, so it needs a single-column primary key.
-                    List<DatabaseParameter> list = this.CreateParameterList(CrudOperation.Delete, obj.Id);
+                    List<DatabaseParameter> paramList = this.CreateParameterList(CrudOperation.Delete, obj.Id);
                     bool selfCreatedTrans = false;
 
                     if (this.InitiatesTransaction && !this.Connection.HasTransaction && !this.IsInBulkMode)
@@ -1178,7 +1177,7 @@ namespace EvriNix.DatabaseFramework
                         selfCreatedTrans = true;
                     }
 
-                    bool ret = this.Connection.ExecuteNonQuery(this.DeleteSql, list);
+                    bool ret = this.Connection.ExecuteNonQuery(this.DeleteSql, paramList);
                     ret &= this.Connection.RowsAffected > 0;
 
                     if (ret)
@@ -1244,9 +1243,9 @@ namespace EvriNix.DatabaseFramework
 
                 this.Connection.BeginTransaction(true);
 
-                foreach (IDatabaseObject id in objs)
+                foreach (IDatabaseObject obj in objs)
                 {
-                    bool curResult = this.Delete(id);
+                    bool curResult = this.Delete(obj);
                     overallResult &= curResult;
 
                     if (curResult)
