@@ -47,7 +47,7 @@ namespace EvriNix.DatabaseFramework
 
         public virtual IEnumerable<IInterpretedDataValue> GetAvailableInterpretedValues()
         {
-            IList<IInterpretedDataValue> list = new List<IInterpretedDataValue>();
+            IList<IInterpretedDataValue> values = new List<IInterpretedDataValue>();
             // GetType gives the concrete kind, so its declared values are listed, not the base
             // class's.
             Type type = GetType();
@@ -55,10 +55,10 @@ namespace EvriNix.DatabaseFramework
             {
                 // Static properties need a null target. An entry that isn't an
                 // IInterpretedDataValue is added as null.
-                list.Add(item.GetValue(null) as IInterpretedDataValue);
+                values.Add(item.GetValue(null) as IInterpretedDataValue);
             }
 
-            return list;
+            return values;
         }
 
         public static bool operator ==(AbstractInterpretedValue exp1, AbstractInterpretedValue exp2)

@@ -41,26 +41,26 @@ namespace EvriNix.DatabaseFramework
         /// </summary>
         public virtual IEnumerable<T> GetBaseData()
 		{
-			IEnumerable<T> enumerable = this.Database.ListFactory.Create<T>(null);
+			IEnumerable<T> baseData = this.Database.ListFactory.Create<T>(null);
 
-            IEnumerable<FieldInfo> propertyNames = ReflectionHelper.GetStaticFields(this.DatabaseObjectType);
+            IEnumerable<FieldInfo> staticFields = ReflectionHelper.GetStaticFields(this.DatabaseObjectType);
 
-            if (propertyNames != null)
+            if (staticFields != null)
             {
                 T dummyObject = this.CreateInstance();
 
-                foreach (FieldInfo propInfo in propertyNames)
+                foreach (FieldInfo fieldInfo in staticFields)
                 {
-                    T enumeratedValue = propInfo.GetValue(dummyObject) as T;
+                    T enumeratedValue = fieldInfo.GetValue(dummyObject) as T;
 
                     if (enumeratedValue != null && enumeratedValue.Id > 0)
                     {
-                        this.Database.ListFactory.AddToList<T>(enumerable, enumeratedValue);
+                        this.Database.ListFactory.AddToList<T>(baseData, enumeratedValue);
                     }
                 }
             }
 
-            return enumerable;
+            return baseData;
         }
 
 

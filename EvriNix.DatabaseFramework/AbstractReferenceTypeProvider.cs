@@ -31,26 +31,26 @@ namespace EvriNix.DatabaseFramework
         /// </summary>
         public virtual IEnumerable<T> GetBaseData()
         {
-            IEnumerable<T> enumerable = this.Database.ListFactory.Create<T>(null);
+            IEnumerable<T> baseData = this.Database.ListFactory.Create<T>(null);
 
-            IEnumerable<PropertyInfo> propertyNames = ReflectionHelper.GetStaticProperties(this.DatabaseObjectType, this.DatabaseObjectType);
+            IEnumerable<PropertyInfo> staticProperties = ReflectionHelper.GetStaticProperties(this.DatabaseObjectType, this.DatabaseObjectType);
 
-            if (propertyNames != null)
+            if (staticProperties != null)
             {
                 T dummyObject = this.CreateInstance();
 
-                foreach (PropertyInfo propInfo in propertyNames)
+                foreach (PropertyInfo propInfo in staticProperties)
                 {
                     T enumeratedValue = propInfo.GetValue(dummyObject) as T;
 
                     if (enumeratedValue != null && enumeratedValue.Id > 0)
                     {
-                        this.Database.ListFactory.AddToList<T>(enumerable, enumeratedValue);
+                        this.Database.ListFactory.AddToList<T>(baseData, enumeratedValue);
                     }
                 }
             }
 
-            return enumerable;
+            return baseData;
         }
 
         protected virtual int UserSpaceStartId
