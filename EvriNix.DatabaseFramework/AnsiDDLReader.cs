@@ -538,7 +538,7 @@ namespace EvriNix.DatabaseFramework
                     {
                         // A constraint with no name is flagged on the UniqueKey through the fifth
                         // argument.
-                        constraints.Add(new UniqueKey(schemaName, tableName, constraintName, constraintIsPrimaryKey, (constraintName == string.Empty) ? true : false, keyColumns));
+                        constraints.Add(new UniqueKey(schemaName, tableName, constraintName, constraintIsPrimaryKey, constraintName == string.Empty, keyColumns));
 
                         constraintName = string.Empty;
                         constraintIsPrimaryKey = false;

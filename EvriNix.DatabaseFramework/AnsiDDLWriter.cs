@@ -331,8 +331,8 @@ namespace EvriNix.DatabaseFramework
             var tableName = Connection.DelimitName(table.Owner, table.Name);
             foreach (var newColumn in newColumns)
             {
-                var errorExists = false;
-                var defaultExists = false;
+                var keyPathDone = false;
+                var isKeyColumn = false;
                 IEnumerable<UniqueKey> keys = new List<UniqueKey>();
                 
                 //;new column can't be nullable
@@ -345,15 +345,15 @@ namespace EvriNix.DatabaseFramework
                     // Only columns inside a unique key need special handling, because a single
                     // default value would give duplicate key values.
                     keys = table.KeysWithColumn(existing.Name);
-                    defaultExists = keys != null && keys.Count() > 0;
+                    isKeyColumn = keys != null && keys.Count() > 0;
                 }
 
                 if (existing != null)
                 {
                     if ((newColumn.DataType != existing.DataType)
-                        || (((!existing.Nullable && newColumn.Nullable) || (defaultExists && existing.Nullable != newColumn.Nullable))))
+                        || (((!existing.Nullable && newColumn.Nullable) || (isKeyColumn && existing.Nullable != newColumn.Nullable))))
                     {
-                        if (defaultExists)
+                        if (isKeyColumn)
                         {
                             // Only one key is rewritten per column; with more than one key there
                             // is no single rule for filling values.
@@ -373,7 +373,7 @@ namespace EvriNix.DatabaseFramework
                             statements.AddRange(Create(key));
                             // This marks the key path as already done, so the generic default-fill
                             // and NOT NULL steps that follow are skipped.
-                            errorExists = true;
+                            keyPathDone = true;
                         }
                         else
                         {
@@ -388,7 +388,7 @@ namespace EvriNix.DatabaseFramework
 
                 // Runs on the add path and the plain alter path alike, so a NOT NULL column is
                 // always added nullable first and then tightened.
-                if (!newColumn.Nullable && !errorExists)
+                if (!newColumn.Nullable && !keyPathDone)
                 {
                     statements.Add(string.Format("UPDATE {0} SET {1} = {2} WHERE {1} is null", tableName, Connection.DelimitName(newColumn.Name), Connection.Literal(newColumn.DefaultValue, newColumn.DataType)));
                     statements.Add(string.Format("ALTER TABLE {0} ALTER COLUMN {1}", tableName, CreateTableColumnDDL(newColumn)));
