@@ -939,13 +939,13 @@ namespace EvriNix.DatabaseFramework
                         var property = this.TableManager.GetProperty(childObject, column);
 
                         var childObjectProvider = columnsToProviders[column];
-                        var childObjectProviderChildProviders =
+                        var childObjectChildren =
                             this.GetChildObjects(childObject, column);
 
-                        if (childObjectProviderChildProviders != null
-                            && childObjectProviderChildProviders.Count() > 0)
+                        if (childObjectChildren != null
+                            && childObjectChildren.Count() > 0)
                         {
-                            foreach (var cObject in childObjectProviderChildProviders)
+                            foreach (var cObject in childObjectChildren)
                             {
                                 // The child is pushed on the parent chain only for the recursive
                                 // call and popped after, so the list is left as it was on return.
@@ -1014,7 +1014,7 @@ namespace EvriNix.DatabaseFramework
                 // later delete step can compare them with what was kept.
                 var currentlyInDbChildObjects = childProvider.GetAll(obj, false, property.PropertyType);
 
-                var indexesOfKept = new List<int>();
+                var idsOfKept = new List<int>();
 
                 bool originalTransactionInitiationValue = childProvider.InitiatesTransaction;
                 // The child provider must not start its own transaction, so its writes join the
@@ -1062,7 +1062,7 @@ namespace EvriNix.DatabaseFramework
 
                                 // The child's id is recorded after the write, so an id assigned
                                 // during insert is what gets kept.
-                                indexesOfKept.Add(cObject.Id);
+                                idsOfKept.Add(cObject.Id);
                             }
                         }
                     }
@@ -1082,7 +1082,7 @@ namespace EvriNix.DatabaseFramework
                     {
                         // Matching is by Id alone, so two child rows with equal ids count as the
                         // same row.
-                        if (!indexesOfKept.Contains(currentInDb.Id))
+                        if (!idsOfKept.Contains(currentInDb.Id))
                         {
                             success &= childProvider.Delete(currentInDb);
 
@@ -1821,7 +1821,7 @@ namespace EvriNix.DatabaseFramework
 
                     // The object is added to the parent list before its children are generated so
                     // they can find it as their parent, and it is never removed.
-                    this.Database.ListFactory.AddToList(parentList, (IDatabaseObject)obj);
+                    this.Database.ListFactory.AddToList(parentList, obj);
                     // Five child objects are requested for each generated child column.
                     var childObjects = childRandomizer.CreatePerformanceTestCases(
                         5,
@@ -2034,7 +2034,7 @@ namespace EvriNix.DatabaseFramework
             {
                 // Lists holding plain values go through the collection factory so the virtual row
                 // object is stored as its wrapped value.
-                this.TableManager.CollectionFactory.AddToList(list, (IDatabaseObject)rowObjectData);
+                this.TableManager.CollectionFactory.AddToList(list, rowObjectData);
                 return;
             }
 
