@@ -19,9 +19,9 @@ namespace EvriNix.DatabaseFramework
         protected object _TypeColumnPropertiesLock = new object();
         protected Dictionary<TypeColumnIndex, IPropertyInfo> _TypeColumnPropertiesCache = new Dictionary<TypeColumnIndex, IPropertyInfo>();
         protected abstract IPropertyInfo LoadPropertyInfo(DbTypeInfo objectType, ColumnDef column);
-        public IPropertyInfo GetProperty(IDatabaseObject obj, ColumnDef columnName)
+        public IPropertyInfo GetProperty(IDatabaseObject obj, ColumnDef column)
         {
-            return GetProperty(obj.ExtendedTypeInfo, columnName);
+            return GetProperty(obj.ExtendedTypeInfo, column);
         }
         /// <summary>
         /// Loads run inside the lock, so concurrent callers for the same type and column trigger a

@@ -154,9 +154,9 @@ namespace EvriNix.DatabaseFramework
         {
             // The key property comes from the table metadata; each element's key is read from that
             // property.
-            if (TableManager.DecodeListTypeAsDictionary(listObjects.GetType(), out Type listType, out Type valueType, out IPropertyInfo keyProperty))
+            if (TableManager.DecodeListTypeAsDictionary(listObjects.GetType(), out Type keyType, out Type valueType, out IPropertyInfo keyProperty))
             {
-                return CreateDictionary(listType, valueType, keyProperty, listObjects);
+                return CreateDictionary(keyType, valueType, keyProperty, listObjects);
             }
             else
                 throw new ArgumentException($"Type {listObjects.GetType()} cannot be decoded as a dictionary");
@@ -247,11 +247,11 @@ namespace EvriNix.DatabaseFramework
                         object[] args = new object[2] { key, null };
                         if ((bool)tryGetValueMethod.Invoke(dictionary, args))
                         {
-                            object tmpObj = args[1];    // retrieve the result
+                            object value = args[1];    // retrieve the result
                             // Writes the dictionary key into the value object, so the value is
                             // changed in place.
-                            keyProperty.SetValue(tmpObj, key);  // ensure the object is updated with the key value
-                            addMethod.Invoke(list, new object[1] { tmpObj });
+                            keyProperty.SetValue(value, key);  // ensure the object is updated with the key value
+                            addMethod.Invoke(list, new object[1] { value });
                         }
                         else
                             throw new InvalidOperationException($"Unable to find value for key {key}");
