@@ -92,7 +92,7 @@ namespace EvriNix.DatabaseFramework
                         {
                             // Returns the first available value whose ToString matches exactly, so
                             // duplicate display strings resolve to the earliest one.
-                            if (v.ToString() == name.ToString())
+                            if (v.ToString() == name)
                             {
                                 return v;
                             }

@@ -29,7 +29,7 @@ namespace EvriNix.DatabaseFramework
                                     boolValue = true;
                                 foreach (var filter in SubFilters)
                                 {
-                                    var val = filter.Filter((IDatabaseObject)o);
+                                    var val = filter.Filter(o);
                                     if (Operator == WhereLogicalOperator.And)
                                         boolValue = boolValue && val;
                                     else if (Operator == WhereLogicalOperator.Or)
