@@ -528,7 +528,7 @@ namespace EvriNix.DatabaseFramework
                         // than to a looked-up object.
                         if (parentid != 0)
                         {
-                            DbTypeInfo parentType = ((ISchemaManager)this.Database).GetTypeFromTableName(foreignKeyColumn.ParentTableName, this.Database.RegisteredObjectTypes);
+                            DbTypeInfo parentType = this.Database.GetTypeFromTableName(foreignKeyColumn.ParentTableName, this.Database.RegisteredObjectTypes);
 
                             if (parentType != null)
                             {
