@@ -1,4 +1,4 @@
-// Replacement for the maker's network library: FTP client with only the members part 001 calls, handing the work to FluentFTP.
+// Replacement for the maker's network library: FTP client with only the members EvriNix.BaseStationUtilities calls, handing the work to FluentFTP.
 using System;
 using System.Collections.Generic;
 using System.IO;
