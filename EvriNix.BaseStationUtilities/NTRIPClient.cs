@@ -431,7 +431,7 @@ namespace EvriNix.BaseStationUtilities
                                                 groups["generator"].Value,
                                                 groups["compression"].Value,
                                                 ParseAuthentication(groups["authentication"].Value),
-                                                (groups["fee"].Value == "Y") ? true : false,
+                                                groups["fee"].Value == "Y",
                                                 Int32.Parse(groups["bitrate"].Value),
                                                 groups["misc"].Value));
             }
@@ -493,7 +493,7 @@ namespace EvriNix.BaseStationUtilities
                 _Networks.Add(new Network(groups["identifier"].Value,
                                           groups["operator"].Value,
                                           ParseAuthentication(groups["authentication"].Value),
-                                          (groups["fee"].Value == "Y") ? true : false,
+                                          groups["fee"].Value == "Y",
                                           groups["webnet"].Value,
                                           groups["webstr"].Value,
                                           groups["webreg"].Value,
